@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Android.Widget;
+using Android.Views;
+using Xamarin.Forms.Platform.Android;
+
+using QvmXF;
+using QvmXF.TitleVisiblityBehaviors;
+using System.Linq;
+using QvmXF.Db;
+using LanmeTra.Helper;
+using LanraVia.Db;
+using LanraVia;
+using LanraVia.Loggi;
+using LanraVia.Gps;
+using LanraVia.HelperClasses;
+
+#pragma warning disable CS4014
+
+namespace LanmeTra
+{
+    // SingleTask means files opened later reach the running activity through OnNewIntent instead
+    // of creating a second one. Orientation and size changes do not recreate the activity.
+    [Activity(Theme = "@style/SplashQVM", MainLauncher = true, LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "http", DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "http",  DataPathPattern = ".*\\\\.qmp", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.qmp", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.qmp", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "http",  DataPathPattern = ".*\\\\.qmv", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.qmv", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.qmv", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "http",  DataPathPattern = ".*\\\\.qmr", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.qmr", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.qmr", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
+    [IntentFilter(new[] { Intent.ActionView }, DataMimeType = @"application/gpx+xml", DataScheme = "content", DataHost = "*", Categories = new[] { Intent.CategoryDefault}, Icon = "@drawable/qvmicon")]
+    public class App : FormsApplicationActivity
+    {
+		private List<string> _notgranted;
+		private const int _requestQvmId = 123;
+		public static IAllDatatabases AllMyData { get; set; }
+		public static IHelperOS HelperOS { get; set; }
+		public static AppSettings Settings { get; set; }
+		public static LanraVia.Navi.ActiveNavi NaviHelper { get; set; }
+		public static App Instance { get; private set; }
+		public static Context Context { get { return Xamarin.Forms.Forms.Context; } }
+		private static bool IsInit = false;
+		public static IGpsListener GpsListener { set { _gpsListener = value; QvmXF.App.GpsListener = _gpsListener; } }
+		private static IGpsListener _gpsListener;
+
+		protected override void OnCreate(Bundle bundle)
+		{
+			Console.WriteLine("---- OnCreate ");
+
+			// When permissions are missing, the activity only asks for them and skips all setup.
+			// The result handler then ends the process so the next start runs with the new grants.
+			if (NeedPermission() == true)
+			{
+				base.OnCreate(bundle);
+				RequestPermissions(_notgranted.ToArray(), _requestQvmId);
+				return;
+			}
+
+			SetTheme(Resource.Style.MyTheme);
+
+			base.OnCreate(bundle);
+
+			Xamarin.Forms.Forms.Init(this, bundle);
+
+			AppDomain.CurrentDomain.UnhandledException += HandleUnhandledException;
+			InitQVM ();
+
+            QvmXF.App qvm = new QvmXF.App(AllMyData, Settings, HelperOS, _gpsListener, NaviHelper);
+            LoadApplication(qvm);
+            CheckIntent(this.Intent);
+		}
+
+		// Before API 23 permissions are granted at install time, so nothing is asked. Otherwise
+		// this fills _notgranted, which the request call uses.
+		private bool NeedPermission()
+		{
+			if((int)Build.VERSION.SdkInt < 23) return false;
+			string[] anylist = new string[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage, Android.Manifest.Permission.Internet, Android.Manifest.Permission.AccessNetworkState, Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessWifiState, Android.Manifest.Permission.WakeLock, Android.Manifest.Permission.Camera };
+            _notgranted = new List<string>();
+			foreach (string perm in anylist)
+			{	int ret = (int)CheckSelfPermission(perm);
+				if (ret != (int)Android.Content.PM.Permission.Granted) _notgranted.Add(perm);
+			}
+			return (_notgranted.Count > 0);
+		}
+
+		public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
+		{
+			if (requestCode == _requestQvmId)
+			{
+				// Only the first result decides which message is shown. Both messages end the
+				// process.
+				if (grantResults[0] == Android.Content.PM.Permission.Granted) HelperAndroid.MessageBoxOk("Thank you. Please restart the app for the changes to take effect. Enjoy DrasaZa Mobile.", this, (s, e) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); });
+				else HelperAndroid.MessageBoxOk("DrasaZa Mobile needs all these permissions to run. Without permissions it will end now.", this, (s, e) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); });
+			}
+		}
+
+        protected override void OnResume()
+        {
+            Console.WriteLine("---- OnResume");
+            base.OnResume();
+
+        }
+
+        protected override void OnPause()
+        {
+            Console.WriteLine("---- OnPause");
+            base.OnPause();
+        }
+
+        protected override void OnDestroy()
+		{
+			Console.WriteLine("---- OnDestroy");
+			base.OnDestroy();
+			UnInitQVM();
+		}
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            CheckIntent(intent);
+        }
+
+        // Handles both the launch intent and later intents. A VIEW intent with data opens a
+        // FilesPage on top of the current navigation, so the user chooses what to do with the
+        // file.
+        private void CheckIntent(Intent intent)
+        {
+            Console.WriteLine("---- OnNewIntent " + intent.ToString());
+            base.OnNewIntent(intent);
+
+            if (intent != null && (intent.Action == Intent.ActionView))
+            {
+                var datastring = intent.DataString;
+				Console.WriteLine("---- OpenUrl " + datastring);
+                if (!String.IsNullOrEmpty(datastring))
+                {
+                    //new logic: show in new page for choice. This way files can come from outside and the user can do anything with the file
+                    FilesPage nextpage = new FilesPage(null, null, null, datastring);
+                    Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(nextpage);
+                }
+            }
+        }
+
+
+		// Writes a crash report to the data root, then releases GPS and databases. AllMyData must
+		// exist for the report to be written.
+		protected void HandleUnhandledException(object sender, UnhandledExceptionEventArgs args)
+		{
+			try
+			{
+				Exception ex = (Exception)args.ExceptionObject;
+				HelperAndroid.SaveExceptionMessage(ex, AllMyData.RootFolder);
+				System.Diagnostics.Debugger.Log(1, "App HandleUnhandledException", ex.Message + "\n" + ex.StackTrace);
+				UnInitQVM();
+			}
+			catch (Exception)
+			{
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// Handle the Back-Press, not pop another page!
+		/// </summary>
+		public override void OnBackPressed()
+		{
+			// On the main page, Back asks for confirmation and then ends the process. On map pages
+			// it pops without animation, to match how those pages were pushed.
+			if (QvmXF.App.IsMainPageCurrent)
+			{
+				HelperAndroid.MessageBoxIfYes(LanraVia.Localization.AppResources.MessageCloseQvm, this, (s, ev) => { UnInitQVM (); Android.OS.Process.KillProcess (Android.OS.Process.MyPid ()); });   
+			}
+			else if (QvmXF.App.IsMapPageCurrent)
+			{
+				HelperXF.CurrentPage.Navigation.PopAsync(false); //requirement: map pages are using no animation, respective popasync is not allowed to use animation!
+			}
+			else
+			{
+				base.OnBackPressed();   //do not just pop something back... recursive and digging!
+			}
+		}
+
+		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+		{
+			// 1234 is the request code this activity expects for camera results.
+			if (requestCode == 1234)
+			{
+				LanmeTra.Helper.CameraTakePic.ProcessActivityResult(resultCode);
+			}
+		}
+
+		#region initialization code
+        /// <summary>
+        /// this reads the localized app infos and does the general init of the app
+        /// </summary>
+        internal void InitQVM()
+		{
+			// Instance is set first, because storage init broadcasts through it and later setters
+			// cast it.
+			Instance = this;
+
+			try
+			{
+				// The order matters. Storage init writes StorageInfo into HelperOS, and the
+				// databases need the roots that storage init returns.
+				HelperOS = new HelperAndroid();
+				Settings = new AppSettings(Context);
+				LanraVia.Localization.LocalizedStrings.SetLanguage(Settings.UILanguage);
+                
+				PlatformDependant.ApplicationTitle = "DrasaZa Mobile";
+				PlatformDependant.FileSuffix = "qvm";
+				PlatformDependant.BackcolorHex = @"888E82";   //optional, e.g. "653553"                        
+				PlatformDependant.Readme = $"readme_{PlatformDependant.FileSuffix}_a3.txt";
+				PlatformDependant.OS_Platform = PlatformDependant.OS.Android;
+				PlatformDependant.WikiBase = @"http://wiki.example/doku.php?id={0}:{1}";
+				PlatformDependant.CreateQmrNavi = LanraVia.Navi.QmrHelper.CreateQmrNavi;
+
+				string rootpath, sdcardpath;
+				AppLocalStorage.Init(out rootpath, out sdcardpath);
+
+				AllMyData = new LanmeTra.Db.AllMyData(rootpath, sdcardpath, Settings.ActiveDatabaseName);
+				// When there is no card, the external download option is switched off. The user is
+				// told only if that option was on.
+				if (sdcardpath == "")
+				{
+					if (Settings.AndroidUseExternalForDownloads) HelperAndroid.MessageBoxOk(LanraVia.Localization.AppResources.MessageSdcardMissing, this, null);
+					Settings.AndroidUseExternalForDownloads = false;
+				}
+				HelperOS.AlternateStorageRoot = sdcardpath;
+				LanmeTra.Gps.HelperAndroidGpsService.Start(Context);
+                
+
+                NaviHelper = new LanraVia.Navi.ActiveNavi(Settings, AllMyData.GpsOnlineLogs);
+				
+				LanraVia.Geo.Units.Init(Settings.Units);
+                LanraVia.Geo.Coordinatesystems.Init(Settings.Coordinatesystem);
+                HelperWeb.InitNetStuff(() => HelperOS.IsConnectedInternet(false));     //this is for taking any network, not only wifi for example
+
+                IsInit = true;
+            }
+            catch (Exception ex)
+            {
+				// Any setup failure is fatal. The process ends once the dialog is confirmed.
+				HelperAndroid.MessageBoxOk("Error in App.InitQVM\n\n" + ex.Message, Context, (s, e) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); });
+            }
+        }
+
+		// IsInit guards against a second teardown, because this runs from OnDestroy, the crash
+		// handler and the exit dialog.
+		private void UnInitQVM()
+		{
+			if (IsInit)
+			{
+				try
+				{
+					QvmXF.App.GpsListener.GpsActive = false;
+					LanmeTra.Gps.HelperAndroidGpsService.Stop(Context);
+				    AllMyData.Dispose();
+					IsInit = false;
+				}
+				catch (Exception)
+				{
+					throw;
+				}
+			}
+		}
+		#endregion
+    }
+}

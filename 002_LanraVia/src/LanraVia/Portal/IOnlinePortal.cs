@@ -1,0 +1,34 @@
+using LanraVia.Geo;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+
+namespace LanraVia.Portal {
+    /// <summary>
+    /// Chooses which provider a search goes to.
+    /// </summary>
+    public enum eSearchWhere {
+        Nominatim,
+        NominatimReverse,
+        OsmOverpass,
+        Database,
+        GPSies,
+        easyROUTES,
+        HERE
+    }
+
+    public enum eSortResult {
+        None,
+        Distance,
+        LastUsed,
+        Rating
+    }
+
+    /// <summary>
+    /// One search provider. Categories lists the place categories it offers.
+    /// </summary>
+    public interface IOnlinePortal {
+        Task<SearchResults> Search(SearchJob search);
+
+        List<Category> Categories { get; }
+    }
+}
