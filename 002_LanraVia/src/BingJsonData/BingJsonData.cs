@@ -71,4 +71,65 @@ namespace BingJsonData
         /// </summary>
         public List<Resource> resources { get; set; }
     }
+
+    public class Instruction
+    {
+        public string maneuverType { get; set; }
+        public string text { get; set; }
+    }
+
+    public class ItineraryItem
+    {
+        public Instruction instruction { get; set; }
+        /// <summary>
+        /// coordinates holds latitude, then longitude.
+        /// </summary>
+        public ManeuverPoint maneuverPoint { get; set; }
+        /// <summary>
+        /// Distance to the next item, in the resource's distanceUnit.
+        /// </summary>
+        public double travelDistance { get; set; }
+        /// <summary>
+        /// Seconds to the next item.
+        /// </summary>
+        public double travelDuration { get; set; }
+        public List<Detail> details { get; set; }
+        public List<Hint> hints { get; set; }
+    }
+
+    public class RouteLeg
+    {
+        public ActualEnd actualEnd { get; set; }
+        public ActualStart actualStart { get; set; }
+        public List<ItineraryItem> itineraryItems { get; set; }
+        public double travelDistance { get; set; }
+        public double travelDuration { get; set; }
+    }
+
+    public class Resource
+    {
+        /// <summary>
+        /// "Kilometer" or "Mile"; all travelDistance values are in this unit.
+        /// </summary>
+        public string distanceUnit { get; set; }
+        public string durationUnit { get; set; }
+        /// <summary>
+        /// One leg per span between two waypoints.
+        /// </summary>
+        public List<RouteLeg> routeLegs { get; set; }
+        /// <summary>
+        /// Only filled when the request asks for routePathOutput=Points.
+        /// </summary>
+        public RoutePath routePath { get; set; }
+        public double travelDistance { get; set; }
+        public double travelDuration { get; set; }
+    }
+
+    public class RootObject
+    {
+        public List<ResourceSet> resourceSets { get; set; }
+        public int statusCode { get; set; }
+        public string statusDescription { get; set; }
+        public List<string> errorDetails { get; set; }
+    }
 }

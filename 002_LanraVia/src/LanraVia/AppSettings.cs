@@ -1,10 +1,9 @@
 using System;
-using LanraVia.Clouds;
 using LanraVia.Declares.CompassControl;
 using LanraVia.Declares.Clouds;
 using LanraVia.Declares.Map;
 using LanraVia.Geo;
-using LanraVia.Geo.Units;
+using static LanraVia.Geo.Units;
 
 namespace LanraVia
 {
@@ -973,7 +972,7 @@ namespace LanraVia
 				// platform value ever produced 0, the check would simply run again on each read.
 				if (NaviOptionsDefault == 0)
 				{
-					NaviOptionsDefault = PlatformDependand.OS_Platform == eOsPlatform.Android ? 67109248 : 4194688;
+					NaviOptionsDefault = PlatformDependand.OS_Platform == PlatformDependand.OS.Android ? 67109248 : 4194688;
 				}
 				// The stored value, or the platform default, is returned with two flags cleared.
 				// The stored bits themselves are not changed, so the setter can save those flags

@@ -50,6 +50,33 @@ namespace LanraVia.Db
           ViaPoint = 1 << 22,
           AstroInfos = 1 << 15,
           OnlineDataSource = 1 << 16,
+
+          // the same bits under the names the callers use
+          Friends = SharedLocation,
+          SharingTarget = SaveTracklog,
+          Selected = Destination,
+          Hidden = RouteWPDontShow,
+          routepoint_adeviate = RouteWPDontShow,
+          Rte_Is_Pedestrian = NaviOffroad,
+          Rte_Is_Car = NaviDriving,
+          Rte_Is_Bicyclist = NaviBicycle,
+          Rte_Is_Mountainbike = 1 << 27,
+          Rte_Is_Recumbent = 1 << 28,
+          RouteOnroad = NaviDriving,
+          RouteFastest = NaviFastest,
+          RouteLocalFollowTrack = NaviFollowTrack,
+          navioption_opt_fast = NaviFastest,
+          navioption_opt_foot = NaviWalking,
+          GoogleMaps = NaviOnroadGoogle,
+          BingMaps = NaviOnroadBing,
+          HereMaps = NaviOnroadHere,
+          LocalFast = NaviOnroadOsmLocal,
+          BingConnected = 1 << 29,
+          // map flags, as in eFlagsMap
+          Field_1_Crypted = (int)eFlagsMap.Crypted_1,
+          Use_Internet_Auto = (int)eFlagsMap.MapNeedsRegularyRefresh,
+          Except_Cache = (int)eFlagsMap.MapDontUseCache,
+          Except_Server = (int)eFlagsMap.MapDontUseServer,
        };
 
        [Flags]
@@ -77,5 +104,26 @@ namespace LanraVia.Db
           Info = 1 << 22,
        };
 
+       // Flags of an online search hit: whole with its points, or still to be downloaded.
+       public const int FullHasPoints = 1;
+       public const int FullHasPointsNeedsDownload = 2;
+       public const int HasPointsAndNavi = 3;
+
+    }
+
+    [Flags]
+    public enum eSearchWhat
+    {
+       Waypoint = EnumsConsts.eSearchDb.Waypoint,
+       Route = EnumsConsts.eSearchDb.Route,
+       Track = EnumsConsts.eSearchDb.Track,
+       Map = EnumsConsts.eSearchDb.Map,
+       Name = EnumsConsts.eSearchDb.Name,
+       Text = EnumsConsts.eSearchDb.Info,
+    }
+
+    public enum CrudFlags
+    {
+       StateInfo = EnumsConsts.FullHasPointsNeedsDownload
     }
 }

@@ -142,7 +142,6 @@ namespace LanraVia.Db
         /// <summary>
         /// Area mit Ausdehnung in Prozent
         /// </summary>
-        [Ignore]
         public LocationArea Area(double expand_percent = 0)
         {
             // A global map returns a box just inside ±90/±180 regardless of expand_percent.

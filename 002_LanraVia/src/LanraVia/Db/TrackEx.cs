@@ -10,7 +10,7 @@ namespace LanraVia.Db
     public bool Hidden { get; set; }
     public string Name2 { get; set; }
     public bool NeedRecalc { get; set; }
-    public TrackEx(Track track, ViewModel viewmodel)
+    public TrackEx(Track track, ViewModel viewmodel = null)
     {
       this.Viewmodel = viewmodel;
       this.Mark = track;

@@ -1035,13 +1035,13 @@ namespace LanraVia.Db
             switch (datatype)
             {
                 case EnumsConsts.eDatatypes.Waypoint:
-                    return Datamodel.GetItems<Waypoint>(idcat);
+                    return Datamodel.GetItems<Waypoint>(idcat, null, null);
                 case EnumsConsts.eDatatypes.Track:
-                    return Datamodel.GetItems<Track>(idcat);
+                    return Datamodel.GetItems<Track>(idcat, null, null);
                 case EnumsConsts.eDatatypes.Route:
-                    return Datamodel.GetItems<Route>(idcat);
+                    return Datamodel.GetItems<Route>(idcat, null, null);
                 case EnumsConsts.eDatatypes.Map:
-                    return Datamodel.GetItems<MapItem>(idcat);
+                    return Datamodel.GetItems<MapItem>(idcat, null, null);
                 default:
                     break;
             }

@@ -16,7 +16,7 @@ namespace LanraVia.Db
     public string Name2 { get; set; }
     public bool NeedRecalc { get; set; }
 
-    public WaypointEx(Waypoint wp, ViewModel viewmodel)
+    public WaypointEx(Waypoint wp, ViewModel viewmodel = null)
     {
       this.Viewmodel = viewmodel;
       this.Mark = wp;

@@ -2,7 +2,6 @@ using System;
 using LanraVia.Db;
 using LanraVia.Helper;
 using LanraVia.Live.Azure;
-using LanraVia.Helper.Extensions;
 using LanraVia.Geo;
 
 namespace LanraVia.Geo

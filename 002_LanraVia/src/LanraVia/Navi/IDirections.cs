@@ -38,7 +38,8 @@ namespace LanraVia.Navi {
         CompassRed,
         CompassYellow,
         CompassGreen,
-        ViaPoint
+        ViaPoint,
+        UTurn = UTurnLeft
     }
 
     /// <summary>

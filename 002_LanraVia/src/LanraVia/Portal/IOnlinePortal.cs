@@ -13,7 +13,12 @@ namespace LanraVia.Portal {
         Database,
         GPSies,
         easyROUTES,
-        HERE
+        HERE,
+        NominatimForward = Nominatim,
+        Twitter,
+        OpenStreetMap = Nominatim,
+        easyRoutes_ = easyROUTES,
+        INIT
     }
 
     public enum eSortResult {

@@ -5,7 +5,6 @@ using LanraVia.Portal;
 
 namespace LanraVia.Portal
 {
-  public enum eSearchWhere {NominatimForward, NominatimReverse,  Database, OsmOverpass, GPSies, easyROUTES, Twitter, HERE}
   
   public class SearchJob  // multi serarch 
   {
@@ -44,7 +43,7 @@ namespace LanraVia.Portal
     public System.Collections.Generic.List<LanraVia.Db.IMarkEx> Marks; // Treffer (Waypoints, Tracks, Pictures, All )
     public bool Done;
     public string Status;
-    public LanraVia.Enum.eSortResult Sort;
+    public LanraVia.Portal.eSortResult Sort;
 
     public bool NoError { get { return string.IsNullOrEmpty(this.ErrorMessage); }}
     public bool HasResult 
@@ -61,7 +60,7 @@ namespace LanraVia.Portal
     
     public SearchResults()
     {
-      Sort = LanraVia.Enum.eSortResult.None;
+      Sort = LanraVia.Portal.eSortResult.None;
       this.ErrorMessage = null;
       this.Address = null;
       this.Marks = new System.Collections.Generic.List<LanraVia.Db.IMarkEx>();

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using LanraVia.Db;
 using LanraVia.Geo;
-using LanraVia.Net;
 using System;
 using System.Net.Http;
 
