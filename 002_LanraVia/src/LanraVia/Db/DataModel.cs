@@ -288,7 +288,7 @@ namespace LanraVia.Db
         {
             AutoCloseReset();
             lock (locker)
-                return Database.Table<T>().OrderBy(i => i.Layer).Where(i => i.Visible);
+                return Database.Table<T>().Where(i => i.Visible).AsEnumerable().OrderBy(i => i.Layer);
         }
 
 
