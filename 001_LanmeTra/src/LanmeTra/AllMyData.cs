@@ -99,7 +99,7 @@ namespace LanmeTra
 				if (!ContainsDb(dbname) && AllDBs.Count < MAXDBSALLOWED) //check if its already opened
 				{
 					var db = new Connection(dbname); //opens connection to SQLite DB
-					AllDBs.Add(new ViewModel(db, dbname, Path.GetFileNameWithoutExtension(dbname)));
+					AllDBs.Add(new ViewModel(db, dbname, Path.GetFileNameWithoutExtension(dbname), EnumsConsts.eDatatypes.None));
 				}
 			}
 			// activeDB ... restore last used db
@@ -258,7 +258,7 @@ namespace LanmeTra
 				// The new view model is made without flags and with the name exactly as given.
 				// ActiveDb is not updated, so if the renamed database was active it still refers
 				// to the closed one.
-				var newviewmodel = new ViewModel(newdb, newfilename, newname);
+				var newviewmodel = new ViewModel(newdb, newfilename, newname, EnumsConsts.eDatatypes.None);
 				AllDBs.Insert(idx, newviewmodel);
 				HelperAndroid.BroadcastNewFile(newfilename);
 				return newviewmodel;

@@ -7,18 +7,10 @@ using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using Android.Views;
-using Xamarin.Forms.Platform.Android;
-
-using QvmXF;
-using QvmXF.TitleVisiblityBehaviors;
 using System.Linq;
-using QvmXF.Db;
-using LanmeTra.Helper;
 using LanraVia.Db;
 using LanraVia;
-using LanraVia.Loggi;
 using LanraVia.Gps;
-using LanraVia.HelperClasses;
 
 #pragma warning disable CS4014
 
@@ -26,7 +18,7 @@ namespace LanmeTra
 {
     // SingleTask means files opened later reach the running activity through OnNewIntent instead
     // of creating a second one. Orientation and size changes do not recreate the activity.
-    [Activity(Theme = "@style/SplashQVM", MainLauncher = true, LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Activity(Theme = "@style/SplashQVM", LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     [IntentFilter(new[] { Intent.ActionView }, DataScheme = "http", DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
     [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
     [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.gpx", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
@@ -40,19 +32,24 @@ namespace LanmeTra
     [IntentFilter(new[] { Intent.ActionView }, DataScheme = "https", DataPathPattern = ".*\\\\.qmr", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
     [IntentFilter(new[] { Intent.ActionView }, DataScheme = "file",   DataPathPattern = ".*\\\\.qmr", DataHost = "*", Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, Icon = "@drawable/qvmicon")]
     [IntentFilter(new[] { Intent.ActionView }, DataMimeType = @"application/gpx+xml", DataScheme = "content", DataHost = "*", Categories = new[] { Intent.CategoryDefault}, Icon = "@drawable/qvmicon")]
-    public class App : FormsApplicationActivity
+    public class App : Activity
     {
 		private List<string> _notgranted;
 		private const int _requestQvmId = 123;
-		public static IAllDatatabases AllMyData { get; set; }
-		public static IHelperOS HelperOS { get; set; }
+		public static HelperAndroid HelperOS { get; set; }
 		public static AppSettings Settings { get; set; }
 		public static LanraVia.Navi.ActiveNavi NaviHelper { get; set; }
 		public static App Instance { get; private set; }
-		public static Context Context { get { return Xamarin.Forms.Forms.Context; } }
+		public static Context Context { get { return Application.Context; } }
+		public static Context Current { get { return Context; } }
 		private static bool IsInit = false;
-		public static IGpsListener GpsListener { set { _gpsListener = value; QvmXF.App.GpsListener = _gpsListener; } }
-		private static IGpsListener _gpsListener;
+		public static GpsListener GpsHelper { get; set; }
+		public static LanraVia.Helper.Activation UserActivation { get; set; }
+		public static SpeakToMe Speaker { get; set; }
+		public static HelperStorage IsoHelper { get; set; }
+		public static string Name { get; set; }
+		public static string Version { get { return typeof(App).Assembly.GetName().Version.ToString(); } }
+		public static string NameVersion { get { return Name + " " + Version; } }
 
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -71,13 +68,9 @@ namespace LanmeTra
 
 			base.OnCreate(bundle);
 
-			Xamarin.Forms.Forms.Init(this, bundle);
-
 			AppDomain.CurrentDomain.UnhandledException += HandleUnhandledException;
-			InitQVM ();
-
-            QvmXF.App qvm = new QvmXF.App(AllMyData, Settings, HelperOS, _gpsListener, NaviHelper);
-            LoadApplication(qvm);
+			Instance = this;
+			InitQvm ();
             CheckIntent(this.Intent);
 		}
 
@@ -123,7 +116,7 @@ namespace LanmeTra
 		{
 			Console.WriteLine("---- OnDestroy");
 			base.OnDestroy();
-			UnInitQVM();
+			StopQvm();
 		}
 
         protected override void OnNewIntent(Intent intent)
@@ -139,17 +132,6 @@ namespace LanmeTra
             Console.WriteLine("---- OnNewIntent " + intent.ToString());
             base.OnNewIntent(intent);
 
-            if (intent != null && (intent.Action == Intent.ActionView))
-            {
-                var datastring = intent.DataString;
-				Console.WriteLine("---- OpenUrl " + datastring);
-                if (!String.IsNullOrEmpty(datastring))
-                {
-                    //new logic: show in new page for choice. This way files can come from outside and the user can do anything with the file
-                    FilesPage nextpage = new FilesPage(null, null, null, datastring);
-                    Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(nextpage);
-                }
-            }
         }
 
 
@@ -160,9 +142,9 @@ namespace LanmeTra
 			try
 			{
 				Exception ex = (Exception)args.ExceptionObject;
-				HelperAndroid.SaveExceptionMessage(ex, AllMyData.RootFolder);
+				HelperAndroid.SaveExceptionMessage(ex, HelperStorage.ROOT);
 				System.Diagnostics.Debugger.Log(1, "App HandleUnhandledException", ex.Message + "\n" + ex.StackTrace);
-				UnInitQVM();
+				StopQvm();
 			}
 			catch (Exception)
 			{
@@ -170,76 +152,33 @@ namespace LanmeTra
 			}
 		}
 
-		/// <summary>
-		/// Handle the Back-Press, not pop another page!
-		/// </summary>
-		public override void OnBackPressed()
-		{
-			// On the main page, Back asks for confirmation and then ends the process. On map pages
-			// it pops without animation, to match how those pages were pushed.
-			if (QvmXF.App.IsMainPageCurrent)
-			{
-				HelperAndroid.MessageBoxIfYes(LanraVia.Localization.AppResources.MessageCloseQvm, this, (s, ev) => { UnInitQVM (); Android.OS.Process.KillProcess (Android.OS.Process.MyPid ()); });   
-			}
-			else if (QvmXF.App.IsMapPageCurrent)
-			{
-				HelperXF.CurrentPage.Navigation.PopAsync(false); //requirement: map pages are using no animation, respective popasync is not allowed to use animation!
-			}
-			else
-			{
-				base.OnBackPressed();   //do not just pop something back... recursive and digging!
-			}
-		}
-
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
 			// 1234 is the request code this activity expects for camera results.
-			if (requestCode == 1234)
-			{
-				LanmeTra.Helper.CameraTakePic.ProcessActivityResult(resultCode);
-			}
 		}
 
 		#region initialization code
         /// <summary>
         /// this reads the localized app infos and does the general init of the app
         /// </summary>
-        internal void InitQVM()
+        internal static void InitQvm()
 		{
-			// Instance is set first, because storage init broadcasts through it and later setters
-			// cast it.
-			Instance = this;
-
 			try
 			{
 				// The order matters. Storage init writes StorageInfo into HelperOS, and the
 				// databases need the roots that storage init returns.
 				HelperOS = new HelperAndroid();
 				Settings = new AppSettings(Context);
-				LanraVia.Localization.LocalizedStrings.SetLanguage(Settings.UILanguage);
-                
-				PlatformDependant.ApplicationTitle = "DrasaZa Mobile";
-				PlatformDependant.FileSuffix = "qvm";
-				PlatformDependant.BackcolorHex = @"888E82";   //optional, e.g. "653553"                        
-				PlatformDependant.Readme = $"readme_{PlatformDependant.FileSuffix}_a3.txt";
-				PlatformDependant.OS_Platform = PlatformDependant.OS.Android;
-				PlatformDependant.WikiBase = @"http://wiki.example/doku.php?id={0}:{1}";
-				PlatformDependant.CreateQmrNavi = LanraVia.Navi.QmrHelper.CreateQmrNavi;
+				PlatformDependand.ApplicationTitle = "DrasaZa Mobile";
+				PlatformDependand.OS_Platform = PlatformDependand.OS.Android;
 
-				string rootpath, sdcardpath;
-				AppLocalStorage.Init(out rootpath, out sdcardpath);
+				IsoHelper = new HelperStorage();
+				AllMyData.Init();
+				// The trial ends the app when its minutes are over.
+				UserActivation = new LanraVia.Helper.Activation(Settings.UserId, HelperOS.GetUniqueDeviceId(), (msg) => HelperAndroid.MessageBoxOk(msg, Context, (s, e) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); }));
+				Speaker = new SpeakToMe();
+				Context.StartService(new Intent(Context, typeof(GpsListener)));
 
-				AllMyData = new LanmeTra.Db.AllMyData(rootpath, sdcardpath, Settings.ActiveDatabaseName);
-				// When there is no card, the external download option is switched off. The user is
-				// told only if that option was on.
-				if (sdcardpath == "")
-				{
-					if (Settings.AndroidUseExternalForDownloads) HelperAndroid.MessageBoxOk(LanraVia.Localization.AppResources.MessageSdcardMissing, this, null);
-					Settings.AndroidUseExternalForDownloads = false;
-				}
-				HelperOS.AlternateStorageRoot = sdcardpath;
-				LanmeTra.Gps.HelperAndroidGpsService.Start(Context);
-                
 
                 NaviHelper = new LanraVia.Navi.ActiveNavi(Settings, AllMyData.GpsOnlineLogs);
 				
@@ -258,15 +197,15 @@ namespace LanmeTra
 
 		// IsInit guards against a second teardown, because this runs from OnDestroy, the crash
 		// handler and the exit dialog.
-		private void UnInitQVM()
+		public static void StopQvm()
 		{
 			if (IsInit)
 			{
 				try
 				{
-					QvmXF.App.GpsListener.GpsActive = false;
-					LanmeTra.Gps.HelperAndroidGpsService.Stop(Context);
-				    AllMyData.Dispose();
+					GpsHelper.GpsActive = false;
+					Context.StopService(new Intent(Context, typeof(GpsListener)));
+				    AllMyData.CloseAll();
 					IsInit = false;
 				}
 				catch (Exception)

@@ -10,7 +10,6 @@ using Android.Support.V4.App;
 using Android.Content;
 using LanraVia.Geo;
 using LanraVia.Db;
-using LanraVia.Settings;
 using LanraVia.Localization;
 using LanraVia.Tiles;
 using Android.Content.PM;

@@ -1,3 +1,4 @@
+using LanraVia.Localization;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;

@@ -14,7 +14,6 @@ using Android.Support.V4.App;
 using LanraVia;
 using LanraVia.Db;
 using LanraVia.Localization;
-using LanraVia.Nav;
 using LanraVia.Navi;
 
 namespace LanmeTra

@@ -9,7 +9,7 @@ using Android.Views;
 using Android.Widget;
 using LanraVia;
 using LanraVia.Geo;
-using LanraVia.WeatherOnline;
+using static LanraVia.WeatherOnline;
 using LanraVia.Live.Azure;
 using LanraVia.Db;
 using LanraVia.Localization;

@@ -1,4 +1,3 @@
-using QvmXF;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -15,25 +14,35 @@ using Android.Provider;
 using LanraVia;
 using Android.Net;
 using Java.Net;
-using Xamarin.Forms.Platform.Android;
 using Android.Widget;
-using LanmeTra.Helper;
-using QvmXF.Db;
 using Android.Telephony;
 using Android.Locations;
-using Xamarin.Forms;
-using LanraVia.Live.Cloud;
 using System.Net.Http;
 using LanraVia.Localization;
 using Android.Accounts;
 using Android.Views;
+using Android.Util;
+using LanraVia.Geo;
 using Path = System.IO.Path;
 
 #pragma warning disable CS4014
 
 namespace LanmeTra
 {
-    public class HelperAndroid : IHelperOS
+    public static class HelperAndroidExtensions
+    {
+        public static int StyleId(this Resources.Theme theme, int attr)
+        {
+            return HelperAndroid.StyleId(theme, attr);
+        }
+
+        public static Bitmap GetWpSymbol(this Bitmap symbol, int size, int color, int color2)
+        {
+            return HelperAndroid.GetWpSymbol(symbol, size, color, color2);
+        }
+    }
+
+    public class HelperAndroid
     {
         private static Toast _toast;
         private SpeakToMe _speaker;
@@ -163,14 +172,148 @@ namespace LanmeTra
                 if (ex.InnerException != null) writer.WriteLine(ex.InnerException.Message);
             }
         }
-        #endregion
-
-        #region Cloud
-        public ICloudServices CreateCloudServices(Providers whichone, string refreshtoken)
+        /// <summary>
+        /// A dialog with one button on the current screen.
+        /// </summary>
+        public static void MessageBox(string message, string title = "", bool longtext = false)
         {
-            var services = ZensaLix.Cloud.CloudTools.CreateCloudServices(whichone, refreshtoken);
+            if (!String.IsNullOrWhiteSpace(message))
+                new AlertDialog.Builder(App.Context).SetTitle(title).SetMessage(message).SetPositiveButton("Ok", (s, ev) => { }).Show();
+        }
 
-            return services;
+        public static void MessageBoxYesNo(string message, Context context, EventHandler<DialogClickEventArgs> ifyes, EventHandler<DialogClickEventArgs> ifno)
+        {
+            new AlertDialog.Builder(context)
+                .SetMessage(message)
+                .SetNegativeButton(AppResources.DialogNo, ifno ?? ((s, ev) => { }))
+                .SetPositiveButton(AppResources.DialogYes, ifyes ?? ((s, ev) => { }))
+                .Show();
+        }
+
+        public static void TodoToast(string message, Context context)
+        {
+            ShowToast(message, context, ToastLength.Long);
+        }
+
+        /// <summary>
+        /// Tells the media scanner about a new or changed file, so other apps see it.
+        /// </summary>
+        public static void BroadcastNewFile(string filename)
+        {
+            Intent intent = new Intent(Intent.ActionMediaScannerScanFile);
+            intent.SetData(Android.Net.Uri.FromFile(new Java.IO.File(filename)));
+            App.Context.SendBroadcast(intent);
+        }
+
+        /// <summary>
+        /// The drawable that the theme's attribute names, e.g. a menu icon.
+        /// </summary>
+        public static int StyleId(Resources.Theme theme, int attr)
+        {
+            TypedValue value = new TypedValue();
+            theme.ResolveAttribute(attr, value, true);
+            return value.ResourceId;
+        }
+
+        /// <summary>
+        /// Null when the asset is missing.
+        /// </summary>
+        public static Bitmap BitmapFromAssetFile(string filename)
+        {
+            try
+            {
+                using (Stream stream = App.Context.Assets.Open(filename))
+                    return BitmapFactory.DecodeStream(stream);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public static string StringFromAssetFile(string filename)
+        {
+            using (StreamReader reader = new StreamReader(App.Context.Assets.Open(filename)))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>
+        /// The symbol scaled to size, tinted with color and laid on color2 where they are not 0.
+        /// </summary>
+        public static Bitmap GetWpSymbol(Bitmap symbol, int size, int color, int color2)
+        {
+            Bitmap result = Bitmap.CreateBitmap(size, size, Bitmap.Config.Argb8888);
+            Canvas canvas = new Canvas(result);
+            if (color2 != 0)
+                canvas.DrawColor(new Color(color2));
+            Paint paint = new Paint();
+            if (color != 0)
+                paint.SetColorFilter(new PorterDuffColorFilter(new Color(color), PorterDuff.Mode.SrcAtop));
+            canvas.DrawBitmap(Bitmap.CreateScaledBitmap(symbol, size, size, true), 0, 0, paint);
+            return result;
+        }
+
+        public static Android.Graphics.Drawables.Drawable DrawableFromBytes(byte[] bytes)
+        {
+            return new Android.Graphics.Drawables.BitmapDrawable(App.Context.Resources, BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length));
+        }
+
+        public static Bitmap LoadBitmap(string filename, bool mutable)
+        {
+            if (!File.Exists(filename)) return null;
+            Bitmap bitmap = BitmapFactory.DecodeFile(filename);
+            return mutable && bitmap != null ? bitmap.Copy(Bitmap.Config.Argb8888, true) : bitmap;
+        }
+
+        public static Bitmap LoadAndResizeBitmap(string filename, int width, int height, bool keep_aspect)
+        {
+            Bitmap bitmap = LoadBitmap(filename, false);
+            if (bitmap == null) return null;
+            if (keep_aspect)
+            {
+                float factor = Math.Min((float)width / bitmap.Width, (float)height / bitmap.Height);
+                width = (int)(bitmap.Width * factor);
+                height = (int)(bitmap.Height * factor);
+            }
+            return Bitmap.CreateScaledBitmap(bitmap, Math.Max(1, width), Math.Max(1, height), true);
+        }
+
+        /// <summary>
+        /// A touch on the view as a point of the bitmap it shows fitted.
+        /// </summary>
+        public static void ToBitmapCoords(ImageView view, Bitmap bitmap, float x, float y, out float bx, out float by)
+        {
+            float factor = Math.Min((float)view.Width / bitmap.Width, (float)view.Height / bitmap.Height);
+            if (factor <= 0) factor = 1;
+            bx = (x - (view.Width - bitmap.Width * factor) / 2) / factor;
+            by = (y - (view.Height - bitmap.Height * factor) / 2) / factor;
+        }
+
+        public static void HideKeyboard(Activity activity, EditText edit)
+        {
+            var imm = (Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Context.InputMethodService);
+            imm.HideSoftInputFromWindow(edit.WindowToken, 0);
+        }
+
+        /// <summary>
+        /// Hands the file to an e-mail app.
+        /// </summary>
+        public static void EmailFile(string filename, Activity activity)
+        {
+            Intent intent = new Intent(Intent.ActionSend);
+            intent.SetType("text/xml");
+            intent.PutExtra(Intent.ExtraSubject, AppResources.EmailSubject);
+            intent.PutExtra(Intent.ExtraText, AppResources.EmailBody);
+            intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(filename)));
+            activity.StartActivity(intent);
+        }
+
+        public static string MemoryInfo(Activity activity)
+        {
+            var am = (ActivityManager)activity.GetSystemService(Context.ActivityService);
+            var info = new ActivityManager.MemoryInfo();
+            am.GetMemoryInfo(info);
+            return Units.FormatSizeMem(info.AvailMem, Units.eSizeUnit.Bytes) + " / " + Units.FormatSizeMem(info.TotalMem, Units.eSizeUnit.Bytes);
         }
         #endregion
 
@@ -181,9 +324,8 @@ namespace LanmeTra
                 // Lists this platform assembly, the shared Forms assembly and the LanraVia assembly,
                 // one per line.
                 Assembly assembly = Assembly.GetExecutingAssembly();
-                Assembly assembly2 = typeof(QvmXF.App).GetTypeInfo().Assembly;
                 Assembly assembly3 = typeof(LanraVia.AppSettings).GetTypeInfo().Assembly;
-                return assembly.FullName.CutCulture() + "\n" + assembly2.FullName.CutCulture() + "\n" + assembly3.FullName.CutCulture();
+                return assembly.FullName + "\n" + assembly3.FullName;
             }
         }
 
@@ -243,7 +385,7 @@ namespace LanmeTra
             }
             catch (Exception ex)
             {
-                HelperXF.ShowExceptionMessage(ex, true);        //permission exception is NOT fatal !!! 
+                HelperExceptions.ExeptionMessage(ex, true);        //permission exception is NOT fatal !!! 
             }
 
             return filesnfolders;
@@ -285,7 +427,7 @@ namespace LanmeTra
             }
             catch (Exception ex)
             {
-                HelperXF.ShowExceptionMessage(ex, true);        //permission exception is NOT fatal !!! 
+                HelperExceptions.ExeptionMessage(ex, true);        //permission exception is NOT fatal !!! 
             }
             if (need_wifi) return result_wifi;
             else return (result_mobile || result_wifi);
@@ -306,7 +448,7 @@ namespace LanmeTra
         /// ExtraEmail must be a string array even for a single recipient. Null arguments are simply
         /// left out of the intent.
         /// </summary>
-        public void CreateEmail(string to, string subject, string body, string file_attachment, ReportProgressDelegate reportprogress)
+        public void CreateEmail(string to, string subject, string body, string file_attachment, Action<string> reportprogress)
         {
             Intent intent = new Intent(Android.Content.Intent.ActionSend);
             intent.SetType("text/xml");        
@@ -316,10 +458,10 @@ namespace LanmeTra
             if (body != null) { intent.PutExtra(Android.Content.Intent.ExtraText, body); }
             if (file_attachment != null) { Android.Net.Uri uri = Android.Net.Uri.FromFile(new Java.IO.File(file_attachment)); intent.PutExtra(Intent.ExtraStream, uri); }
  
-            Xamarin.Forms.Forms.Context.StartActivity(intent);
+            App.Context.StartActivity(intent);
         }
 
-        public Task<string> PickAFileAndCopyToAppTemp(List<string> extensions, ReportProgressDelegate reportprogress)
+        public Task<string> PickAFileAndCopyToAppTemp(List<string> extensions, Action<string> reportprogress)
         {
             return null;
         }
@@ -352,7 +494,7 @@ namespace LanmeTra
 
         public string GetMyIPAddress()
         {
-            var wifiManager = (Android.Net.Wifi.WifiManager)Xamarin.Forms.Forms.Context.GetSystemService(Context.WifiService);
+            var wifiManager = (Android.Net.Wifi.WifiManager)App.Context.GetSystemService(Context.WifiService);
             // FormatIpAddress expects the int IPv4 value that WifiInfo reports.
             return Android.Text.Format.Formatter.FormatIpAddress(wifiManager.ConnectionInfo.IpAddress);
         }

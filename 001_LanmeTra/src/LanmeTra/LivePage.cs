@@ -6,9 +6,7 @@ using Android.Widget;
 using Android.OS;
 
 using System;
-using LanraVia.WeatherOnline;
-using LanraVia.Live.Service;
-using LanraVia.Live.model;
+using static LanraVia.WeatherOnline;
 using LanraVia.Live;
 using System.Collections.Generic;
 using LanraVia.Db;

@@ -11,7 +11,6 @@ using Android.App;
 using Android.Net;
 using Android.Runtime;
 using LanraVia.Localization;
-using LanraVia.Sync;
 
 namespace LanmeTra
 {

@@ -17,12 +17,10 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
 
-using QvAdapters;
 using Android.Support.V4.App;
 using Android.Support.V4.View;
 using LanraVia;
 using LanraVia.Localization;
-using Qv;
 using LanraVia.Live.Azure;
 using Java.Security;
 using Geo = LanraVia.Geo;

@@ -7,7 +7,6 @@ using Android.App;
 using Android.Runtime;
 using Android.Content;
 
-using LanraVia.Settings;
 using LanraVia.Db;
 using LanraVia.Geo;
 

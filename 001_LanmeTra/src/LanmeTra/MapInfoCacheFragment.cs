@@ -11,7 +11,6 @@ using Android.OS;
 using LanraVia;
 using LanraVia.Db;
 using LanraVia.Geo;
-using LanraVia.Nav;
 using LanraVia.Localization;
 
 namespace LanmeTra

@@ -18,8 +18,9 @@ using OsmSharp.UI.Map.Layers;
 using LanmeTra;
 using OsmSharp.UI.Renderer.Primitives;
 
+using LanraVia;
 using LanraVia.Db;
-using LanraVia.HelperWeb;
+using static LanraVia.HelperWeb;
 using LanraVia.Geo;
 using LanraVia.Tiles;
 using LanraVia.Localization;

@@ -13,7 +13,7 @@ namespace LanmeTra
 	[Activity(Theme = "@android:style/Theme.Holo.Light.Dialog", ExcludeFromRecents = true)]
 	public class NameDbObject : Activity
 	{
-		internal static Intent CreateIntentForReturn(Context context, string title, string message, string input, List<string> nonames)
+		internal static Intent CreateIntentForReturn(Context context, string title, string message, string input, List<string> nonames = null)
 		{
 			var intent = new Intent(context, typeof(NameDbObject));
 			intent.PutExtra("title", title);

@@ -1,3 +1,4 @@
+using LanraVia.Localization;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -36,7 +37,7 @@ namespace LanmeTra
     /// </summary>
     bool calcbusy;
 
-    public NaviOptionsChooser(LanraVia.Db.RouteEx naviroute, Context context, Action ok_action, Action cancel_action)
+    public NaviOptionsChooser(LanraVia.Db.RouteEx naviroute, Context context, Action ok_action, Action cancel_action = null)
     {
       this.naviroute = naviroute;
 

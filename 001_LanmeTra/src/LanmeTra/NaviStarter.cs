@@ -1,3 +1,4 @@
+using LanraVia.Localization;
 using System;
 using Android.App;
 using Android.Content;

@@ -47,7 +47,7 @@ namespace LanmeTra
 
 		private void Mark2Form()
 		{
-			View.FindViewById<TextView>(Resource.Id.lblWptDbName).Text = WpInfoPage.ThismarkEx.GetDatabaseName();
+			View.FindViewById<TextView>(Resource.Id.lblWptDbName).Text = DbHelper.GetDatabaseName(WpInfoPage.ThismarkEx);
 			View.FindViewById<CheckBox>(Resource.Id.chkWptVisible).Checked = Thismark.Visible;
 			// The rating bar shows half the stored value, so a stored 7 appears as 3.5 stars;
 			// Form2Mark doubles it back.
@@ -297,7 +297,7 @@ namespace LanmeTra
 		bool isroute;
 		ViewModel Viewmodel;
 
-		public TrackPointsSegmentsAdapter(Activity context, LanraVia.Geo.Segments segments, ViewModel viewmodel)
+		public TrackPointsSegmentsAdapter(Activity context, LanraVia.Geo.Segments segments, ViewModel viewmodel = null)
 		{
 			this.context = context;
 			this.segments = segments;

@@ -4,7 +4,6 @@ using LanraVia;
 using LanraVia.Db;
 using LanraVia.Portal;
 using LanraVia.Localization;
-using LanraVia.ViewModel;
 
 using Android.Views;
 using Android.Widget;

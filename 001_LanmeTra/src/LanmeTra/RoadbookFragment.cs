@@ -9,7 +9,6 @@ using System.IO;
 using Android.Graphics;
 using Android.Webkit;
 using Android.Views;
-using LanraVia.WebserverLib.util;
 using Android.App;
 using Android.Content;
 
@@ -112,7 +111,7 @@ namespace LanmeTra
 					string sCurrentCacheLoc = App.Settings.CurrentRoadbook;
 					if (!string.IsNullOrEmpty(sCurrentCacheLoc))
 					{
-						string cachePath = Path.GetDirectoryName(sCurrentCacheLoc);
+						string cachePath = System.IO.Path.GetDirectoryName(sCurrentCacheLoc);
 					}
 					Intent intent = LanmeTra.Fileselector.FileSelector.CreateIntent(this.View.Context, "Select roadbook to open", firstDir, selected_path);
 					StartActivityForResult(intent, menu_loadrb);

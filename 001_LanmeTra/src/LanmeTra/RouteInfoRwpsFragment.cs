@@ -18,7 +18,6 @@ using Android.Support.V4.App;
 
 using LanraVia;
 using LanraVia.Db;
-using LanraVia.Nav;
 using LanraVia.Navi;
 using LanraVia.Localization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LanraVia;
 using System;
 using Android.Runtime;
-using JalsalixXF;
 
 namespace LanmeTra {
     /// <summary>
@@ -30,14 +29,14 @@ namespace LanmeTra {
         /// Returns false if the engine could not be created. Speak then does nothing, and the next
         /// call tries again.
         /// </summary>
-        bool Init() {
+        internal bool Init() {
             if (_speaker == null) {
                 try {
                     _speaker = new TextToSpeech(App.Context, this);
                     _parameters = new Dictionary<string, string>();
                 }
                 catch (Exception e) {
-                    e.ShowExceptionMessage(true);
+                    HelperExceptions.ExeptionMessage(e, true);
                 }
             }
             return _speaker != null;
@@ -45,7 +44,7 @@ namespace LanmeTra {
         /// <summary>
         /// Releases the engine. Clearing the field lets Init create a new one later.
         /// </summary>
-        void UnInit() {
+        internal void UnInit() {
             if (_speaker != null) {
                 _speaker.Shutdown();
                 _speaker = null;

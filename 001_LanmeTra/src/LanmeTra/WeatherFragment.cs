@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using LanraVia.Localization;
-using LanraVia.WeatherOnline;
+using static LanraVia.WeatherOnline;
 using LanraVia.Geo;
 
 namespace LanmeTra

@@ -38,7 +38,7 @@ namespace LanmeTra
 
         string _html;
         public string Html { get { if (!string.IsNullOrEmpty(_html)) { return _html.Replace("\n", "<br>"); } else { return ""; } } }
-		public enum eResult { Checking, NoUpdate, HasUpdate, Error}
+		public enum eResult { Checking, NoUpdate, HasUpdate, Error, NewVersion = HasUpdate}
 		eResult _result; public eResult Result { get { return _result; } }
 		public OnlineUpdate(string updatexml, string appversion, string appname)
 		{

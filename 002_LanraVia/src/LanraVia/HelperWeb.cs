@@ -25,7 +25,8 @@ namespace LanraVia
 			text = 0,
 			xml,
 			image,
-			json
+			json,
+			bytes = image
 		}
 
 		public class DownloadResult
@@ -76,7 +77,7 @@ namespace LanraVia
 			_networkOk = networkOk;
 		}
 
-		public static async Task<DownloadResult> DownloadAsyncResult(string url, eWhat what)
+		public static async Task<DownloadResult> DownloadAsyncResult(string url, eWhat what = eWhat.text)
 		{
 			var dr = new DownloadResult (what);
 			try {

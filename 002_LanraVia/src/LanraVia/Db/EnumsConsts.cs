@@ -21,7 +21,27 @@ namespace LanraVia.Db
           MapTile = 1 << 8, 
           Record = 1 << 9, 
 
-          All = Waypoint | Route | Track | Map 
+          All = Waypoint | Route | Track | Map,
+
+          // the kinds under the names the app uses
+          Wps = Waypoint,
+          WP = Waypoint,
+          Routes = Route,
+          Tracks = Track,
+          TrackLog = Track,
+          Maps = Map,
+          RWP = RouteWP,
+          RWp = RouteWP,
+          WpRt = RouteWP,
+          Wp_rt = RouteWP,
+          MapCache = MapTile,
+          Marks = All,
+          Xy = 1 << 10,
+          Media = 1 << 11,
+          ImagesCompressed = 1 << 12,
+          // the tables of the editable system databases (shared locations, online log)
+          XyEdit = Waypoint | Route | Track,
+          LogOnline = Track
        };
        [Flags]
        public enum eFlags
@@ -77,6 +97,26 @@ namespace LanraVia.Db
           Use_Internet_Auto = (int)eFlagsMap.MapNeedsRegularyRefresh,
           Except_Cache = (int)eFlagsMap.MapDontUseCache,
           Except_Server = (int)eFlagsMap.MapDontUseServer,
+          UseServerAuto = Use_Internet_Auto,
+          UseServerAlways = Except_Cache,
+          UseCacheAlways = Except_Server,
+          // route points
+          ThisIsAChangedAutoRWP = routepoint_adeviate,
+          ThisIsAChangedViaPunt = ViaPoint,
+          Enabled = 1 << 24,
+          VisibleInRadar = 1 << 19,
+          // shared locations: take updates
+          ReadOnly = 1 << 30,
+       };
+
+       /// <summary>
+       /// Display flags of the marks on the map.
+       /// </summary>
+       [Flags]
+       public enum Flags
+       {
+          NoNameOnMap = eFlags.HideName,
+          CursorRoute = 1 << 30,
        };
 
        [Flags]

@@ -172,7 +172,7 @@ namespace LanraVia.Db
     }
 
     // for going back to start
-    public RouteEx GetBackRoute(bool useall)
+    public RouteEx GetBackRoute(bool useall = false)
     {
       RouteEx route_back = new RouteEx((Route)Mark.Clone, null);
       route_back.RWPs = new List<RouteWaypoint>();

@@ -33,7 +33,7 @@ namespace LanraVia.Geo
         /// <summary>
         /// The position in the current system; "-" for null or no position (0, 0).
         /// </summary>
-        public static string ToStringCoo(Coordinate coo)
+        public static string ToStringCoo(this Coordinate coo)
         {
             if (!Coordinate.IsCoordinateOk(coo))
             {

@@ -26,7 +26,10 @@ namespace LanraVia.Geo
 			Unknown = 0,
 			NoData = 1,
 			Connecting = 2,
-			Ok = 3
+			Ok = 3,
+			Off = Disabled,
+			Valid = Ok,
+			Lost = NoData
 		}
 
 		public LanraVia.Db.ViewModel Viewmodel;

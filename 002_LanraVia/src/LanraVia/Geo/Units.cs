@@ -911,7 +911,10 @@ namespace LanraVia.Geo
             /// </summary>
             Metric = DistKilometer + SpeedKilometerHour + AltMeter + CourseGeo + CourseRound0 + AreaHectar,
             Nautical = DistNauticmiles + SpeedKnots + AltFeet + CourseGeo + CourseRound0 + AreaHectar,
-            English = DistMiles + SpeedMilesHour + AltFeet + CourseGeo + CourseRound0 + AreaHectar
+            English = DistMiles + SpeedMilesHour + AltFeet + CourseGeo + CourseRound0 + AreaHectar,
+            Meter = Metric,
+            Feet = Nautical,
+            Miles = English
         }
 
         public enum eLatLon
@@ -931,7 +934,11 @@ namespace LanraVia.Geo
             UTM,
             French,
             Metergrid,
-            MGRS
+            MGRS,
+            WGS84Deg = DDDDD,
+            WGS84DDec = DDMMM,
+            WGS84DMSec = DDMMSS,
+            WGS84UTM = UTM
         }
 
         

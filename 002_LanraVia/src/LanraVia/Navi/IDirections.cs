@@ -39,7 +39,8 @@ namespace LanraVia.Navi {
         CompassYellow,
         CompassGreen,
         ViaPoint,
-        UTurn = UTurnLeft
+        UTurn = UTurnLeft,
+        LOST
     }
 
     /// <summary>

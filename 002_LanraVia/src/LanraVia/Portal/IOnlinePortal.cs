@@ -25,7 +25,14 @@ namespace LanraVia.Portal {
         None,
         Distance,
         LastUsed,
-        Rating
+        Rating,
+        SORT_BY_NAME_SIMILARITY,
+        NoSort = None,
+        Min = Distance,
+        MinFavorite = LastUsed,
+        MinRank = Rating,
+        Time = LastUsed,
+        Fav = Rating
     }
 
     /// <summary>

@@ -101,7 +101,7 @@ namespace LanraVia.Live.Azure
         /// <param name="statusaction">Eventhandler für Statusbericht (z.B. an UI Element im UI Thread übergeben).</param>
         /// <param name="message">Kurze Nachricht zur Position</param>
         /// <returns></returns>
-        public async Task<bool> ShareMyLocation(string uid, Coordinate location,  Action<AzureResult> statusaction, string message)
+        public async Task<bool> ShareMyLocation(string uid, Coordinate location,  Action<AzureResult> statusaction, string message = null)
         {
             LastResult = new AzureResult() { Status = "Uploading.." };
             // statusaction is called without a null check, so it must not be null.

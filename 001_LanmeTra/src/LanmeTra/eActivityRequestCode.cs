@@ -1,0 +1,10 @@
+namespace LanmeTra
+{
+	/// <summary>
+	/// Request codes of StartActivityForResult.
+	/// </summary>
+	public enum eActivityRequestCode
+	{
+		Rename = 1
+	}
+}

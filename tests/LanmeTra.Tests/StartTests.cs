@@ -1,0 +1,35 @@
+using Xunit;
+
+namespace LanmeTra.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartScreen_ShowsTrialAndStatusFromSettingsAndDatabases()
+        {
+            using (var device = new Device())
+            {
+                string screen = device.Run("screen");
+                Assert.Contains("screen: MainPage \"LanmeTra (Trial 10min)\"", screen);
+                Assert.Contains("main_gps_status \"Off\"", screen);
+                Assert.Contains("main_selected_database \"My Data\"", screen);
+                Assert.Contains("main_share_status \"Off 1 min\"", screen);
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(device.Folder, "sdcard", "QVM_Data", "dbs", "My Data.qvmdb")));
+                Assert.Contains("menu: Settings | About | Activate app", device.Run("menu"));
+                Assert.Contains("intent: android.intent.action.VIEW http://help.example", device.Run("tap main_button_help"));
+            }
+        }
+
+        [Fact]
+        public void Back_AsksAndYesEndsTheProgram()
+        {
+            using (var device = new Device())
+            {
+                Assert.Contains("dialog: Close the app? [Yes] [No]", device.Run("back"));
+                Assert.Contains("screen: MainPage", device.Run("dialog No", "screen"));
+                device.Run("back");
+                Assert.Contains("activity: none", device.Run("dialog Yes", "wait 100"));
+            }
+        }
+    }
+}
