@@ -52,9 +52,30 @@ namespace AndroidHost
 
         public Type Launcher { get; private set; }
 
+        static OnlineServices.Server _network;
+
+        /// <summary>
+        /// The device's network: the online services stand-in as its HTTP(S) proxy, started once
+        /// for the process, before the app makes its first request.
+        /// </summary>
+        public static OnlineServices.Server Network
+        {
+            get
+            {
+                if (_network == null)
+                {
+                    _network = new OnlineServices.Server();
+                    _network.Start();
+                    _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanmetra-online-ca-" + Environment.ProcessId + ".pem"));
+                }
+                return _network;
+            }
+        }
+
         /// <summary>Installs the app on the device and starts its launcher; returns what was printed.</summary>
         public string Start(Assembly app)
         {
+            _ = Network;
             Launcher = FindLauncher(app, out var label);
             if (Launcher == null) throw new InvalidOperationException("no activity with MainLauncher = true in " + app.GetName().Name);
             Device.Install(app, Launcher);
