@@ -254,6 +254,8 @@ namespace Android.App
             State = Level.Resumed;
             SyncFragments();
             OnPostResume();
+            // The action bar builds the options menu once the activity is shown, as Android does.
+            Device.Loop.Post(() => { if (!IsDestroyed) GetOptionsMenu(); });
         }
 
         internal void PerformPause()
@@ -461,6 +463,7 @@ namespace Android.App
             {
                 foreach (var a in Device.Stack.ToArray().Reverse()) { a.IsFinishing = true; Destroy(a); }
                 ServiceManagerStandIn.StopAll();
+                Android.Locations.LocationManager.Instance.ForgetApp();
                 Device.Emit("activity: none");
             });
         }

@@ -252,7 +252,9 @@ namespace Android.Content
         {
             lock (_open)
             {
-                if (!_open.TryGetValue(name, out var p)) _open[name] = p = new SharedPreferencesFile(name);
+                // keyed by the file, so a new device folder (a fresh install) reads its own
+                string key = Path.Combine(Device.DataDir, name);
+                if (!_open.TryGetValue(key, out var p)) _open[key] = p = new SharedPreferencesFile(name);
                 return p;
             }
         }

@@ -159,6 +159,12 @@ namespace Android.Locations
             return status;
         }
 
+        /// <summary>The app's process ended: its listeners go with it.</summary>
+        internal void ForgetApp()
+        {
+            lock (_listeners) { _listeners.Clear(); _statusListeners.Clear(); _nmeaListeners.Clear(); }
+        }
+
         /// <summary>A fix arrives from the receiver (called on the main thread).</summary>
         internal void Deliver(Location fix)
         {

@@ -411,7 +411,7 @@ namespace Android.Views
 
         /// <summary>The visible item with that title (host use).</summary>
         public MenuItemImpl Find(string title)
-            => _items.FirstOrDefault(i => i.IsVisible && string.Equals(i.Title, title, StringComparison.OrdinalIgnoreCase));
+            => _items.FirstOrDefault(i => i.IsVisible && string.Equals(i.Title?.Trim(), title.Trim(), StringComparison.OrdinalIgnoreCase)); // blanks at the end are not seen on screen
 
         public string Describe() => string.Join(" | ", Items.Where(i => i.IsVisible).Select(i => (i.IsEnabled ? "" : "(disabled) ") + (i.Checkable ? (i.IsChecked ? "[x] " : "[ ] ") : "") + i.Title));
     }

@@ -323,7 +323,7 @@ namespace AndroidHost
         static List<View> Roots()
         {
             var roots = new List<View>();
-            if (Device.OpenDialog is Dialog d && d.FindViewById(-1) == null && DialogView(d) is View dv) roots.Add(dv);
+            if (Device.OpenDialog is Dialog d && DialogView(d) is View dv) roots.Add(dv);
             if (Device.Current != null) roots.Add(Device.Current.ContentRoot);
             return roots;
         }
@@ -535,7 +535,7 @@ namespace AndroidHost
                 if (!x.IsShownWithin(row)) continue;
                 if (x is CompoundButton cb) parts.Add((cb.Checked ? "[x] " : "[ ] ") + cb.Text);
                 else if (x is TextView tv) { if (tv.Text.Length > 0) parts.Add(tv.Text.Replace("\n", "\\n")); }
-                else if (x is ImageView iv && NameOfId(iv.Id) is string n && (iv.HasClickHandler || iv is ImageButton)) parts.Add("<" + n + ">");
+                else if (x is ImageView iv && NameOfId(iv.Id) is string n && (iv.HasClickHandler || iv is ImageButton)) parts.Add("<" + n + (iv.DescribeImage() is string im && im.StartsWith("bitmap") ? " " + im : "") + ">");
             }
             return string.Join(" | ", parts);
         }

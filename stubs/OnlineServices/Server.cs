@@ -117,7 +117,12 @@ namespace OnlineServices
             Environment.SetEnvironmentVariable("https_proxy", ProxyUrl);
             Environment.SetEnvironmentVariable("no_proxy", "");
             Environment.SetEnvironmentVariable("SSL_CERT_FILE", caFile);
+            // OpenSSL reads SSL_CERT_FILE from the native environment, which the managed one does not reach.
+            setenv("SSL_CERT_FILE", caFile, 1);
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
 
         async Task AcceptLoop()
         {

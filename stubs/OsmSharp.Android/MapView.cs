@@ -2,6 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
+using System.Text;
 using OsmSharp.Math.Geo;
 using OsmSharp.UI;
 using OsmSharp.UI.Map.Layers;
@@ -14,7 +17,7 @@ namespace OsmSharp.Android.UI
     /// <summary>The map on screen. There is no screen here, so the view is a fixed
     /// CurrentWidth × CurrentHeight pixels. Every change of map, center, zoom or layer content
     /// tells each visible layer about the new view and keeps what each would draw in Drawn.</summary>
-    public class MapView : global::Android.Widget.FrameLayout, IMapView
+    public class MapView : global::Android.Widget.FrameLayout, IMapView, global::Android.StandIn.IHostMapView
     {
         private readonly List<MapMarker> _markers = new List<MapMarker>();
         private readonly object _renderLock = new object();
@@ -149,7 +152,7 @@ namespace OsmSharp.Android.UI
 
         /// <summary>A tap on the map at a position (what the host's maptap does). While a marker
         /// is being dragged, the tap is where it is dropped; otherwise MapTapEvent is raised.</summary>
-        public void Tap(double latitude, double longitude)
+        public bool Tap(double latitude, double longitude)
         {
             var at = new GeoCoordinate(latitude, longitude);
             MapMarker dragged = null;
@@ -158,8 +161,43 @@ namespace OsmSharp.Android.UI
                     if (m.IsDragging) dragged = m;
             if (dragged != null)
                 dragged.DragTo(at);
+            else if (MapTapEvent != null)
+                MapTapEvent(at);
             else
-                MapTapEvent?.Invoke(at);
+                return false;
+            return true;
+        }
+
+        /// <summary>A tap on the visible marker with that label (what the host's marker does).</summary>
+        public bool TapMarker(string label)
+        {
+            MapMarker marker;
+            lock (_markers)
+                marker = _markers.LastOrDefault(m => m.LabelText == label && m.View.Visibility == global::Android.Views.ViewStates.Visible)
+                    ?? _markers.LastOrDefault(m => m.LabelText != null && m.LabelText.Trim() == label.Trim());
+            if (marker == null) return false;
+            marker.View.PerformClick();
+            return true;
+        }
+
+        /// <summary>Center, zoom, each layer with what it drew, the markers and the lines (what the host's screen shows).</summary>
+        public string Describe()
+        {
+            var inv = CultureInfo.InvariantCulture;
+            var sb = new StringBuilder();
+            sb.AppendLine(string.Format(inv, "center {0:0.#####},{1:0.#####} zoom {2:0.##}", _center.Latitude, _center.Longitude, _zoom));
+            if (_map != null)
+                foreach (var layer in _map.Layers())
+                {
+                    var drawn = Drawn.FirstOrDefault(d => d.Key == layer).Value;
+                    sb.AppendLine("layer " + layer + (layer.IsVisible ? "" : " (hidden)") +
+                        (drawn != null && drawn.OfType<Line2D>().Any() ? "; drawn " + drawn.OfType<Line2D>().Count() + " lines" : ""));
+                }
+            lock (_markers)
+                foreach (var m in _markers)
+                    sb.AppendLine(string.Format(inv, "marker '{0}' at {1:0.#####},{2:0.#####}{3}{4}", m.LabelText, m.Location.Latitude, m.Location.Longitude,
+                        m.View.Visibility == global::Android.Views.ViewStates.Visible ? "" : " (hidden)", m.IsDragging ? " (dragging)" : ""));
+            return sb.ToString();
         }
 
         public void Pause()

@@ -30,6 +30,13 @@ namespace LanmeTra
 		{
 		}
 
+		public override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			// The pages add their own items to the activity's options menu.
+			SetHasOptionsMenu(true);
+		}
+
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			return inflater.Inflate(LayoutId, container, false);

@@ -198,7 +198,7 @@ namespace LanmeTra
         void Update ()
         {
             // The list is loaded from storage only once; later calls rebuild the adapter over the
-            // same list, and the get handler replaces it.
+            // same list; the get handler and a saved update replace it.
             if (sharedwps == null) sharedwps = new List<Waypoint> (AllMyData.SharedLocations.SharedWaypoints ());
             adpShared = new SharedLocationsAdapter (Activity, sharedwps);
             lstShared.Adapter = adpShared;
@@ -218,6 +218,8 @@ namespace LanmeTra
                         // only the status is shown.
                         if (result.Ok && result.Done) {
                             AllMyData.SharedLocations.SaveWaypoint (wp);
+                            // The list shows its own copies, so it is read again with the saved update.
+                            sharedwps = null;
                             Update ();
                             MapPage.NeedMarksRecreate = true;
                         }

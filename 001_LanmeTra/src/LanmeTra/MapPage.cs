@@ -295,7 +295,7 @@ namespace LanmeTra
 					{
 						LanraVia.Db.ViewModel db = AllMyData.AllDBs[p];
 						foreach (LanraVia.Db.Track t in db.VisibleTracks())
-							_myMarks.AddTrack(new LanraVia.Db.TrackEx(t, db), t == AllMyData.GpsOnlineLogs.GetOnlineTrack(null, false));
+							_myMarks.AddTrack(new LanraVia.Db.TrackEx(t, db), db == AllMyData.GpsOnlineLogs && t.Id == AllMyData.GpsOnlineLogs.GetOnlineTrack(null, false)?.Id);
 						// Routes are not drawn from the online log database.
 						if (db != AllMyData.GpsOnlineLogs)
 							foreach (LanraVia.Db.Route r in db.VisibleRoutes())

@@ -611,9 +611,10 @@ namespace LanmeTra {
 								rs.RecalcTrpIdx2RwpIdx(((RouteEx)(IMarkEx)markex).RWPs);
 								j = hit;
 								// For a route, the hit index on the calculated track becomes the
-								// index of the route waypoint before the hit. The insert menu then
-								// places a new point after it.
-								hit = rs.GetNextRwpIdx(hit) - 1;
+								// index of the route waypoint before the hit: the one before the
+								// waypoint the hit segment leads to. The insert menu then places a
+								// new point after it.
+								hit = rs.GetNextRwpIdx(hit + 1) - 1;
 							}
 							System.Diagnostics.Debugger.Log(2, "Hittest", markex.Mark.Name + " " + hit + " " + j);
 							Polyline_Popup(markex, hit, coo);

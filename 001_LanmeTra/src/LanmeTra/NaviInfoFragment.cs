@@ -53,6 +53,8 @@ namespace LanmeTra
             txtNaviDirection = view.FindViewById<TextView>(Resource.Id.txtNaviDirection);
             txtNaviDirection.Text = "";
             imgNavi = view.FindViewById<ImageView>(Resource.Id.imgNavi);
+            // No symbol shown yet: UpdateNavi compares the tag with the maneuver.
+            imgNavi.Tag = -1;
             // Tapping the symbol asks for the current hint to be spoken again on the next update.
             imgNavi.Click += (s, e) => App.NaviHelper.ActiveRoute.Navi.Status.SayitNow = true;
             view.FindViewById<LinearLayout>(Resource.Id.layoutNavi).Click += Navi_Click;

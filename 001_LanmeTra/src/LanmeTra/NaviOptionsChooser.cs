@@ -61,8 +61,10 @@ namespace LanmeTra
       this.chkNavTour.Visibility = ViewStates.Gone;
 
       this.rbNavOffroad.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 16);
-      // Onroad counts as chosen if any one of the four on-road source bits is set.
+      // Onroad counts as chosen if any one of the on-road source bits is set; the spinner shows
+      // Bing in place of Here (67108864), which has no provider here.
       this.rbNavOnroad.Checked = 
+        HelperX.IsFlagSet(naviroute.NaviOptions, 67108864) ||
         HelperX.IsFlagSet(naviroute.NaviOptions, 32) ||
         HelperX.IsFlagSet(naviroute.NaviOptions, 4194304)  ||
         HelperX.IsFlagSet(naviroute.NaviOptions, 1048576) ||
@@ -145,9 +147,9 @@ namespace LanmeTra
     void GetFlags()
     {
       int flags = naviroute.NaviOptions;
-      // All four on-road source bits are cleared first so that at most one source is set from the
+      // All on-road source bits are cleared first so that at most one source is set from the
       // spinner below.
-      HelperX.FlagClear(ref flags, 32 | 4194304 | 1048576 | 2097152);
+      HelperX.FlagClear(ref flags, 32 | 4194304 | 1048576 | 2097152 | 67108864);
       // The local graph is dropped on every change; it is opened again only when spinner position
       // 3 is chosen.
       naviroute.ClearLocalRoutingGraph();

@@ -195,7 +195,7 @@ namespace LanmeTra
 			bool ret = true;
 
 			// Route runterladen
-            if (_selectedMark.Mark.Flags == 65536 && !string.IsNullOrEmpty(_selectedMark.Mark.Source))
+            if (_selectedMark.Mark.Flags == EnumsConsts.FullHasPointsNeedsDownload && !string.IsNullOrEmpty(_selectedMark.Mark.Source))
             {
 				// If a mark with this name and type is already in the active database, that copy
 				// is used and nothing is downloaded.

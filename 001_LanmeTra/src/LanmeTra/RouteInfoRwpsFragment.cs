@@ -78,7 +78,7 @@ namespace LanmeTra
 		void lstRWPs_Click(object sender, EventArgs e)
 		{
 			PopupMenu pop = new PopupMenu(Activity, lstRWPs);
-			if (LanraVia.Db.CopyPaste.Count > 0 && LanraVia.Db.CopyPaste.Datatype == EnumsConsts.eDatatypes.RWP)
+			if (LanraVia.Db.CopyPaste.Count > 0 && LanraVia.Db.CopyPaste.Datatype == EnumsConsts.eDatatypes.Waypoint)
 			{
 				pop.Menu.Add(0, menu_rt_paste, 0, AppResources.AppBarPaste);
 			}
@@ -111,9 +111,9 @@ namespace LanmeTra
 					pop.Menu.Add(0, menu_rwp_moveup, 0, AppResources.RwpUp);
 					pop.Menu.Add(0, menu_rwp_movedown, 0, AppResources.RwpDown);
 					pop.Menu.Add(0, menu_rwp_delete, 0, AppResources.AppBarDeleteButtonText);
-					// Paste is offered only when the clipboard holds route waypoints, because the
-					// paste case casts every clipped mark to Waypoint.
-					if (LanraVia.Db.CopyPaste.Count > 0 && LanraVia.Db.CopyPaste.Datatype == EnumsConsts.eDatatypes.RWP)
+					// Paste is offered only when the clipboard holds waypoints, because the paste
+					// case casts every clipped mark to Waypoint.
+					if (LanraVia.Db.CopyPaste.Count > 0 && LanraVia.Db.CopyPaste.Datatype == EnumsConsts.eDatatypes.Waypoint)
 					{
 						pop.Menu.Add(0, menu_rt_paste, 0, AppResources.AppBarPaste);
 					}
@@ -180,8 +180,9 @@ namespace LanmeTra
 					// unlike the other edit actions.
 					foreach (IMarkEx wayex in LanraVia.Db.CopyPaste.MarksInClip)
 					{
-						RouteInfoPage.ThismarkEx.AddRouteWp((wayex as Waypoint).ToRwp);
+						RouteInfoPage.ThismarkEx.AddRouteWp((wayex.Mark as Waypoint).ToRwp);
 					}
+					adpRWPs.NotifyDataSetChanged();
 					return true;  //handled
 				case menu_rt_revert:
 					RouteInfoPage.ThismarkEx.RevertPoints();

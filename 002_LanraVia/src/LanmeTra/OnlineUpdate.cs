@@ -24,7 +24,7 @@ namespace LanmeTra
             public string Readme;
 
             internal string VersionString { get { return string.Format("{0}.{1}.{2}.{3}", Major, Minor, Build, Revision); } }
-            internal long VersionLong { get { return Major * 0x1000000 + Minor * 0x10000 + Build * 0x100 + Revision; } }
+            internal long VersionLong { get { return ((long)Major << 48) + ((long)Minor << 32) + ((long)Build << 16) + Revision; } }
         }
 		public class UpdateInfo
 		{

@@ -37,7 +37,7 @@ namespace LanraVia.Db
           MapCache = MapTile,
           Marks = All,
           Xy = 1 << 10,
-          Media = 1 << 11,
+          Media = RouteWP,   // the app edits route points as Media (RWpInfoPage)
           ImagesCompressed = 1 << 12,
           // the tables of the editable system databases (shared locations, online log)
           XyEdit = Waypoint | Route | Track,

@@ -499,8 +499,8 @@ namespace LanraVia.Db
           }
           else if (HelperX.IsFlagSet(_route.Flags, (int)EnumsConsts.eFlags.HereMaps))
           {
-            // Relies on the platform having assigned CreateHereNavi.
-            _navi = PlatformDependand.CreateHereNavi((Route)Mark, RWPs);
+            // Only a platform that assigned CreateHereNavi has a Here provider; elsewhere no route.
+            _navi = PlatformDependand.CreateHereNavi != null ? PlatformDependand.CreateHereNavi((Route)Mark, RWPs) : new NaviNone();
           }
           else
             _navi = new NaviNone();

@@ -289,7 +289,8 @@ namespace LanraVia.Geo
             { _trprwpidx = new List<int>();
                 if (rwps.Count == Count)
                 {
-                    for (int i = 1; i <= Count; i++)
+                    // Each trackpoint is its own maneuver, as the closest-point pairing below gives.
+                    for (int i = 0; i < Count; i++)
                     { _trprwpidx.Add(i); }
                 }
                 else

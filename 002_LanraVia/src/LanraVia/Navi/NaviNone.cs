@@ -16,6 +16,10 @@ namespace LanraVia.Navi
 
     public void CalcRoute(List<RouteWaypoint> rwps, EnumsConsts.eFlags navioptions)
     {
+      // Reports a finished calculation without a result, so the route is no longer busy.
+      ResultDirectons = rwps;
+      if (StatusAction != null)
+        StatusAction(_status);
     }
 
     public List<RouteWaypoint> ResultDirectons { get; set; }

@@ -18,7 +18,8 @@ namespace LanraVia.Portal {
         Twitter,
         OpenStreetMap = Nominatim,
         easyRoutes_ = easyROUTES,
-        INIT
+        // after the aliases it would count on from easyROUTES and equal HERE
+        INIT = HERE + 1
     }
 
     public enum eSortResult {

@@ -68,9 +68,11 @@ namespace LanraVia.Portal
             }
             var retry = false;
             var all = new SearchResults();
+            // Only the url built here is escaped; the server's more_url comes escaped already.
+            url = Uri.EscapeUriString(url);
             do
             {
-                HelperWeb.DownloadResult downloadres = await HelperWeb.DownloadAsyncResult(Uri.EscapeUriString(url),HelperWeb.eWhat.xml);
+                HelperWeb.DownloadResult downloadres = await HelperWeb.DownloadAsyncResult(url,HelperWeb.eWhat.xml);
                 if (downloadres.IsOk)
                 {
                     // ParseAddress overwrites url with the server's more_url and sets retry only

@@ -251,8 +251,8 @@ namespace LanraVia.Portal
         
         case "300": query = "[shop]"; break;
         
-        case "301": query = "[shop=food]"; break;
-        case "302": query = "[shop=doityourself]"; break;
+        case "301": query = "[shop=doityourself]"; break;
+        case "302": query = "[shop=food]"; break;
 
         case "500": // health
           query = "[amenity~'doctors|dentist|hospital|pharmacy|clinic']";
