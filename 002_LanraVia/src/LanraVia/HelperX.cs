@@ -126,40 +126,11 @@ namespace LanraVia
         }
 
         /// <summary>
-        /// True if min &lt;= v &lt;= max.
-        /// </summary>
-        public static bool IsBetween(double v, double min, double max)
-        {
-            return v >= min && v <= max;
-        }
-
-        /// <summary>
         /// Packs the four 0..255 channels into an ARGB int as Android's Color uses it.
         /// </summary>
         public static int Argb2Color(int a, int r, int g, int b)
         {
             return ((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff);
-        }
-
-        /// <summary>
-        /// Fits an image of w x h into a view of view_w x view_h, keeping the aspect ratio and
-        /// centring it. x, y is the top left offset and fx, fy the drawn size.
-        /// </summary>
-        public static void CenterFitImage(int w, int h, int view_w, int view_h, out float x, out float y, out float fx, out float fy)
-        {
-            if (w <= 0 || h <= 0)
-            {
-                x = 0;
-                y = 0;
-                fx = 0;
-                fy = 0;
-                return;
-            }
-            float scale = Math.Min((float)view_w / w, (float)view_h / h);
-            fx = w * scale;
-            fy = h * scale;
-            x = (view_w - fx) / 2f;
-            y = (view_h - fy) / 2f;
         }
 
         #endregion
@@ -447,25 +418,6 @@ namespace LanraVia
             while (inner != null)
             {
                 message += "\n" + inner.Message;
-                inner = inner.InnerException;
-            }
-            return message;
-        }
-
-        /// <summary>
-        /// Like ExeptionMessage, but each line starts with the exception type.
-        /// </summary>
-        public static string CreateExeptionMessage(Exception ex)
-        {
-            if (ex == null)
-            {
-                return "";
-            }
-            string message = ex.GetType().Name + ": " + ex.Message;
-            var inner = ex.InnerException;
-            while (inner != null)
-            {
-                message += "\n" + inner.GetType().Name + ": " + inner.Message;
                 inner = inner.InnerException;
             }
             return message;
