@@ -39,8 +39,8 @@ namespace LanraVia.Navi {
         CompassYellow,
         CompassGreen,
         ViaPoint,
-        UTurn = UTurnLeft,
-        LOST
+        LOST,
+        UTurn = UTurnLeft
     }
 
     /// <summary>

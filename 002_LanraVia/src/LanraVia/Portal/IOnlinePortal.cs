@@ -14,12 +14,11 @@ namespace LanraVia.Portal {
         GPSies,
         easyROUTES,
         HERE,
-        NominatimForward = Nominatim,
         Twitter,
+        INIT,
+        NominatimForward = Nominatim,
         OpenStreetMap = Nominatim,
-        easyRoutes_ = easyROUTES,
-        // after the aliases it would count on from easyROUTES and equal HERE
-        INIT = HERE + 1
+        easyRoutes_ = easyROUTES
     }
 
     public enum eSortResult {
