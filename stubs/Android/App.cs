@@ -36,7 +36,6 @@ namespace Android.App
     public sealed class ServiceAttribute : Attribute
     {
         public string Name { get; set; }
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -53,19 +52,11 @@ namespace Android.App
         public string Label { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-    }
 
     public class Application : ContextWrapper
     {
         internal static readonly Application Instance = new Application();
         public static Context Context => Instance;
-        public static Handler SynchronizationContextHandler => new Handler(Looper.MainLooper);
         public virtual void OnCreate() { }
     }
 
@@ -202,7 +193,6 @@ namespace Android.App
 
         public virtual void InvalidateOptionsMenu() => OptionsMenu = null;
 
-        public virtual ActionMode StartActionMode(ActionMode.ICallback callback) => ActionModeImpl.Start(this, callback);
 
         // ---- lifecycle callbacks ----
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -508,12 +498,8 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public abstract IBinder OnBind(Intent intent);
-        public virtual bool OnUnbind(Intent intent) => false;
         public virtual void OnRebind(Intent intent) { }
         public virtual void OnDestroy() { }
-        public void StartForeground(int id, Notification notification) { }
-        public void StopForeground(bool removeNotification) { }
-        public void StopSelf() => ServiceManagerStandIn.StopInstance(this);
     }
 
     /// <summary>Creates, starts, binds and stops the app's services on the main thread.</summary>
@@ -601,22 +587,6 @@ namespace Android.App
             return true;
         }
 
-        public static void Unbind(IServiceConnection conn)
-        {
-            Device.Loop.Post(() =>
-            {
-                foreach (var kv in _services.ToArray())
-                {
-                    if (!kv.Value.Connections.Remove(conn)) continue;
-                    if (kv.Value.Connections.Count == 0)
-                    {
-                        kv.Value.Unbound = true;
-                        kv.Value.Service.OnUnbind(null);
-                        if (!kv.Value.Started) DestroyRecord(kv.Key, kv.Value);
-                    }
-                }
-            });
-        }
 
         static void DestroyRecord(Type t, Record r)
         {
@@ -848,7 +818,6 @@ namespace Android.App
 
         public void SetTitle(string title) => TitleText = title;
         public virtual void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public virtual void SetContentView(View view) => _content = view;
         public virtual void SetContentView(int layoutResID) => _content = LayoutInflater.From(OwnerContext).Inflate(layoutResID, null, false);
         public T FindViewById<T>(int id) where T : View => (T)ContentView?.FindViewById(id);
@@ -904,8 +873,6 @@ namespace Android.App
         public void SetMessage(string message) => Message = message;
         public void SetView(View view) => CustomView = view;
 
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
-            => ButtonDefs[(DialogButtonType)whichButton] = (text, handler);
 
         internal override void OnCreateDialog() { foreach (var t in ButtonDefs.Keys) GetButton((int)t); }
 
@@ -995,9 +962,7 @@ namespace Android.App
             public virtual Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons[DialogButtonType.Positive] = (text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons[DialogButtonType.Negative] = (text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons[DialogButtonType.Neutral] = (text, handler); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { _items = items; _itemsHandler = handler; _single = false; return this; }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { _items = items; _checked = checkedItem; _itemsHandler = handler; _single = true; return this; }
 
             public virtual AlertDialog Create()
             {
@@ -1043,8 +1008,6 @@ namespace Android.App
     {
         internal readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
         internal readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
-        public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
-        public void Notify(int id, Notification notification) => Posted[id] = notification;
         public void Cancel(int id) => Posted.Remove(id);
     }
 
@@ -1069,8 +1032,4 @@ namespace Android.App
         }
     }
 
-    public class PendingIntent : Java.Lang.Object
-    {
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, int flags) => new PendingIntent();
-    }
 }

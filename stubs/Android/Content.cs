@@ -55,21 +55,12 @@ namespace Android.Content
         public const string LayoutInflaterService = "layout_inflater";
         public const string InputMethodService = "input_method";
         public const string ActivityService = "activity";
-        public const string PowerService = "power";
-        public const string WindowService = "window";
 
         public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
 
-        public virtual Java.IO.File FilesDir => Dir(Path.Combine(Device.DataDir, "files"));
-        public virtual Java.IO.File CacheDir => Dir(Path.Combine(Device.DataDir, "cache"));
-        public virtual Java.IO.File ExternalCacheDir => Dir(Path.Combine(Device.SdcardDir, "Android", "data", PackageName, "cache"));
 
-        public virtual Java.IO.File GetExternalFilesDir(string type)
-            => Dir(Path.Combine(Device.SdcardDir, "Android", "data", PackageName, "files", type ?? ""));
 
-        public virtual Java.IO.File[] GetExternalFilesDirs(string type) => new[] { GetExternalFilesDir(type) };
 
-        public virtual Java.IO.File GetDir(string name, FileCreationMode mode) => Dir(Path.Combine(Device.DataDir, "app_" + name));
 
         static Java.IO.File Dir(string path) { Directory.CreateDirectory(path); return new Java.IO.File(path); }
 
@@ -82,10 +73,8 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Android.App.ActivityManagerStandIn.Start(this, intent, -1, null);
 
         public virtual ComponentName StartService(Intent service) => Android.App.ServiceManagerStandIn.Start(service);
-        public virtual ComponentName StartForegroundService(Intent service) => Android.App.ServiceManagerStandIn.Start(service);
         public virtual bool StopService(Intent service) => Android.App.ServiceManagerStandIn.Stop(service);
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Android.App.ServiceManagerStandIn.BindService(service, conn, flags);
-        public virtual void UnbindService(IServiceConnection conn) => Android.App.ServiceManagerStandIn.Unbind(conn);
 
         Android.Content.Res.Resources.Theme _theme;
         public virtual Android.Content.Res.Resources.Theme Theme => _theme ??= Resources.NewTheme();
@@ -97,7 +86,6 @@ namespace Android.Content
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Instance;
         public string PackageName => Device.PackageName;
-        public virtual Context ApplicationContext => Android.App.Application.Instance;
 
         public string GetString(int resId) => Resources.GetString(resId);
     }
@@ -142,8 +130,6 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionEdit = "android.intent.action.EDIT";
-        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
@@ -175,17 +161,13 @@ namespace Android.Content
         public ICollection<string> Categories => _categories;
         /// <summary>The class an explicit intent names.</summary>
         public Type ComponentType { get; set; }
-        public ComponentName Component => ComponentType == null ? null : new ComponentName(Device.PackageName, ComponentType.FullName);
         public Android.OS.Bundle Extras => _extras.IsEmpty ? null : _extras;
 
-        public virtual Intent SetAction(string action) { Action = action; return this; }
         public virtual Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public virtual Intent SetType(string type) { Type = type; return this; }
-        public virtual Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public virtual Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public virtual Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public virtual Intent AddCategory(string category) { _categories.Add(category); return this; }
-        public virtual Intent SetClass(Context packageContext, Type type) { ComponentType = type; return this; }
 
         public virtual Intent PutExtra(string name, string value) { _extras.Values[name] = value; return this; }
         public virtual Intent PutExtra(string name, int value) { _extras.Values[name] = value; return this; }
@@ -196,21 +178,13 @@ namespace Android.Content
         public virtual Intent PutExtra(string name, string[] value) { _extras.Values[name] = value; return this; }
         public virtual Intent PutExtra(string name, Android.OS.IParcelable value) { _extras.Values[name] = value; return this; }
         public virtual Intent PutExtra(string name, Android.OS.Bundle value) { _extras.Values[name] = value; return this; }
-        public virtual Intent PutExtras(Android.OS.Bundle extras) { foreach (var kv in extras.Values) _extras.Values[kv.Key] = kv.Value; return this; }
         public virtual Intent PutStringArrayListExtra(string name, IList<string> value) { _extras.Values[name] = value == null ? null : new List<string>(value); return this; }
 
-        public virtual bool HasExtra(string name) => _extras.Values.ContainsKey(name);
         public virtual string GetStringExtra(string name) => _extras.Get(name) as string;
-        public virtual int GetIntExtra(string name, int defaultValue) => _extras.Get(name) is int v ? v : defaultValue;
-        public virtual long GetLongExtra(string name, long defaultValue) => _extras.Get(name) is long v ? v : defaultValue;
         public virtual bool GetBooleanExtra(string name, bool defaultValue) => _extras.Get(name) is bool v ? v : defaultValue;
-        public virtual double GetDoubleExtra(string name, double defaultValue) => _extras.Get(name) is double v ? v : defaultValue;
-        public virtual float GetFloatExtra(string name, float defaultValue) => _extras.Get(name) is float v ? v : defaultValue;
-        public virtual string[] GetStringArrayExtra(string name) => _extras.Get(name) as string[];
         public virtual IList<string> GetStringArrayListExtra(string name) => _extras.Get(name) as IList<string>;
         public virtual Java.Lang.Object GetParcelableExtra(string name) => _extras.Get(name) as Java.Lang.Object;
 
-        public static Intent CreateChooser(Intent target, string title) => target;
 
         public override string ToString()
             => "Intent { " + (Action != null ? "act=" + Action + " " : "") + (Data != null ? "dat=" + Data + " " : "") + (ComponentType != null ? "cmp=" + ComponentType.FullName + " " : "") + "}";
@@ -411,12 +385,6 @@ namespace Android.Content.Res
             return Device.Resources.IdOf(defType ?? "", name);
         }
 
-        public virtual string GetResourceEntryName(int resid)
-        {
-            foreach (var k in new[] { "id", "layout", "drawable", "string", "style", "attr" })
-                if (Device.Resources.NameOf(k, resid) is string n) return n;
-            throw new NotFoundException("Resource ID #0x" + resid.ToString("x"));
-        }
 
         public virtual string GetString(int id)
         {
@@ -446,7 +414,6 @@ namespace Android.Content.Res
         public sealed class Theme : Java.Lang.Object
         {
             public int StyleResId { get; internal set; }
-            public void ApplyStyle(int resId, bool force) => StyleResId = resId;
 
             public bool ResolveAttribute(int resid, Android.Util.TypedValue outValue, bool resolveRefs)
             {

@@ -30,22 +30,8 @@ namespace Android.Graphics
         public override int GetHashCode() => (int)_argb;
         public override string ToString() => "#" + _argb.ToString("X8");
 
-        public static int Argb(int alpha, int red, int green, int blue) => (alpha << 24) | (red << 16) | (green << 8) | blue;
-        public static int Rgb(int red, int green, int blue) => Argb(255, red, green, blue);
-        public static int GetAlphaComponent(int color) => (color >> 24) & 0xff;
-        public static int GetRedComponent(int color) => (color >> 16) & 0xff;
-        public static int GetGreenComponent(int color) => (color >> 8) & 0xff;
-        public static int GetBlueComponent(int color) => color & 0xff;
 
-        public static Color ParseColor(string colorString)
-        {
-            var s = colorString.TrimStart('#');
-            uint v = Convert.ToUInt32(s, 16);
-            if (s.Length == 6) v |= 0xFF000000;
-            return new Color((int)v);
-        }
 
-        public static Color Transparent => new Color(0);
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
         public static Color Red => new Color(unchecked((int)0xFFFF0000));
@@ -54,8 +40,6 @@ namespace Android.Graphics
         public static Color Yellow => new Color(unchecked((int)0xFFFFFF00));
         public static Color Orange => new Color(unchecked((int)0xFFFFA500));
         public static Color Gray => new Color(unchecked((int)0xFF808080));
-        public static Color DarkGray => new Color(unchecked((int)0xFFA9A9A9));
-        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
     }
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
@@ -63,7 +47,6 @@ namespace Android.Graphics
     public class Typeface : Java.Lang.Object
     {
         public static Typeface Default { get; } = new Typeface();
-        public static Typeface DefaultBold { get; } = new Typeface();
         public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface();
     }
 
@@ -105,11 +88,6 @@ namespace Android.Graphics
     {
         internal readonly List<List<(float x, float y)>> Contours = new List<List<(float, float)>>();
         public void MoveTo(float x, float y) => Contours.Add(new List<(float, float)> { (x, y) });
-        public void LineTo(float x, float y)
-        {
-            if (Contours.Count == 0) Contours.Add(new List<(float, float)> { (0, 0) });
-            Contours[Contours.Count - 1].Add((x, y));
-        }
         public void Reset() => Contours.Clear();
         public bool IsEmpty => Contours.Count == 0;
     }
@@ -121,13 +99,11 @@ namespace Android.Graphics
         public Color Color { get; set; } = Color.Black;
         public float StrokeWidth { get; set; }
         public float TextSize { get; set; } = 12;
-        public Align TextAlign { get; set; } = Align.Left;
         public bool AntiAlias { get; set; }
         public int Alpha { get => Color.A; set { var c = Color; c.A = (byte)value; Color = c; } }
         internal Style PaintStyle = Style.Fill;
         public ColorFilter ColorFilter { get; private set; }
         public ColorFilter SetColorFilter(ColorFilter filter) { ColorFilter = filter; return filter; }
-        public void SetStyle(Style style) => PaintStyle = style;
         public void SetTypeface(Typeface tf) { }
 
         public sealed class Style : Java.Lang.Object
@@ -135,7 +111,6 @@ namespace Android.Graphics
             readonly string _n; Style(string n) { _n = n; }
             public static Style Fill { get; } = new Style("FILL");
             public static Style Stroke { get; } = new Style("STROKE");
-            public static Style FillAndStroke { get; } = new Style("FILL_AND_STROKE");
             public override string ToString() => _n;
         }
 
@@ -166,7 +141,6 @@ namespace Android.Graphics
         public Config BitmapConfig { get; }
         public bool IsMutable { get; internal set; } = true;
         public bool IsRecycled { get; private set; }
-        public int ByteCount => Width * Height * 4;
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height, config);
 
@@ -184,7 +158,6 @@ namespace Android.Graphics
         public Bitmap Copy(Config config, bool isMutable) { var b = CreateScaledBitmap(this, Width, Height, false); b.IsMutable = isMutable; return b; }
 
         public int GetPixel(int x, int y) => _pixels[y * Width + x];
-        public void SetPixel(int x, int y, Color color) => _pixels[y * Width + x] = color.ToArgb();
         public void EraseColor(int color) => Array.Fill(_pixels, color);
         public void Recycle() => IsRecycled = true;
 
@@ -233,7 +206,6 @@ namespace Android.Graphics
             readonly string _n; CompressFormat(string n) { _n = n; }
             public static CompressFormat Png { get; } = new CompressFormat("PNG");
             public static CompressFormat Jpeg { get; } = new CompressFormat("JPEG");
-            public static CompressFormat Webp { get; } = new CompressFormat("WEBP");
             public override string ToString() => _n;
         }
 
@@ -241,7 +213,6 @@ namespace Android.Graphics
         {
             readonly string _n; Config(string n) { _n = n; }
             public static Config Argb8888 { get; } = new Config("ARGB_8888");
-            public static Config Rgb565 { get; } = new Config("RGB_565");
             public override string ToString() => _n;
         }
     }
@@ -252,8 +223,6 @@ namespace Android.Graphics
         {
             public bool InJustDecodeBounds;
             public bool InMutable;
-            public int InSampleSize;
-            public Bitmap.Config InPreferredConfig;
             public int OutWidth;
             public int OutHeight;
             public string OutMimeType;
@@ -558,7 +527,6 @@ namespace Android.Graphics
             public static Mode Src { get; } = new Mode("SRC");
             public static Mode SrcIn { get; } = new Mode("SRC_IN");
             public static Mode SrcAtop { get; } = new Mode("SRC_ATOP");
-            public static Mode SrcOver { get; } = new Mode("SRC_OVER");
             public static Mode Multiply { get; } = new Mode("MULTIPLY");
             public override string ToString() => _n;
         }
@@ -616,24 +584,7 @@ namespace Android.Graphics
             }
         }
 
-        public virtual void DrawPath(Path path, Paint paint)
-        {
-            foreach (var c in path.Contours)
-                for (int i = 1; i < c.Count; i++) DrawLine(c[i - 1].x, c[i - 1].y, c[i].x, c[i].y, paint);
-        }
 
-        public virtual void DrawCircle(float cx, float cy, float radius, Paint paint)
-        {
-            if (_bitmap == null) return;
-            int argb = paint.Color.ToArgb();
-            for (int y = (int)(cy - radius); y <= (int)(cy + radius); y++)
-                for (int x = (int)(cx - radius); x <= (int)(cx + radius); x++)
-                {
-                    double d = Math.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy));
-                    if (paint.PaintStyle == Paint.Style.Stroke ? Math.Abs(d - radius) <= Math.Max(0.5, paint.StrokeWidth / 2) : d <= radius)
-                        _bitmap.Blend(x, y, argb);
-                }
-        }
 
         public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint)
         {
@@ -650,10 +601,8 @@ namespace Android.Graphics
         public virtual void DrawRect(RectF rect, Paint paint) => DrawRect(rect.Left, rect.Top, rect.Right, rect.Bottom, paint);
 
         /// <summary>Text is not rasterised (no fonts here); the call is accepted.</summary>
-        public virtual void DrawText(string text, float x, float y, Paint paint) { }
 
         public int Save() => 0;
-        public void Restore() { }
         public void Rotate(float degrees) { }
         public void Rotate(float degrees, float px, float py) { }
         public void Translate(float dx, float dy) { }
@@ -667,11 +616,6 @@ namespace Android.Graphics.Drawables
     {
         public virtual int IntrinsicWidth => -1;
         public virtual int IntrinsicHeight => -1;
-        public static Drawable CreateFromStream(Stream stream, string srcName)
-        {
-            var b = BitmapFactory.DecodeStream(stream);
-            return b == null ? null : new BitmapDrawable(b);
-        }
     }
 
     public class BitmapDrawable : Drawable

@@ -105,14 +105,6 @@ namespace Java.IO
             return true;
         }
 
-        public bool Mkdir()
-        {
-            if (System.IO.Directory.Exists(_path)) return false;
-            var parent = System.IO.Path.GetDirectoryName(AbsolutePath);
-            if (parent != null && !System.IO.Directory.Exists(parent)) return false;
-            System.IO.Directory.CreateDirectory(_path);
-            return true;
-        }
 
         public bool Delete()
         {
@@ -121,13 +113,6 @@ namespace Java.IO
             return false;
         }
 
-        public File[] ListFiles()
-        {
-            if (!System.IO.Directory.Exists(_path)) return null;
-            var list = new List<File>();
-            foreach (var e in System.IO.Directory.GetFileSystemEntries(_path)) list.Add(new File(e));
-            return list.ToArray();
-        }
 
         public override string ToString() => _path;
     }

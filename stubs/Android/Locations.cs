@@ -45,26 +45,7 @@ namespace Android.Locations
         public float Speed { get => _speed; set { _speed = value; HasSpeed = true; } }
         public float Accuracy { get => _accuracy; set { _accuracy = value; HasAccuracy = true; } }
 
-        public float DistanceTo(Location dest)
-        {
-            var r = new float[1];
-            DistanceBetween(Latitude, Longitude, dest.Latitude, dest.Longitude, r);
-            return r[0];
-        }
 
-        public static void DistanceBetween(double startLatitude, double startLongitude, double endLatitude, double endLongitude, float[] results)
-        {
-            const double R = 6371008.8;
-            double p1 = startLatitude * Math.PI / 180, p2 = endLatitude * Math.PI / 180;
-            double dp = p2 - p1, dl = (endLongitude - startLongitude) * Math.PI / 180;
-            double a = Math.Sin(dp / 2) * Math.Sin(dp / 2) + Math.Cos(p1) * Math.Cos(p2) * Math.Sin(dl / 2) * Math.Sin(dl / 2);
-            results[0] = (float)(2 * R * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a)));
-            if (results.Length > 1)
-            {
-                double y = Math.Sin(dl) * Math.Cos(p2), x = Math.Cos(p1) * Math.Sin(p2) - Math.Sin(p1) * Math.Cos(p2) * Math.Cos(dl);
-                results[1] = (float)(Math.Atan2(y, x) * 180 / Math.PI);
-            }
-        }
     }
 
     public sealed class GpsSatellite : Java.Lang.Object
@@ -74,9 +55,6 @@ namespace Android.Locations
         public float Snr { get; }
         public float Elevation { get; }
         public float Azimuth { get; }
-        public bool UsedInFix() => Snr > 20;
-        public bool HasAlmanac() => true;
-        public bool HasEphemeris() => true;
     }
 
     public sealed class GpsStatus : Java.Lang.Object
@@ -85,8 +63,6 @@ namespace Android.Locations
         internal GpsStatus() { }
 
         public SatelliteIterable Satellites => new SatelliteIterable(Sats.ToList());
-        public int MaxSatellites => 255;
-        public int TimeToFirstFix { get; internal set; }
 
         public sealed class SatelliteIterable : Java.Lang.Object, Java.Lang.IIterable
         {
@@ -123,8 +99,6 @@ namespace Android.Locations
         bool _fixed;
 
         public virtual bool IsProviderEnabled(string provider) => provider == GpsProvider || provider == NetworkProvider || provider == PassiveProvider;
-        public IList<string> AllProviders => new[] { GpsProvider, NetworkProvider, PassiveProvider };
-        public virtual Location GetLastKnownLocation(string provider) => _last == null ? null : new Location(_last);
 
         public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {

@@ -19,7 +19,6 @@ namespace Android
             public const string Internet = "android.permission.INTERNET";
             public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
             public const string WakeLock = "android.permission.WAKE_LOCK";
             public const string Camera = "android.permission.CAMERA";
@@ -130,19 +129,11 @@ namespace Android.Text.Format
         public static string FormatIpAddress(int ipv4Address)
             => string.Join(".", Enumerable.Range(0, 4).Select(i => ((ipv4Address >> (8 * i)) & 0xff).ToString()));
 
-        public static string FormatFileSize(Context context, long sizeBytes)
-        {
-            string[] units = { "B", "kB", "MB", "GB", "TB" };
-            double v = sizeBytes; int u = 0;
-            while (v >= 900 && u < units.Length - 1) { v /= 1000; u++; }
-            return (u == 0 ? v.ToString("0") : v.ToString("0.00")) + " " + units[u];
-        }
     }
 }
 
 namespace Android.Util
 {
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3 }
 
     /// <summary>The attributes of an element of a layout file, as inflation hands them to a view's constructor.</summary>
     public interface IAttributeSet : Android.Runtime.IJavaObject
@@ -160,19 +151,12 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density = 2f;
-        public int DensityDpi = 320;
-        public float ScaledDensity = 2f;
-        public int WidthPixels = 720;
-        public int HeightPixels = 1280;
-        public float Xdpi = 320;
-        public float Ydpi = 320;
     }
 
     public sealed class Log
     {
         public static int Debug(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
         public static int Info(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
-        public static int Warn(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
         public static int Error(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
     }
 
@@ -192,7 +176,6 @@ namespace Android.Util
         public virtual void Put(int key, bool value) => _map[key] = value;
         public virtual void Delete(int key) => _map.Remove(key);
         public virtual void Clear() => _map.Clear();
-        public virtual int KeyAt(int index) => _map.Keys.ElementAt(index);
         public virtual bool ValueAt(int index) => _map.Values.ElementAt(index);
         internal int TrueCount => _map.Values.Count(v => v);
         internal int FirstTrue => _map.FirstOrDefault(kv => kv.Value).Key;
@@ -204,8 +187,6 @@ namespace Android.Util
         public int Data;
         public string String;
 
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
-            => unit == ComplexUnitType.Px ? value : value * metrics.Density;
     }
 }
 
@@ -232,7 +213,6 @@ namespace Android.Provider
 
     public sealed class Settings : Java.Lang.Object
     {
-        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
     }
 }
 
@@ -257,7 +237,6 @@ namespace Android.Speech.Tts
 {
     public enum OperationResult { Error = -1, Success = 0, Stopped = -2 }
     public enum QueueMode { Flush = 0, Add = 1 }
-    public enum LanguageAvailableResult { MissingData = -1, NotSupported = -2, Available = 0 }
 
     /// <summary>Speech comes out as printed "speak: TEXT" lines.</summary>
     public class TextToSpeech : Java.Lang.Object
@@ -270,8 +249,6 @@ namespace Android.Speech.Tts
         }
 
         public Java.Util.Locale Language { get; set; }
-        public LanguageAvailableResult SetLanguage(Java.Util.Locale loc) { Language = loc; return LanguageAvailableResult.Available; }
-        public bool IsSpeaking => false;
 
         public virtual OperationResult Speak(string text, QueueMode queueMode, IDictionary<string, string> @params)
         {

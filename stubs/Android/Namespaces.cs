@@ -7,8 +7,6 @@ namespace Android.Preferences
 {
     public class PreferenceManager : Java.Lang.Object
     {
-        public static ISharedPreferences GetDefaultSharedPreferences(Context context)
-            => context.GetSharedPreferences(context.PackageName + "_preferences", FileCreationMode.Private);
     }
 }
 
@@ -16,7 +14,6 @@ namespace Android.Hardware
 {
     public class SensorManager : Java.Lang.Object
     {
-        public const float GravityEarth = 9.80665f;
     }
 }
 
@@ -29,7 +26,6 @@ namespace Android.Telephony
 {
     public class TelephonyManager : Java.Lang.Object
     {
-        public string DeviceId => Android.OS.Build.Serial;
     }
 }
 
@@ -40,8 +36,6 @@ namespace Android.Webkit
         public WebView(Context context) : base(context) { }
         public WebView(Context context, Android.Util.IAttributeSet attrs) : base(context) { }
         public string Url { get; private set; }
-        public virtual void LoadUrl(string url) => Url = url;
-        public virtual void LoadData(string data, string mimeType, string encoding) => Url = "data:" + mimeType;
     }
 }
 
@@ -76,12 +70,5 @@ namespace Java.Security
     {
         readonly string _algorithm;
         MessageDigest(string algorithm) { _algorithm = algorithm; }
-        public static MessageDigest GetInstance(string algorithm) => new MessageDigest(algorithm);
-        public byte[] Digest(byte[] input) => _algorithm.ToUpperInvariant() switch
-        {
-            "MD5" => System.Security.Cryptography.MD5.HashData(input),
-            "SHA-1" or "SHA1" => System.Security.Cryptography.SHA1.HashData(input),
-            _ => System.Security.Cryptography.SHA256.HashData(input),
-        };
     }
 }

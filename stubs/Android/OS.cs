@@ -30,27 +30,20 @@ namespace Android.OS
         public void PutInt(string key, int value) => Values[key] = value;
         public void PutLong(string key, long value) => Values[key] = value;
         public void PutBoolean(string key, bool value) => Values[key] = value;
-        public void PutDouble(string key, double value) => Values[key] = value;
         public void PutFloat(string key, float value) => Values[key] = value;
-        public void PutStringArray(string key, string[] value) => Values[key] = value;
-        public void PutParcelable(string key, IParcelable value) => Values[key] = value;
 
         public string GetString(string key) => Get(key) as string;
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int v ? v : defaultValue;
         public long GetLong(string key, long defaultValue = 0) => Get(key) is long v ? v : defaultValue;
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool v ? v : defaultValue;
-        public double GetDouble(string key, double defaultValue = 0) => Get(key) is double v ? v : defaultValue;
         public float GetFloat(string key, float defaultValue = 0) => Get(key) is float v ? v : defaultValue;
-        public string[] GetStringArray(string key) => Get(key) as string[];
     }
 
     public sealed class Looper : Java.Lang.Object
     {
         static readonly Looper _main = new Looper();
         public static Looper MainLooper => _main;
-        public static Looper MyLooper() => Device.Loop.IsMainThread ? _main : null;
-        public static void Prepare() { }
     }
 
     public class Handler : Java.Lang.Object
@@ -75,8 +68,6 @@ namespace Android.OS
     public class Build : Java.Lang.Object
     {
         public static string Serial => "LANMETRA0001";
-        public static string Model => "Stand-in";
-        public static string Manufacturer => "LanmeTra";
         public static string Device => "standin";
 
         public class VERSION
@@ -89,15 +80,10 @@ namespace Android.OS
     public class Environment : Java.Lang.Object
     {
         public const string MediaMounted = "mounted";
-        public const string DirectoryPictures = "Pictures";
-        public const string DirectoryDownloads = "Download";
-        public const string DirectoryDcim = "DCIM";
 
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(StandIn.Device.SdcardDir);
         public static string ExternalStorageState => MediaMounted;
         public static Java.IO.File DataDirectory => new Java.IO.File(StandIn.Device.DataDir);
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
-            => new Java.IO.File(System.IO.Path.Combine(StandIn.Device.SdcardDir, type ?? ""));
     }
 
     public class Process : Java.Lang.Object
@@ -126,19 +112,8 @@ namespace Android.OS
         public long AvailableBytes => Drive()?.AvailableFreeSpace ?? 0;
         public int BlockSize => 4096;
         public int AvailableBlocks => (int)Math.Min(int.MaxValue, AvailableBytes / BlockSize);
-        public long BlockSizeLong => BlockSize;
-        public long AvailableBlocksLong => AvailableBytes / BlockSize;
     }
 
-    public class PowerManager : Java.Lang.Object
-    {
-        public class WakeLock : Java.Lang.Object
-        {
-            public bool IsHeld { get; private set; }
-            public void Acquire() => IsHeld = true;
-            public void Release() => IsHeld = false;
-        }
-    }
 }
 
 namespace Android.Net
@@ -171,7 +146,6 @@ namespace Android.Net
         internal NetworkInfo(ConnectivityType type) { _type = type; }
         public bool IsConnected => true;
         public ConnectivityType Type => _type;
-        public string TypeName => _type == ConnectivityType.Wifi ? "WIFI" : "MOBILE";
         public virtual State GetState() => State.Connected;
 
         public sealed class State : Java.Lang.Object
@@ -179,7 +153,6 @@ namespace Android.Net
             readonly string _name;
             State(string name) { _name = name; }
             public static State Connected { get; } = new State("CONNECTED");
-            public static State Disconnected { get; } = new State("DISCONNECTED");
             public override string ToString() => _name;
         }
     }
@@ -204,6 +177,5 @@ namespace Android.Net.Wifi
     public class WifiManager : Java.Lang.Object
     {
         public WifiInfo ConnectionInfo => new WifiInfo();
-        public bool IsWifiEnabled => true;
     }
 }

@@ -55,14 +55,6 @@ namespace Android.StandIn
             }
         }
 
-        public void PostAtFront(Action action)
-        {
-            lock (_lock)
-            {
-                _queue.Insert(0, new Item { Due = Now, Seq = _seq++, Action = action });
-                Monitor.PulseAll(_lock);
-            }
-        }
 
         public void RemoveCallbacks(Action action)
         {
@@ -324,7 +316,6 @@ namespace Android.StandIn
 
         // ---- map views that registered themselves, in case they are not in a view tree ----
         static readonly List<WeakReference<IHostMapView>> _maps = new List<WeakReference<IHostMapView>>();
-        public static void RegisterMapView(IHostMapView map) { lock (_maps) _maps.Add(new WeakReference<IHostMapView>(map)); }
         public static IEnumerable<IHostMapView> RegisteredMapViews()
         {
             lock (_maps)

@@ -30,12 +30,10 @@ namespace Android.Support.V4.App
         public Context Context => _activity;
         public bool RetainInstance { get; set; }
         public bool HasOptionsMenu { get; private set; }
-        public bool IsMenuVisible => _menuVisible;
         public bool UserVisibleHint { get; set; } = true;
         public string Tag => ((IHostedFragment)this).FragmentTag;
         public bool IsAdded => _activity != null && _activity.Fragments.Contains(this);
         public bool IsDetached => ((IHostedFragment)this).IsDetached;
-        public bool IsResumed => _level == Level.Resumed;
         public bool IsVisible => IsAdded && _view != null && _view.IsShown;
         public Bundle Arguments { get; set; }
         public FragmentManager FragmentManager => _activity?.SupportFragmentManager;
@@ -271,27 +269,14 @@ namespace Android.Support.V4.App
             readonly Notification _n = new Notification();
             public Builder(Context context) { }
             public Builder(Context context, string channelId) { }
-            public virtual Builder SetContentTitle(string title) { _n.Title = title; return this; }
-            public virtual Builder SetContentText(string text) { _n.Text = text; return this; }
-            public virtual Builder SetOngoing(bool ongoing) { _n.Ongoing = ongoing; return this; }
-            public virtual Builder SetSmallIcon(int icon) => this;
-            public virtual Builder SetContentIntent(PendingIntent intent) => this;
             public virtual Notification Build() => _n;
         }
     }
 
-    public class ActivityCompat : Java.Lang.Object
-    {
-        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
-    }
 }
 
 namespace Android.Support.V4.Content
 {
-    public class ContextCompat : Java.Lang.Object
-    {
-        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
-    }
 }
 
 namespace Android.Support.V4.View
@@ -331,8 +316,6 @@ namespace Android.Support.V4.View
         public ViewPager(Context context, IAttributeSet attrs) : this(context) { }
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
-        public event EventHandler<PageScrolledEventArgs> PageScrolled;
-        public event EventHandler<PageScrollStateChangedEventArgs> PageScrollStateChanged;
 
         public int OffscreenPageLimit { get; set; } = 1;
 
@@ -380,9 +363,6 @@ namespace Android.Support.V4.View
             }
         }
 
-        public void AddOnPageChangeListener(IOnPageChangeListener listener) => _listeners.Add(listener);
-        public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => _listeners.Remove(listener);
-        public void SetOnPageChangeListener(IOnPageChangeListener listener) { _listeners.Clear(); if (listener != null) _listeners.Add(listener); }
 
         void SchedulePopulate()
         {

@@ -21,7 +21,6 @@ namespace Android.Views
         Mask = 255, PointerIndexMask = 65280, PointerIndexShift = 8, Pointer1Down = 5, Pointer1Up = 6,
         Pointer2Down = 261, Pointer2Up = 262
     }
-    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, Center = 17, CenterVertical = 16, CenterHorizontal = 1 }
 
     public class ContextThemeWrapper : ContextWrapper
     {
@@ -62,20 +61,13 @@ namespace Android.Views
         public IViewParent Parent { get; internal set; }
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public virtual bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
-        public bool Focusable { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public float Rotation { get; set; }
         public float Alpha { get; set; } = 1f;
         public int ScrollY { get; set; }
         public int ScrollX { get; set; }
-        public bool DrawingCacheEnabled { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public IBinder WindowToken { get; } = new IBinder();
-        public Color BackgroundColor { get; private set; }
-        public int BackgroundResource { get; private set; }
         internal bool WillNotDraw;
 
         public sealed class IBinder : Java.Lang.Object, Android.OS.IBinder { }
@@ -101,19 +93,14 @@ namespace Android.Views
         static int DefaultHeight => 1280;
         public int Width => LayoutParameters != null && LayoutParameters.Width > 0 ? LayoutParameters.Width : (Parent as View)?.Width ?? DefaultWidth;
         public int Height => LayoutParameters != null && LayoutParameters.Height > 0 ? LayoutParameters.Height : (Parent as View)?.Height ?? DefaultHeight;
-        public int MeasuredWidth => Width;
-        public int MeasuredHeight => Height;
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
-        public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public interface IOnClickListener : Android.Runtime.IJavaObject { void OnClick(View v); }
         public interface IOnTouchListener : Android.Runtime.IJavaObject { bool OnTouch(View v, MotionEvent e); }
 
-        public void SetOnClickListener(IOnClickListener l) => _clickListener = l;
         public virtual void SetOnTouchListener(IOnTouchListener l) => _touchListener = l;
 
         internal bool HasClickHandler => Click != null || _clickListener != null;
@@ -135,19 +122,10 @@ namespace Android.Views
             return e.Handled;
         }
 
-        /// <summary>Delivers a touch event to the touch listener, then to the Touch event.</summary>
-        public virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (_touchListener != null && Enabled && _touchListener.OnTouch(this, e)) return true;
-            if (Touch != null) { var a = new TouchEventArgs(true, e); Touch(this, a); if (a.Handled) return true; }
-            return OnTouchEvent(e);
-        }
 
-        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         public View FindViewById(int id) => FindViewTraversal(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
-        public View FindViewWithTag(Java.Lang.Object tag) => this.Descendants().FirstOrDefault(v => Equals(v.Tag, tag) || (v.Tag != null && tag != null && v.Tag.ToString() == tag.ToString()));
 
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
 
@@ -156,17 +134,7 @@ namespace Android.Views
         public bool RemoveCallbacks(Action action) { Device.Loop.RemoveCallbacks(action); return true; }
 
         public virtual void Invalidate() { }
-        public void PostInvalidate() { }
-        public virtual void RequestLayout() { }
         public virtual void RefreshDrawableState() { }
-        public bool RequestFocus() => true;
-        public void ClearFocus() { }
-        public virtual void SetWillNotDraw(bool willNotDraw) => WillNotDraw = willNotDraw;
-        public virtual void SetBackgroundColor(Color color) => BackgroundColor = color;
-        public virtual void SetBackgroundResource(int resid) => BackgroundResource = resid;
-        public void SetPadding(int left, int top, int right, int bottom) { }
-        public void SetMinimumHeight(int minHeight) { }
-        public void SetMinimumWidth(int minWidth) { }
 
         protected virtual void OnFinishInflate() { }
         internal void FinishInflate() => OnFinishInflate();
@@ -180,19 +148,7 @@ namespace Android.Views
         internal void NotifyAttached() { OnAttachedToWindow(); }
         internal void NotifyDetached() { OnDetachedFromWindow(); }
 
-        /// <summary>A bitmap of what the view draws (its OnDraw onto a blank bitmap).</summary>
-        public Bitmap DrawingCache
-        {
-            get
-            {
-                var bmp = Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888);
-                Draw(new Canvas(bmp));
-                return bmp;
-            }
-        }
 
-        public void BuildDrawingCache() { }
-        public void DestroyDrawingCache() { }
 
         internal void RaiseLayoutChange(int left, int top, int right, int bottom)
             => LayoutChange?.Invoke(this, new LayoutChangeEventArgs(left, top, right, bottom, left, top, right, bottom));
@@ -249,7 +205,6 @@ namespace Android.Views
 
         public int ChildCount => Children.Count;
         public View GetChildAt(int index) => index >= 0 && index < Children.Count ? Children[index] : null;
-        public int IndexOfChild(View child) => Children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, LayoutParams lp) { child.LayoutParameters = lp; AddView(child, -1); }
@@ -271,7 +226,6 @@ namespace Android.Views
             view.NotifyDetached();
         }
 
-        public virtual void RemoveViewAt(int index) { var v = GetChildAt(index); if (v != null) RemoveView(v); }
 
         public virtual void RemoveAllViews()
         {
@@ -295,7 +249,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
@@ -305,7 +258,6 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public int LeftMargin, TopMargin, RightMargin, BottomMargin;
         }
     }
 
@@ -482,7 +434,6 @@ namespace Android.Views
         public virtual void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public abstract void SetSoftInputMode(SoftInput mode);
         public abstract View DecorView { get; }
-        public bool RequestFeature(WindowFeatures featureId) => true;
     }
 
     internal sealed class StandInWindow : Window
@@ -506,7 +457,6 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public void GetSize(Point outSize) { outSize.X = 720; outSize.Y = 1280; }
-        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
         public int Width => 720;
         public int Height => 1280;
     }
@@ -520,14 +470,10 @@ namespace Android.Views
             => new MotionEvent(action, new[] { (0, x, y) });
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
-        public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
-        public int PointerCount => _pointers.Length;
         public float GetX() => _pointers[0].x;
         public float GetY() => _pointers[0].y;
         public float GetX(int pointerIndex) => _pointers[pointerIndex].x;
         public float GetY(int pointerIndex) => _pointers[pointerIndex].y;
-        public float RawX => _pointers[0].x;
         public float RawY => _pointers[0].y;
         public int GetPointerId(int pointerIndex) => _pointers[pointerIndex].id;
         public int FindPointerIndex(int pointerId) => Array.FindIndex(_pointers, p => p.id == pointerId);
@@ -544,6 +490,5 @@ namespace Android.Views.InputMethods
     public class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
-        public bool ShowSoftInput(View view, ShowFlags flags) => true;
     }
 }

@@ -66,12 +66,8 @@ namespace Android.Widget
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context) { }
-        public void FullScroll(FocusSearchDirection direction) { }
-        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
-        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
     }
 
-    public enum FocusSearchDirection { Up = 33, Down = 130 }
 
     public class HorizontalScrollView : FrameLayout
     {
@@ -119,32 +115,18 @@ namespace Android.Widget
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public Color CurrentTextColor { get; private set; } = Color.Black;
         public float TextSize { get; set; } = 14;
-        public GravityFlags Gravity { get; set; }
         public Typeface Typeface { get; private set; }
         public TypefaceStyle TypefaceStyle { get; private set; }
         public int MaxLines { get; private set; } = int.MaxValue;
-        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
         public string Error { get; set; }
 
         public virtual void SetTextColor(Color color) => CurrentTextColor = color;
         public virtual void SetTextColor(int color) => CurrentTextColor = new Color(color);
         public virtual void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; TypefaceStyle = style; }
         public virtual void SetMaxLines(int maxlines) => MaxLines = maxlines;
-        public virtual void SetSingleLine(bool singleLine) { if (singleLine) MaxLines = 1; }
-        public virtual void SetLines(int lines) => MaxLines = lines;
-        public virtual void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public void SetText(string text, BufferType type) => Text = text;
         public void Append(string text) => Text = _text + text;
-        public void SetHint(int resId) => Hint = Resources.GetString(resId);
 
-        /// <summary>The IME's action key (Done, Search, ...) pressed on this field.</summary>
-        public bool OnEditorAction(Android.Views.InputMethods.ImeAction actionCode)
-        {
-            if (EditorAction == null) return false;
-            var e = new EditorActionEventArgs(false, actionCode, null);
-            EditorAction(this, e);
-            return e.Handled;
-        }
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
 
@@ -281,13 +263,6 @@ namespace Android.Widget
             if (rb != null) rb.Checked = true; else SetChecked(id);
         }
 
-        public void ClearCheck()
-        {
-            _updating = true;
-            foreach (var rb in this.Descendants().OfType<RadioButton>()) rb.Checked = false;
-            _updating = false;
-            SetChecked(-1);
-        }
 
         public override void AddView(View child, int index)
         {
@@ -437,7 +412,6 @@ namespace Android.Widget
         public RatingBar(Context context, IAttributeSet attrs) : base(context) { }
 
         public int NumStars { get; set; } = 5;
-        public float StepSize { get; set; } = 0.5f;
         public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
 
         public float Rating
@@ -601,7 +575,6 @@ namespace Android.Widget
         public void Insert(T @object, int index) { Objects.Insert(index, @object); Changed(); }
         public void Remove(T @object) { Objects.Remove(@object); Changed(); }
         public new T GetItem(int position) => (T)Objects[position];
-        public int GetPosition(T item) => Objects.IndexOf(item);
         public void Sort(IComparer<T> comparer) { var l = Objects.Cast<T>().ToList(); l.Sort(comparer); Objects.Clear(); Objects.AddRange(l.Cast<object>()); Changed(); }
     }
 
@@ -656,12 +629,6 @@ namespace Android.Widget
 
         public int Count => RawAdapter?.Count ?? 0;
         public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
-        public long SelectedItemId => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItemId(SelectedItemPosition) : long.MinValue;
-        public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
-        public long GetItemIdAtPosition(int position) => RawAdapter?.GetItemId(position) ?? long.MinValue;
-        public int FirstVisiblePosition => 0;
-        public int LastVisiblePosition => Count - 1;
 
         public virtual void SetSelection(int position) => SelectedItemPosition = position;
 
@@ -804,9 +771,6 @@ namespace Android.Widget
 
         public ChoiceMode ChoiceMode { get; set; }
         public bool FastScrollEnabled { get; set; }
-        public bool TextFilterEnabled { get; set; }
-        public int CheckedItemCount => _checked.TrueCount;
-        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && _checked.TrueCount == 1 ? _checked.FirstTrue : InvalidPosition;
         public SparseBooleanArray CheckedItemPositions => ChoiceMode == ChoiceMode.None ? null : _checked;
         public bool IsItemChecked(int position) => _checked.Get(position);
 
@@ -877,14 +841,12 @@ namespace Android.Widget
     {
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context) { }
-        public int DividerHeight { get; set; }
     }
 
     public class GridView : AbsListView
     {
         public GridView(Context context) : base(context) { }
         public GridView(Context context, IAttributeSet attrs) : base(context) { }
-        public int NumColumns { get; set; }
     }
 
     public class ExpandableListView : ListView
@@ -1126,7 +1088,6 @@ namespace Android.Widget
         public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, context.Resources.GetString(resId), duration);
 
         public void SetText(string s) => _text = s;
-        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
         public virtual void Show() => Device.Emit("toast: " + (_text ?? "").Replace("\n", " / "));
         public virtual void Cancel() { }
     }

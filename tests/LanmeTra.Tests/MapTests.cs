@@ -9,20 +9,14 @@ namespace LanmeTra.Tests
         /// <summary>GPS switched on and a first fix, back on the main page.</summary>
         static void GpsFix(Device device, string latLon)
         {
-            Until(device, "GpsStatusText \"Ok", "tap main_button_gps", "check GpsActivateToggle on", "gps " + latLon);
+            device.Until("GpsStatusText \"Ok", "tap main_button_gps", "check GpsActivateToggle on", "gps " + latLon);
             device.Run("back");
-        }
-
-        /// <summary>The screen once it shows the text (background downloads), after the commands.</summary>
-        static string Until(Device device, string text, params string[] first)
-        {
-            return device.Until(text, first);
         }
 
         /// <summary>A waypoint saved at the map cursor, named by the address lookup.</summary>
         static void WaypointAtCursor(Device device, string latLon)
         {
-            Until(device, "txt_Location \"Marienplatz", "maptap " + latLon);
+            device.Until("txt_Location \"Marienplatz", "maptap " + latLon);
             device.Run("tap btnWaypoint", "wait 300", "menu Save and exit", "wait 300");
         }
 
@@ -40,7 +34,7 @@ namespace LanmeTra.Tests
             using (var device = new Device())
             {
                 GpsFix(device, "48.101 11.502");
-                string screen = Until(device, "0 pending, 8 fetched", "tap main_button_map");
+                string screen = device.Until("0 pending, 8 fetched", "tap main_button_map");
                 Assert.Contains("map: layer web tiles 'OpenStreetMap' z2: 8/8 tiles [2/1/0 2/2/0 2/1/1 2/2/1 2/1/2 2/2/2 2/1/3 2/2/3], 0 pending, 8 fetched", screen);
                 Assert.Contains("map: layer polyline: 1 lines, 1 points, 0 markers; 1 points 48.101,11.502", screen);
                 Assert.Contains("map: marker '' at 48.101,11.502", screen);
@@ -86,7 +80,7 @@ namespace LanmeTra.Tests
                 device.Run("tap map_button_options", "wait 300", "tap btnMainMapFill", "wait 200",
                     "check rb1 on", "type valueZmin 10", "type valueZmax 12", "type valueR 0");
                 Assert.Contains("txtTiles \"3 tiles to load\"", device.Run("screen"));
-                Until(device, "txtTiles \"Done\"", "tap btOk");
+                device.Until("txtTiles \"Done\"", "tap btOk");
                 Assert.NotNull(CachedTile(device, 10, 544, 355));
                 Assert.NotNull(CachedTile(device, 11, 1089, 710));
                 Assert.NotNull(CachedTile(device, 12, 2179, 1421));
@@ -103,7 +97,7 @@ namespace LanmeTra.Tests
             using (var device = new Device())
             {
                 GpsFix(device, "48.138 11.576");
-                string screen = Until(device, "txt_Location \"Marienplatz", "tap main_button_map", "wait 300", "maptap 48.1375 11.5755");
+                string screen = device.Until("txt_Location \"Marienplatz", "tap main_button_map", "wait 300", "maptap 48.1375 11.5755");
                 Assert.Contains("map: marker '' at 48.1375,11.5755", screen);
                 Assert.Contains("txt_Location \"Marienplatz, Altstadt, 80331 München, Bayern, Deutschland\\nN 48° 08.250' E 011° 34.530'\"", screen);
                 Assert.Contains("txt_locationDistance \"Distance: 0.07km 214°\"", screen);
@@ -178,15 +172,15 @@ namespace LanmeTra.Tests
                     "tap btnWaypoint", "wait 300", "menu Show in map", "wait 500");
                 Assert.Contains("popup: Info Cursor Route | Hide | Insert as route point | Recalculate route",
                     device.Run("maptap 48.145 11.575", "wait 200", "screen"));
-                string screen = Until(device, "map: layer polyline: 1 lines, 3 points, 3 markers; 3 points 48.14,11.56 .. 48.15,11.59",
+                string screen = device.Until("map: layer polyline: 1 lines, 3 points, 3 markers; 3 points 48.14,11.56 .. 48.15,11.59",
                     "popup Insert as route point", "maptap 48.13 11.58");
                 Assert.Contains("map: marker '002' at 48.13,11.58", screen);
 
-                Until(device, "map: layer polyline: 1 lines, 2 points, 2 markers; 2 points 48.14,11.56 .. 48.15,11.59",
+                device.Until("map: layer polyline: 1 lines, 2 points, 2 markers; 2 points 48.14,11.56 .. 48.15,11.59",
                     "maptap 48.135 11.57", "wait 200", "popup Undo");
-                Until(device, "map: layer polyline: 1 lines, 2 points, 2 markers; 2 points 48.14,11.56 .. 48.16,11.6",
+                device.Until("map: layer polyline: 1 lines, 2 points, 2 markers; 2 points 48.14,11.56 .. 48.16,11.6",
                     "marker 002", "popup Move", "maptap 48.16 11.6");
-                Until(device, "map: layer polyline: 1 lines, 1 points, 1 markers; 1 points 48.16,11.6",
+                device.Until("map: layer polyline: 1 lines, 1 points, 1 markers; 1 points 48.16,11.6",
                     "marker 001", "popup Delete", "dialog Yes");
             }
         }
@@ -198,9 +192,9 @@ namespace LanmeTra.Tests
             {
                 device.Run("tap main_button_map", "wait 300", "tap btnRoutemode", "wait 300");
                 device.Run("check rb_Offroad on", "dialog Ok", "maptap 48.14 11.56", "wait 300", "maptap 48.15 11.59", "wait 300", "maptap 48.17 11.55");
-                string screen = Until(device, "map: layer polyline: 1 lines, 3 points, 3 markers");
+                string screen = device.Until("map: layer polyline: 1 lines, 3 points, 3 markers");
                 Assert.Contains("txt_locationDistance \"Length 6.2km,  RWPs 3\"", screen);
-                screen = Until(device, "txt_locationDistance \"Length 2.5km,  RWPs 2\"", "tap btnRouteUndo");
+                screen = device.Until("txt_locationDistance \"Length 2.5km,  RWPs 2\"", "tap btnRouteUndo");
                 Assert.DoesNotContain("marker '003'", screen);
                 screen = device.Run("tap btnWaypoint", "wait 300", "screen");
                 Assert.Contains("screen: RouteInfoPage", screen);

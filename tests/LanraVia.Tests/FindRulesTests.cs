@@ -12,16 +12,9 @@ namespace LanraVia.Tests
     public class FindRulesTests
     {
         static readonly Coordinate Marienplatz = new Coordinate(48.137, 11.575);
-        static OnlineServices.Server _network;
-
-        /// <summary>The online services stand-in as this process's network, once.</summary>
         static FindRulesTests()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") != null)
-                return;
-            _network = new OnlineServices.Server();
-            _network.Start();
-            _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+            Network.Use();
         }
 
         static SearchResults Radius(eSearchWhere where, string text, int meter, string category, int max = 50)

@@ -12,16 +12,9 @@ namespace LanraVia.Tests
     /// <summary>The rules J42/J43 rest on: key checks, shared record to waypoint and back, update of a waypoint.</summary>
     public class LiveRulesTests
     {
-        static OnlineServices.Server _network;
-
-        /// <summary>The online services stand-in as this process's network, once.</summary>
         static LiveRulesTests()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") != null)
-                return;
-            _network = new OnlineServices.Server();
-            _network.Start();
-            _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+            Network.Use();
         }
 
         /// <summary>Shares a location under a new record for the key and reads it back with that key.</summary>

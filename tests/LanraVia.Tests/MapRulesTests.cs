@@ -10,16 +10,9 @@ namespace LanraVia.Tests
 {
     public class MapRulesTests
     {
-        static OnlineServices.Server _network;
-
-        /// <summary>The online services stand-in as this process's network, once.</summary>
         static MapRulesTests()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") != null)
-                return;
-            _network = new OnlineServices.Server();
-            _network.Start();
-            _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+            Network.Use();
         }
 
         // the usual slippy-map numbering, worked out here on its own

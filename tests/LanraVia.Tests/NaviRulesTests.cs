@@ -16,19 +16,13 @@ namespace LanraVia.Tests
     /// </summary>
     public class NaviRulesTests
     {
-        static OnlineServices.Server _network;
-
         static readonly Coordinate S = new Coordinate(48.100, 11.500), V = new Coordinate(48.110, 11.510), D = new Coordinate(48.120, 11.500);
         // The grid goes north, then east to the via point, then north and west to the destination.
         static readonly Coordinate TurnRight = new Coordinate(48.110, 11.500), TurnLeft = new Coordinate(48.120, 11.510);
 
         static NaviRulesTests()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") != null)
-                return;
-            _network = new OnlineServices.Server();
-            _network.Start();
-            _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+            Network.Use();
         }
 
         static List<RouteWaypoint> Stations()

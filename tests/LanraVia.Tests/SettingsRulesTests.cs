@@ -13,16 +13,9 @@ namespace LanraVia.Tests
     {
         const string UpdateXml = "http://files.example/software/updates/update.xml";
 
-        static OnlineServices.Server _network;
-
-        /// <summary>The online services stand-in as this process's network, once.</summary>
         static SettingsRulesTests()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") != null)
-                return;
-            _network = new OnlineServices.Server();
-            _network.Start();
-            _network.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+            Network.Use();
         }
 
         // ---- version comparison against the update file (Android 1.0.0.0, Desktop 2.3.1200.0)

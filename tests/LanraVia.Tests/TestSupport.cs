@@ -37,4 +37,19 @@ namespace LanraVia.Tests
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
+
+    /// <summary>The online services stand-in as this process's network, once.</summary>
+    public static class Network
+    {
+        static OnlineServices.Server _server;
+
+        public static void Use()
+        {
+            if (_server != null || Environment.GetEnvironmentVariable("http_proxy") != null)
+                return;
+            _server = new OnlineServices.Server();
+            _server.Start();
+            _server.UseAsProxyForThisProcess(Path.Combine(Path.GetTempPath(), "lanravia-online-ca-" + Environment.ProcessId + ".pem"));
+        }
+    }
 }

@@ -1,17 +1,8 @@
-// Stand-in for OsmSharp 4 OsmSharp.Logging (Log, TraceListener, TraceEventType).
+// Stand-in for OsmSharp 4 OsmSharp.Logging (Log, TraceListener).
 using System.Collections.Generic;
 
 namespace OsmSharp.Logging
 {
-    public enum TraceEventType
-    {
-        Critical,
-        Error,
-        Warning,
-        Information,
-        Verbose,
-    }
-
     /// <summary>Receives the lines written through Log.</summary>
     public abstract class TraceListener
     {
@@ -39,14 +30,6 @@ namespace OsmSharp.Logging
         public static void RegisterListener(TraceListener listener)
         {
             lock (_listeners) _listeners.Add(listener);
-        }
-
-        public static void TraceEvent(string name, TraceEventType type, string message, params object[] args)
-        {
-            if (!_enabled) return;
-            string line = string.Format("{0} {1}: {2}", type, name, args == null || args.Length == 0 ? message : string.Format(message, args));
-            lock (_listeners)
-                foreach (var l in _listeners) l.WriteLine(line);
         }
     }
 }

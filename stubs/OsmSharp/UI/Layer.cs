@@ -19,8 +19,6 @@ namespace OsmSharp.UI.Map.Layers
 
         public bool IsVisible { get; set; }
 
-        public virtual int? BackColor { get; set; }
-
         /// <summary>The area the layer covers; null when unknown.</summary>
         public virtual GeoCoordinateBox Envelope
         {

@@ -53,20 +53,6 @@ namespace OsmSharp.UI.Map.Layers {
 		}
 
 		/// <summary>
-		/// Number of polylines.
-		/// </summary>
-		public int PolylineCount {
-			get { lock (_sync) return _lines.Count; }
-		}
-
-		/// <summary>
-		/// Number of points of all polylines.
-		/// </summary>
-		public int PointCount {
-			get { lock (_sync) return _lines.Sum(l => l.Lat.Count); }
-		}
-
-		/// <summary>
 		/// Adds a polyline through the points lat[i]/lon[i]. Points that are no position (NaN,
 		/// beyond ±90/±180) are left out; nothing is added when no point is left or the arrays
 		/// differ in length.

@@ -84,33 +84,10 @@ namespace OsmSharp.UI.Map.Layers {
 		}
 
 		/// <summary>
-		/// The tile zoom level of the last view; -1 before the first view or when the map has no
-		/// tiles at that zoom.
-		/// </summary>
-		public int TileZoom {
-			get { lock (_sync) return _zoom; }
-		}
-
-		/// <summary>
 		/// The tiles covering the last view, "z/x/y", west to east, north to south.
 		/// </summary>
 		public IList<string> Tiles {
 			get { lock (_sync) return _inView.Select(t => TileName(t[0], t[1], t[2])).ToList(); }
-		}
-
-		/// <summary>
-		/// The tiles fetched from the loader with content, "z/x/y", in the order they arrived (the
-		/// last 1000).
-		/// </summary>
-		public IList<string> FetchedTiles {
-			get { lock (_sync) return new List<string>(_fetched); }
-		}
-
-		/// <summary>
-		/// Tiles of the last view being fetched now.
-		/// </summary>
-		public int PendingCount {
-			get { lock (_sync) return _pending.Count; }
 		}
 
 		/// <summary>

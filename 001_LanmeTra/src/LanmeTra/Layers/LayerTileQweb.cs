@@ -32,13 +32,6 @@ namespace OsmSharp.UI.Map.Layers {
 			_netOk = netOk;
 		}
 
-		/// <summary>
-		/// Whether downloads were allowed at the last view change.
-		/// </summary>
-		public bool NetAllowed {
-			get { return _netAllowed; }
-		}
-
 		protected override TimeSpan MissingRetry {
 			get { return Retry; }
 		}
