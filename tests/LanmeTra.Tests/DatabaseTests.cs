@@ -208,6 +208,22 @@ namespace LanmeTra.Tests
                 screen = device.Until("ProgressInfoBtnOk \"OK\"\n", "tap fileselect_files 2", "tap fileselect_ok");
                 Assert.Contains("1 Waypoints imported from", screen);
                 Assert.Contains("[0] Summit", device.Run("tap ProgressInfoBtnOk", "wait 100", "screen"));
+
+                // A second file's route and track keep their own points, and the first ones theirs.
+                string second = Path.Combine(Gpx(device), "tour2.gpx");
+                File.WriteAllText(second, Tour.Replace("Ridge", "Crest").Replace("Ascent", "Descent").Replace("<rtept lat=\"47.42\" lon=\"10.98\"><name>R3</name></rtept>", ""));
+                device.Run("tab 2", "wait 100", "menu Import", "wait 100");
+                SelectFile(device, second);
+                screen = device.Until("ProgressInfoBtnOk \"OK\"\n", "tap fileselect_ok");
+                screen = device.Run("tap ProgressInfoBtnOk", "wait 100", "screen");
+                Assert.Contains("Ridge | Length 3.2km,  RWPs 3", screen);
+                Assert.Contains("Crest | Length 1.3km,  RWPs 2", screen);
+                device.Run("tab 1", "wait 100", "menu Import", "wait 100");
+                SelectFile(device, second);
+                device.Until("ProgressInfoBtnOk \"OK\"\n", "tap fileselect_ok");
+                screen = device.Run("tap ProgressInfoBtnOk", "wait 100", "tap listview2 1", "wait 100", "tab 2", "wait 100", "screen");
+                Assert.Contains("[1]+ One point", screen);
+                Assert.DoesNotContain("[2]", screen);
             }
         }
 

@@ -17,6 +17,12 @@ namespace LanmeTra.Tests
                 Assert.True(System.IO.File.Exists(System.IO.Path.Combine(device.Folder, "sdcard", "QVM_Data", "dbs", "My Data.qvmdb")));
                 Assert.Contains("menu: Settings | About | Activate app", device.Run("menu"));
                 Assert.Contains("intent: android.intent.action.VIEW http://help.example", device.Run("tap main_button_help"));
+
+                // A restart on the same device keeps the last used database active.
+                device.Run("tap main_button_list", "wait 200", "menu Add database", "type txtNewDB Alps", "tap cmdOk", "wait 100", "longtap lstDBs 3", "popup Set as active", "back", "wait 100");
+                device.Host.Stop();
+                device.Host.Start(typeof(LanmeTra.MainPage).Assembly);
+                Assert.Contains("main_selected_database \"Alps\"", device.Run("screen"));
             }
         }
 

@@ -54,8 +54,13 @@ namespace LanraVia.Tests
         {
             using var db = new TempDb();
             var vm = db.Vm;
-            var route = new Route { Name = "Tour", IdCat = vm.NewItemCategorieId(EnumsConsts.eDatatypes.Route), Flags = 16 };
-            vm.SaveRoute(route);
+            int cat = vm.NewItemCategorieId(EnumsConsts.eDatatypes.Route);
+            // Callers take the returned id as the new route's Id (RouteEx.Save), and its points follow it.
+            var first = new Route { Name = "First", IdCat = cat };
+            first.Id = vm.SaveRoute(first);
+            vm.SavePoint(new RouteWaypoint { IdParent = first.Id, Pos = 1, Name = "F1" });
+            var route = new Route { Name = "Tour", IdCat = cat, Flags = 16 };
+            route.Id = vm.SaveRoute(route);
             var coords = new[] { (48.0, 11.0), (48.5, 11.8), (47.6, 11.3) };
             // Saved in reverse so the order must come from Pos, not from insertion.
             for (int i = coords.Length - 1; i >= 0; i--)
@@ -64,6 +69,7 @@ namespace LanraVia.Tests
 
             vm.Close();
             Assert.Equal(new[] { "P1", "P2", "P3" }, vm.GetRouteWaypoints(route).Select(p => p.Name));
+            Assert.Equal(new[] { "F1" }, vm.GetRouteWaypoints(first).Select(p => p.Name));
             Assert.Equal(3, vm.GetPointsCount(route));
             Assert.Equal(4, vm.GetNewPos(route));
             var area = vm.GetArea(route);
@@ -82,8 +88,12 @@ namespace LanraVia.Tests
         {
             using var db = new TempDb();
             var vm = db.Vm;
-            var track = new Track { Name = "Walk", IdCat = vm.NewItemCategorieId(EnumsConsts.eDatatypes.Track) };
-            vm.SaveTrack(track);
+            int cat = vm.NewItemCategorieId(EnumsConsts.eDatatypes.Track);
+            var first = new Track { Name = "First", IdCat = cat };
+            first.Id = vm.SaveTrack(first);
+            vm.AddTrackPoint(first, new Coordinate(47, 10), true);
+            var track = new Track { Name = "Walk", IdCat = cat };
+            track.Id = vm.SaveTrack(track);
             for (int i = 0; i < 5; i++)
                 vm.AddTrackPoint(track, new Coordinate(48 + i * 0.001, 11), i == 0 || i == 3);
 
@@ -92,6 +102,7 @@ namespace LanraVia.Tests
             Assert.Equal(new[] { 3, 2 }, segments.Select(s => s.Count));
             Assert.Equal(48.003, segments[1][0].Coordinate.Latitude, 6);
             Assert.Equal(Enumerable.Range(1, 5), vm.GetTrackPoints(track).Select(p => p.Pos));
+            Assert.Equal(47, vm.GetTrackPoints(first).Single().Coordinate.Latitude, 6);
 
             Assert.Equal(6, vm.DeleteTrack(track.Id));
             Assert.Empty(vm.GetTrackPoints(track));
@@ -119,7 +130,6 @@ namespace LanraVia.Tests
             Assert.Equal(0, vm.CountMaps);
         }
 
-        // Un-skip when fixed: every Visible*() getter throws today.
         [Fact]
         public void VisibleItems_AreOnlyTheVisibleOnes()
         {

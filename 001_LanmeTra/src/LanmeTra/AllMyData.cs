@@ -103,10 +103,11 @@ namespace LanmeTra
 				}
 			}
 			// activeDB ... restore last used db
+			var lastused = App.Settings.ActiveDatabaseName; // the setter below overwrites it
 			ActiveDb = MyData;		
 			foreach (var mydb in AllDBs) //if LastUsedDatabase exists then use it
 			{
-				if (mydb.Path == App.Settings.ActiveDatabaseName)
+				if (mydb.Path == lastused)
 				{
 					ActiveDb = mydb;
 					break;

@@ -369,7 +369,7 @@ namespace LanraVia.Db
 
         /// <summary>
         /// A nonzero Id means the item already exists and is updated, and its Id is returned. A
-        /// zero Id is inserted, and Insert's return value is passed through.
+        /// zero Id is inserted, and the new row's id that Insert returns is passed through.
         /// </summary>
         internal int SaveItem<T>(T item) where T : IMark
         {

@@ -43,7 +43,7 @@ namespace LanraVia.Db.SQLiteBase
         public IEnumerable<T> DeferredQuery<T>(string query, params object[] args) where T : new() { return _conn.DeferredQuery<T>(query, args); }
         public T QueryScalar<T>(string query, params object[] args) { return _conn.ExecuteScalar<T>(query, args); }
         public int Execute(string query, params object[] args) { return _conn.Execute(query, args); }
-        public int Insert(object obj) { return _conn.Insert(obj); }
+        public int Insert(object obj) { _conn.Insert(obj); return (int)global::SQLite.SQLite3.LastInsertRowid(_conn.Handle); }
         public int InsertAll(System.Collections.IEnumerable objects) { return _conn.InsertAll(objects); }
         public int Update(object obj) { return _conn.Update(obj); }
         public int Delete(object obj) { return _conn.Delete(obj); }
