@@ -121,5 +121,27 @@ namespace LanmeTra.Tests
                 Assert.Equal(0, App.Settings.ActiveRouteID);
             }
         }
+
+        [Fact]
+        public void NavigateToATrack_BackAlongTheTracklog_AndToASavedTracksEnd()
+        {
+            using (var device = new Device())
+            {
+                // A tracklog north from 48.1,11.5, 2.2 km a fix; no navigation yet.
+                device.Run("tap main_button_gps", "check GpsActivateToggle on", "gps 48.1 11.5", "gps 48.12 11.5", "gps 48.14 11.5", "back",
+                    "tap main_button_map", "wait 100", "tap statusbar_navi", "tap layoutNavi", "popup Go back");
+                string dialog = Until(device, "Length 4.4km", "dialog Yes");
+                Assert.Contains("rb_Offroad \"Offroad\" [x]", dialog);
+                string map = Until(device, "txtNaviDist \"4.4km", "dialog Ok");
+                Assert.Contains("points 48.14,11.5 .. 48.1,11.5 width 18", map);
+                device.Run("tap layoutNavi", "popup Stop navigation", "dialog Yes", "wait 100");
+
+                // The tracklog saved, and from 48.1,11.52 to the saved track's end.
+                device.Run("back", "tap main_button_gps", "tab 1", "tap tracklog_button_save", "dialog Yes", "wait 100", "gps 48.1 11.52", "menu Destination");
+                Assert.Contains("rb_Offroad \"Offroad\" [x]", Until(device, "txt_summary \"Length 4.7km"));
+                map = Until(device, "layoutNavi", "dialog Ok");
+                Assert.Contains("points 48.1,11.52 .. 48.14,11.5 width 18", map);
+            }
+        }
     }
 }

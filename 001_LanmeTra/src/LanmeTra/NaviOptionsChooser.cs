@@ -60,7 +60,8 @@ namespace LanmeTra
       this.chkNavTour.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 8388608);
       this.chkNavTour.Visibility = ViewStates.Gone;
 
-      this.rbNavOffroad.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 16);
+      // A route that follows a track (131072) keeps Onroad disabled (EnableRbs), so it is offroad.
+      this.rbNavOffroad.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 16) || HelperX.IsFlagSet(naviroute.NaviOptions, 131072);
       // Onroad counts as chosen if any one of the on-road source bits is set; the spinner shows
       // Bing in place of Here (67108864), which has no provider here.
       this.rbNavOnroad.Checked = 

@@ -189,6 +189,8 @@ namespace LanraVia.Db
         // Named from RWPs[0] before the reverse, so the name is the original start.
         route_back.Destination = string.Format(Localization.AppResources.NaviRouteBack, route_back.RWPs[0].Name);
         route_back.RWPs.Reverse();
+        // The old start is the target, so it is a station even where it was hidden (a track's points).
+        route_back.RWPs[route_back.RWPs.Count - 1].Flags &= ~(int)EnumsConsts.eFlags.Hidden;
       }
 
       return route_back;
