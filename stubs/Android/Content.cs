@@ -58,9 +58,9 @@ namespace Android.Content
 
         public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
 
-
-
-
+        public virtual Java.IO.File GetExternalFilesDir(string type)
+            => Dir(Path.Combine(Device.SdcardDir, "Android", "data", PackageName, "files", type ?? ""));
+        public virtual Java.IO.File[] GetExternalFilesDirs(string type) => new[] { GetExternalFilesDir(type) };
 
         static Java.IO.File Dir(string path) { Directory.CreateDirectory(path); return new Java.IO.File(path); }
 

@@ -158,6 +158,7 @@ namespace Android.Graphics
         public Bitmap Copy(Config config, bool isMutable) { var b = CreateScaledBitmap(this, Width, Height, false); b.IsMutable = isMutable; return b; }
 
         public int GetPixel(int x, int y) => _pixels[y * Width + x];
+        public void SetPixel(int x, int y, Color color) => _pixels[y * Width + x] = color.ToArgb();
         public void EraseColor(int color) => Array.Fill(_pixels, color);
         public void Recycle() => IsRecycled = true;
 

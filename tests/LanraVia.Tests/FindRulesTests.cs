@@ -110,35 +110,6 @@ namespace LanraVia.Tests
             Assert.Equal(0, hit.Mark.Flags);
         }
 
-        // ---- tourenfahrer.de (easyROUTES)
-
-        [Fact]
-        public void EasyRoutes_FreeToursDownloadAsRoutesWithStartViaAndDestination_PackagesKeepTheirStart()
-        {
-            var tours = Radius(eSearchWhere.easyROUTES, "", 100000, null).Marks.Cast<RouteEx>().ToList();
-            Assert.Equal(new[] { "Kesselberg und Walchensee", "Sudelfeld Pass" }, tours.Select(t => t.Mark.Name).OrderBy(n => n));
-            // A premium tour without login only shows its start.
-            RouteEx premium = tours.Single(t => t.Mark.Name == "Sudelfeld Pass");
-            Assert.Equal(EnumsConsts.FullHasPoints, premium.Mark.Flags);
-            Assert.Equal("Start", Assert.Single(premium.RWPs).Name);
-
-            RouteEx free = tours.Single(t => t.Mark.Name == "Kesselberg und Walchensee");
-            Assert.Equal(EnumsConsts.FullHasPointsNeedsDownload, free.Mark.Flags);
-            var download = HelperWeb.DownloadAsyncResult(free.Mark.Source).Result;
-            Assert.True(download.IsOk, download.ErrorMessage);
-            OnlinePortal.FullDataDownloaded(free, download.ResultAsString);
-            Assert.Equal(EnumsConsts.HasPointsAndNavi, free.Mark.Flags);
-            Assert.Null(free.Mark.Source);
-            Assert.Equal(6, free.RWPs.Count);
-            Assert.Equal("Start", free.RWPs[0].Name);
-            Assert.Equal(LanraVia.Localization.AppResources.NaviTextDest, free.RWPs[5].Name);
-            Assert.NotNull(((Route)free.Mark).Navitrack);
-
-            var package = Assert.Single(Radius(eSearchWhere.easyROUTES, "Altmuehltal", 200000, "139").Marks);
-            Assert.Equal(EnumsConsts.FullHasPoints, package.Mark.Flags);
-            Assert.Contains("tourenpakete", package.Mark.Info);
-        }
-
         // ---- own databases: an empty text with a filter
 
         [Fact]

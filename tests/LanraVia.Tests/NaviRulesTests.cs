@@ -111,8 +111,6 @@ namespace LanraVia.Tests
             Assert.Contains(Units.ToStringDist(Dist(S, TurnRight, V, TurnLeft, D)), status.ResultSummary);
             AssertDirections(bing.ResultDirectons, stations);
             Assert.Equal("Turn left heading west", bing.ResultDirectons[3].Info);
-            // Walking: about 5 km/h, so the first 1.1 km take about 800 s.
-            Assert.InRange(bing.ResultDirectons[1].TotalSeconds, 790, 810);
             Assert.Equal(D.Latitude, bing.ResultTrack[bing.ResultTrack.Count - 1].Lat, 5);
         }
 

@@ -124,9 +124,7 @@ namespace LanmeTra
             CheckIntent(intent);
         }
 
-        // Handles both the launch intent and later intents. A VIEW intent with data opens a
-        // FilesPage on top of the current navigation, so the user chooses what to do with the
-        // file.
+        // Handles both the launch intent and later intents: it logs them.
         private void CheckIntent(Intent intent)
         {
             Console.WriteLine("---- OnNewIntent " + intent.ToString());
@@ -135,8 +133,7 @@ namespace LanmeTra
         }
 
 
-		// Writes a crash report to the data root, then releases GPS and databases. AllMyData must
-		// exist for the report to be written.
+		// Writes a crash report to the data root, then releases GPS and databases.
 		protected void HandleUnhandledException(object sender, UnhandledExceptionEventArgs args)
 		{
 			try
@@ -154,7 +151,6 @@ namespace LanmeTra
 
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
-			// 1234 is the request code this activity expects for camera results.
 		}
 
 		#region initialization code
@@ -165,8 +161,7 @@ namespace LanmeTra
 		{
 			try
 			{
-				// The order matters. Storage init writes StorageInfo into HelperOS, and the
-				// databases need the roots that storage init returns.
+				// The order matters: the databases need the roots that storage init sets.
 				HelperOS = new HelperAndroid();
 				Settings = new AppSettings(Context);
 				PlatformDependand.ApplicationTitle = "DrasaZa Mobile";

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using Android.Content;
 using Android.OS;
-using QvmXF.Db;
 using LanraVia;
 using LanraVia.Localization;
 

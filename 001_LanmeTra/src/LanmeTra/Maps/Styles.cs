@@ -1,13 +1,10 @@
 using System;
 using LanraVia.Maps;
-using QvmXF;
 using LanraVia.Geo;
 using LanmeTra.Maps;
 using System.Collections.Generic;
 using Android.Graphics;
-using LanraVia.Route;
 using Android.Graphics.Drawables;
-using QvmXF.Maps;
 
 namespace LanmeTra.Maps
 {

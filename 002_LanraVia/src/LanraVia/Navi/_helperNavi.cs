@@ -1,5 +1,4 @@
 using OsmSharp.Routing;
-using OsmSharp.Routing.CH.PreProcessing;
 using OsmSharp.Routing.Osm.Interpreter;
 using OsmSharp.Routing.Osm.Streams;
 using LanraVia.Db;
