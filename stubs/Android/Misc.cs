@@ -64,7 +64,9 @@ namespace Android.Text
     internal sealed class Editable : Java.Lang.Object, IEditable, ISpanned
     {
         readonly string _s;
-        public Editable(string s) { _s = s ?? ""; }
+        public Editable(string s, string[] urls = null) { _s = s ?? ""; Urls = urls ?? Array.Empty<string>(); }
+        /// <summary>The targets of the text's links, in order (its URLSpans).</summary>
+        internal string[] Urls { get; }
         public int Length() => _s.Length;
         public char CharAt(int index) => _s[index];
         public override string ToString() => _s;
@@ -90,10 +92,11 @@ namespace Android.Text
 
     public class Html : Java.Lang.Object
     {
-        /// <summary>The text an HTML fragment shows: tags dropped, breaks and paragraphs kept, entities decoded.</summary>
+        /// <summary>The text an HTML fragment shows: tags dropped, breaks and paragraphs kept, entities decoded; links keep their targets.</summary>
         public static ISpanned FromHtml(string source)
         {
             var s = source ?? "";
+            var urls = Regex.Matches(s, @"<a\s[^>]*href\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase).Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
             s = Regex.Replace(s, @"\s+", " ");
             s = Regex.Replace(s, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
             s = Regex.Replace(s, @"</?(p|div|h[1-6]|ul|ol)(\s[^>]*)?>", "\n\n", RegexOptions.IgnoreCase);
@@ -102,7 +105,7 @@ namespace Android.Text
             s = System.Net.WebUtility.HtmlDecode(s);
             s = Regex.Replace(s, @" *\n *", "\n");
             s = Regex.Replace(s, @"\n{3,}", "\n\n").Trim();
-            return new Editable(s);
+            return new Editable(s, urls);
         }
 
         public static ISpanned FromHtml(string source, FromHtmlOptions flags) => FromHtml(source);

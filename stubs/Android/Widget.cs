@@ -127,6 +127,14 @@ namespace Android.Widget
         public void SetText(string text, BufferType type) => Text = text;
         public void Append(string text) => Text = _text + text;
 
+        /// <summary>With LinkMovementMethod a tap on a text with links opens its first link, as its URLSpan does.</summary>
+        public override bool PerformClick()
+        {
+            if (!(MovementMethod is Android.Text.Method.LinkMovementMethod && _formatted is Android.Text.Editable e && e.Urls.Length > 0)) return base.PerformClick();
+            Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(e.Urls[0])));
+            return true;
+        }
+
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
 

@@ -535,7 +535,7 @@ namespace AndroidHost
                 if (!x.IsShownWithin(row)) continue;
                 if (x is CompoundButton cb) parts.Add((cb.Checked ? "[x] " : "[ ] ") + cb.Text);
                 else if (x is TextView tv) { if (tv.Text.Length > 0) parts.Add(tv.Text.Replace("\n", "\\n")); }
-                else if (x is ImageView iv && NameOfId(iv.Id) is string n && (iv.HasClickHandler || iv is ImageButton)) parts.Add("<" + n + (iv.DescribeImage() is string im && im.StartsWith("bitmap") ? " " + im : "") + ">");
+                else if (x is ImageView iv && NameOfId(iv.Id) is string n && (iv.HasClickHandler || iv is ImageButton)) parts.Add("<" + n + (iv.DescribeImage() is string im ? " " + im : "") + ">");
             }
             return string.Join(" | ", parts);
         }

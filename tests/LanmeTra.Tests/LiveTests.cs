@@ -72,7 +72,7 @@ namespace LanmeTra.Tests
                 Assert.Contains("[0] (new) Bert |", screen);
                 screen = device.Run("tap sharedlistitemvisible 0", "screen");
                 string row = Regex.Match(screen, @"\[0\] Bert \|[^\n]*").Value;
-                Assert.NotEqual("", row);
+                Assert.EndsWith("| <sharedlistitemvisible icon_o>", row);
 
                 // Sharing on: the next fix is uploaded by the periodic upload, more than the
                 // second after the first upload that a waypoint's time is ahead of its record.

@@ -204,14 +204,15 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J18_QuickSearchFindsTheMarkAndMovesTheCursorToIt()
+        public void J18_QuickSearchFindsTheMarkAndPlacesNearby_AndMovesTheCursorToIt()
         {
             using (var device = new Device())
             {
                 device.Run("tap main_button_map", "wait 300");
                 WaypointAtCursor(device, "48.1375 11.5755");
-                device.Run("maptap 10 10", "wait 300", "tap statusbar_findinfo", "wait 200", "type txtFind marienplatz", "tap btnFind", "wait 500");
-                Assert.Contains("[0.0] Marienplatz, München", device.Run("screen"));
+                string found = device.Until(" hits within ", "maptap 10 10", "wait 300", "tap statusbar_findinfo", "wait 200", "type txtFind marienplatz", "tap btnFind");
+                Assert.Contains("[0.0] Marienplatz, München", found);
+                Assert.Contains("[0.1] Marienplatz\n", found);
                 string screen = device.Run("tap listfindresults 0.0", "wait 200", "screen");
                 Assert.Contains("map: center 48.1375,11.5755", screen);
                 Assert.Contains("map: marker '' at 48.1375,11.5755", screen);

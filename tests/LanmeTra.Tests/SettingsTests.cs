@@ -52,15 +52,24 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void Start_ChecksForUpdateWhenDue()
+        public void Start_ChecksForUpdateWhenDue_ShowsTheNoticeWithItsLink()
         {
-            using (var device = new Device())
+            // the update file names a newer version while this test runs
+            string file = Path.Combine(OnlineServices.Server.DataFolder, "updates", "update.xml");
+            string latest = File.ReadAllText(file);
+            File.WriteAllText(file, latest.Replace("<Major>1</Major>", "<Major>9</Major>"));
+            try
             {
-                for (int i = 0; i < 20 && App.Settings.UpdateLastCheck.Year == 2000; i++)
-                    device.Run("wait 100");
-                Assert.InRange(DateTime.Now - App.Settings.UpdateLastCheck, TimeSpan.Zero, TimeSpan.FromMinutes(1));
-                Assert.DoesNotContain("dialog:", device.Run("screen"));
+                using (var device = new Device())
+                {
+                    string box = device.Until("screen: MessageBox");
+                    Assert.InRange(DateTime.Now - App.Settings.UpdateLastCheck, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+                    Assert.Contains("MsgBoxTextView \"New version available: 9.0.0.0\\nhttp://files.example/software/LanmeTra.apk\\n\\nFirst release.", box);
+                    Assert.Contains("intent: android.intent.action.VIEW http://files.example/software/LanmeTra.apk", device.Run("tap MsgBoxTextView"));
+                    Assert.Contains("screen: MainPage", device.Run("tap MsgBoxBtnOk", "screen"));
+                }
             }
+            finally { File.WriteAllText(file, latest); }
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace LanmeTra
 			string deviceid = App.HelperOS.GetUniqueDeviceId();
 			string userid = txtName.Text.Trim() + sep + txtEmail.Text.Trim() + sep + txtSerial.Text.Trim() + sep + deviceid + sep + txtKey.Text.Trim();
 
-			var activation = new Activation(userid, deviceid, (msg) => HelperAndroid.MessageBoxOk(msg, App.Context, (s, ev) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); }));
+			var activation = new Activation(userid, deviceid, (msg) => HelperAndroid.MessageBox(msg, "", false, true));
 			HelperAndroid.HideKeyboard(this, txtKey);
 			if (activation.Ok)
 			{

@@ -170,7 +170,7 @@ namespace LanmeTra
 				IsoHelper = new HelperStorage();
 				AllMyData.Init();
 				// The trial ends the app when its minutes are over.
-				UserActivation = new LanraVia.Helper.Activation(Settings.UserId, HelperOS.GetUniqueDeviceId(), (msg) => HelperAndroid.MessageBoxOk(msg, Context, (s, e) => { Android.OS.Process.KillProcess(Android.OS.Process.MyPid()); }));
+				UserActivation = new LanraVia.Helper.Activation(Settings.UserId, HelperOS.GetUniqueDeviceId(), (msg) => HelperAndroid.MessageBox(msg, "", false, true));
 				Speaker = new SpeakToMe();
 				Context.StartService(new Intent(Context, typeof(GpsListener)));
 

@@ -173,12 +173,14 @@ namespace LanmeTra
             }
         }
         /// <summary>
-        /// A dialog with one button on the current screen.
+        /// The MessageBox activity over the current screen; longtext adds the Save button of an
+        /// exception's text, killonok ends the program however the box is left.
         /// </summary>
-        public static void MessageBox(string message, string title = "", bool longtext = false)
+        public static void MessageBox(string message, string title = "", bool longtext = false, bool killonok = false)
         {
             if (!String.IsNullOrWhiteSpace(message))
-                new AlertDialog.Builder(App.Context).SetTitle(title).SetMessage(message).SetPositiveButton("Ok", (s, ev) => { }).Show();
+                App.Context.StartActivity(new Intent(App.Context, typeof(LanmeTra.MessageBox)).AddFlags(ActivityFlags.NewTask)
+                    .PutExtra("message", message).PutExtra("title", title).PutExtra("exception", longtext).PutExtra("killonok", killonok));
         }
 
         public static void MessageBoxYesNo(string message, Context context, EventHandler<DialogClickEventArgs> ifyes, EventHandler<DialogClickEventArgs> ifno)

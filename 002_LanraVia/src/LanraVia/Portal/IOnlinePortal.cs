@@ -15,9 +15,9 @@ namespace LanraVia.Portal {
         easyROUTES,
         HERE,
         Twitter,
-        INIT,
         NominatimForward = Nominatim,
         OpenStreetMap = Nominatim,
+        INIT = Nominatim,
         easyRoutes_ = easyROUTES
     }
 

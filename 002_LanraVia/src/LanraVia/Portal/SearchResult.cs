@@ -223,9 +223,6 @@ namespace LanraVia.Portal
       {
         job.MaxResults = _maxHits;  // remaining results 
         var nextresults = await MultiSearch.AsyncSearchJob(job);
-        // a job no portal serves (eSearchWhere.INIT) gives no results
-        if (nextresults == null)
-          continue;
         
         if (results == null)
           results = nextresults;
