@@ -74,6 +74,8 @@ namespace LanmeTra
 			
 			btnRoutemode = v.FindViewById<ImageButton>(Resource.Id.btnRoutemode);
 			btnRoutemode.Click += Routemode_Click;
+			((ImageView)btnRoutemode).SetImageResource(_routemode ? Resource.Drawable.layer2 : Resource.Drawable.layer1);
+			btnRouteUndo.Visibility = _routemode ? ViewStates.Visible : ViewStates.Gone;
 			return v;
 		}
 		
