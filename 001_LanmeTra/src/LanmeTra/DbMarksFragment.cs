@@ -527,9 +527,11 @@ namespace LanmeTra
 						// opened and written there, not on the calling thread.
 						var task = new Task(() =>
 						{
-							var r = new FileStream(filename, FileMode.Create);
-							var gpx = new Gpx();
-							gpx.Export(r, marks, AllMyData.SelectedDb, showresult);
+							using (var r = new FileStream(filename, FileMode.Create))
+							{
+								var gpx = new Gpx();
+								gpx.Export(r, marks, AllMyData.SelectedDb, showresult);
+							}
 						});
 						StartActivity(ProgressInfo.CreateIntent(View.Context, "exporting", "is busy", task));
 					}
