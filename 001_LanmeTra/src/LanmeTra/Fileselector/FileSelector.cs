@@ -300,7 +300,8 @@ namespace LanmeTra.Fileselector
             catch (Exception e)
             {
                 HelperExceptions.ExeptionMessage(e, true);
-                _currentDir = diCurrent.Parent.FullName;
+                if (diCurrent.Parent != null)
+                    _currentDir = diCurrent.Parent.FullName;
                 //do not refresh - because it call itself
             }
         }
