@@ -103,6 +103,8 @@ namespace LanmeTra.Gps
 
         public override void OnDestroy()
         {
+            RequestNmea(false, null);
+            GpsActive = false;
             base.OnDestroy();
         }
 
