@@ -73,6 +73,7 @@ namespace LanmeTra
                             else
                             {
                                 HelperAndroid.MessageBox(locationProvider + " is not available. Does the device have gps-services enabled?");
+                                locMgr = null;
                             }
                         }
                     }
