@@ -98,8 +98,8 @@ namespace LanmeTra.Helper
                 case MotionEventActions.Up:
                     if ( OnTapped != null )
                         {
-                        var x = ev.GetX ( _activePointerId ) / _dr;
-                        var y = ev.GetY ( _activePointerId ) / _dr;
+                        var x = ev.GetX ( 0 ) / _dr;
+                        var y = ev.GetY ( 0 ) / _dr;
 
                         // A tap counts only when the finger lifts exactly where it went down; any
                         // movement cancels it.
@@ -116,6 +116,9 @@ namespace LanmeTra.Helper
                 case MotionEventActions.Pointer1Down:
                     break;
                 case MotionEventActions.Pointer1Up:
+                    // When the active pointer lifts, a remaining pointer takes over.
+                    if ( ev.GetPointerId ( ev.ActionIndex ) == _activePointerId )
+                        _activePointerId = ev.GetPointerId ( ev.ActionIndex == 0 ? 1 : 0 );
                     break;
 
                 }
