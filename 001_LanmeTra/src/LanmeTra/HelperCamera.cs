@@ -67,6 +67,7 @@ namespace LanmeTra
             {
                 var intent = new Intent(MediaStore.ActionImageCapture);
                 _file = new Java.IO.File(HelperStorage.PIC_ROOT, filename + ".jpg");
+                Android.App.Application.Context.GetSharedPreferences("HelperCamera", FileCreationMode.Private).Edit().PutString("file", _file.AbsolutePath).Commit();
                 intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(_file));
                 fragment.StartActivityForResult(intent, REQUEST_CODE_PICTURE);
             }
@@ -77,6 +78,12 @@ namespace LanmeTra
         /// </summary>
         public static Bitmap ProcessPicture(int preview_width=0, int preview_height=0, bool mutable = false)
         {
+            if (_file == null)
+            {
+                string saved = Android.App.Application.Context.GetSharedPreferences("HelperCamera", FileCreationMode.Private).GetString("file", null);
+                if (saved == null) return null;
+                _file = new Java.IO.File(saved);
+            }
             string path = _file.ToString();
 
             // open gallery
