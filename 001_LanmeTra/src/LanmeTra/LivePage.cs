@@ -143,7 +143,7 @@ namespace LanmeTra
                 App.Settings.ShareMyUID = result.NewRecordId;
             }
             // The callback may arrive off the UI thread.
-            this.Activity.RunOnUiThread (() => { Update (); });
+            this.Activity?.RunOnUiThread (() => { if (this.View != null) Update (); });
         }
 
     }
@@ -212,7 +212,7 @@ namespace LanmeTra
             // one at a time.
             foreach (var wp in AllMyData.SharedLocations.SharedWaypoints ()) {
                 Action<AzureResult> hndl = (result) => {
-                    ((Activity)this.Activity).RunOnUiThread (() => { 
+                    this.Activity?.RunOnUiThread (() => { 
                         txtSharedResult.Text = _sharedClient.LastResult.Status;
                         // Only a successful and finished update is stored and redrawn; otherwise
                         // only the status is shown.
@@ -241,7 +241,7 @@ namespace LanmeTra
                 return;
             }
             Action<AzureResult> hndl = (result) => {
-                 ((Activity)this.Activity).RunOnUiThread (() => { 
+                 this.Activity?.RunOnUiThread (() => { 
                     txtSharedResult.Text = _sharedClient.LastResult.Status;
                      if(result.Ok && result.Done) {
                     // Reloaded from storage so matches are checked against the saved waypoints.
