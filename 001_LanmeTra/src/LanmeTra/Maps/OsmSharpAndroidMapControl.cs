@@ -57,6 +57,7 @@ namespace LanmeTra.Maps
 
         protected override void Dispose(bool disposing)
             {
+            StopSharedUpdates();
             base.Dispose(disposing);
             // Handlers are detached after base disposal. This uses _mapView, which is only set by
             // OnElementChanged.
@@ -1100,7 +1101,7 @@ namespace LanmeTra.Maps
                 int interval = (App.Settings.SharedIntervallSeconds) * 1000;
                 _sharedTimer = new System.Threading.Timer((status) =>
                 {
-                    UpdateAllShared();
+                    Device.BeginInvokeOnMainThread(() => UpdateAllShared());
                 }, null, 5000, interval);  // restart after 5, then every interval millisec
                 }
             }
@@ -1114,7 +1115,7 @@ namespace LanmeTra.Maps
                 {
                 // Markers are only read here. Changes to markers and layers go through the main
                 // thread.
-                foreach (MapMarker mark in _mapView.Markers)
+                foreach (MapMarker mark in new List<MapMarker>(_mapView.Markers))
                     {
                     WaypointEx wpex = mark.Tag as WaypointEx;
                     if (wpex != null && wpex.IsSharedLocation)
@@ -1171,6 +1172,8 @@ namespace LanmeTra.Maps
                 // longer on the map leaves it null.
                 if (mark == null)
                     mark = GetMarker(wpex);
+                if (mark == null)
+                    return;
                 mark.LabelText = wpex.GetSharedLabel();
                 // The old destination route layer is always closed first. A route is added again
                 // only when one exists.
