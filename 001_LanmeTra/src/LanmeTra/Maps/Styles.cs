@@ -89,6 +89,7 @@ namespace LanmeTra.Maps
                 else
                 {
                     paint.Color = new Color(color_fore);
+                    if (paint.Alpha == 0) paint.Alpha = 255;
 
                     tempBitmap = Bitmap.CreateBitmap(originalBitmap.Width, originalBitmap.Height, Bitmap.Config.Argb8888);
 
