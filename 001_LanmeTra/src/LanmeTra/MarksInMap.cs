@@ -325,7 +325,7 @@ namespace LanmeTra {
 						// of save.
 						while (i < _mapView.Markers.Count) {
 							var tag = (IMarkEx)_mapView.Markers[i].Tag;
-							if (tag != null) {
+							if (tag != null && tag.Datatype != EnumsConsts.eDatatypes.Wp_rt) {
 								tag.Mark.Visible = false;
 								tag.Save(false);
 								_mapView.RemoveMarker(_mapView.Markers[i]);
