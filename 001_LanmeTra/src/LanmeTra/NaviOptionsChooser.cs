@@ -97,10 +97,10 @@ namespace LanmeTra
       ArrayAdapter<string> dataAdapter = new ArrayAdapter<string>(context, Android.Resource.Layout.SimpleSpinnerItem, items);
       dataAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
       spinner.Adapter = dataAdapter;
-      // Bit 32 selects item 1 and bit 1048576 selects item 2, but the spinner lists only two items
-      // (positions 0 and 1).
+      // Bit 32 selects item 1 and bit 1048576 selects item 2 when the spinner lists it; otherwise
+      // item 0 is selected.
       if (HelperX.IsFlagSet(naviroute.NaviOptions, 32)) spinner.SetSelection(1);
-      else if (HelperX.IsFlagSet(naviroute.NaviOptions, 1048576)) spinner.SetSelection(2);
+      else if (HelperX.IsFlagSet(naviroute.NaviOptions, 1048576) && spinner.Count > 2) spinner.SetSelection(2);
       else spinner.SetSelection(0);
       // Any spinner change rewrites the flags and recalculates the route.
       spinner.ItemSelected += (sender, e) => { this.GetFlags(); this.CalcRoute(); };
