@@ -54,8 +54,11 @@ namespace LanmeTra
             this.RequestWindowFeature(WindowFeatures.IndeterminateProgress);
             this.Window.SetSoftInputMode(SoftInput.AdjustPan | SoftInput.StateHidden);
 
-            this.ActionBar.SetHomeButtonEnabled(true);
-            this.ActionBar.SetDisplayHomeAsUpEnabled(true);
+            if (this.ActionBar != null)
+            {
+                this.ActionBar.SetHomeButtonEnabled(true);
+                this.ActionBar.SetDisplayHomeAsUpEnabled(true);
+            }
 
             this.SetContentView(LayoutId);
             Adapter = new FragmentAdapterPvi(this.SupportFragmentManager);
