@@ -234,7 +234,7 @@ namespace LanmeTra.Tests
             {
                 OpenTab(device, 3);
                 device.Run("menu New waypoint", "wait 100", "type TxtWptName Summit", "type TxtWptCoo N 47 25.267 E 010 59.119", "type TxtWptAlt 2962");
-                device.Run("tab 1", "wait 100", "tap btnColor1", "popup Blue", "check chkName off", "check rbL on");
+                device.Run("tab 1", "wait 100", "tap btnColor1", "popup Blue", "seek skbStyleAlpha 50", "check chkName off", "check rbL on");
                 string photo = device.Run("tab 2", "wait 100", "tap button2", "wait 100");
                 Assert.Contains("intent: android.media.action.IMAGE_CAPTURE", photo);
                 Assert.True(File.Exists(Path.Combine(device.Folder, "sdcard", "QVM_Data", "pictures", "Summit.jpg")));
@@ -245,12 +245,15 @@ namespace LanmeTra.Tests
                 screen = device.Run("tab 1", "wait 100", "screen");
                 Assert.Contains("chkName \"Show name\" [ ]", screen);
                 Assert.Contains("rbL \"L\" [x]", screen);
+                // Alpha 127 shows as 51% transparency, and showing it changes nothing.
+                Assert.Contains("skbStyleAlpha progress=51/100", screen);
 
                 // A coordinate that does not parse keeps the stored one.
                 device.Run("tab 0", "wait 100", "type TxtWptCoo N 47 x E 010", "menu Save and exit", "wait 100");
                 screen = device.Run("tap listview2 0", "wait 100", "tab 0", "wait 100", "screen");
                 Assert.Contains("TxtWptCoo \"N 47° 25.267' E 010° 59.119'\"", screen);
                 Assert.Contains("TxtWptAlt \"2,962m\"", screen);
+                Assert.Contains("skbStyleAlpha progress=51/100", device.Run("tab 1", "wait 100", "screen"));
             }
         }
 

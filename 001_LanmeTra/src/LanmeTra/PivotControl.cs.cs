@@ -198,7 +198,7 @@ namespace LanmeTra
 
 		void skbStyleAlpha_ProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
 		{
-			ApplyAlpha();
+			if (e.FromUser) ApplyAlpha();
 		}
 
 		void ApplyAlpha()
