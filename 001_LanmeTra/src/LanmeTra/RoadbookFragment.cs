@@ -219,6 +219,7 @@ namespace LanmeTra
 			App.GpsHelper.MyLocation.OnNewLocation += LocationHelper_OnNewLocation;
 			
 			LoadRB();
+			UpdateRB();
 			Update();
 		}
 
