@@ -11,6 +11,8 @@ namespace LanmeTra {
     public class SpeakToMe : Java.Lang.Object, TextToSpeech.IOnInitListener {
         TextToSpeech _speaker;
         string _lastText;
+        string _pendingText;
+        bool _ready;
         Dictionary<string, string> _parameters;
 
         public void Speak(string text, ref bool sayitnow) {
@@ -18,6 +20,12 @@ namespace LanmeTra {
             // "|" binds tighter than "&&", so this reads Init() && (text changed | sayitnow). The
             // same text is repeated only when sayitnow is set.
             if (Init() && _lastText != text | sayitnow) {
+                if (!_ready) {
+                    // The engine is still starting; OnInit speaks the newest pending text.
+                    _pendingText = text;
+                    sayitnow = false;
+                    return;
+                }
                 // Flush drops any speech still queued, so only the newest text is heard.
                 _speaker.Speak(text, QueueMode.Flush, _parameters);
                 _lastText = text;
@@ -48,11 +56,19 @@ namespace LanmeTra {
             if (_speaker != null) {
                 _speaker.Shutdown();
                 _speaker = null;
+                _ready = false;
             }
         }
 
         #region OnInit
         public void OnInit(OperationResult status) {
+            if (status != OperationResult.Success || _speaker == null) return;
+            _ready = true;
+            if (_pendingText != null) {
+                _speaker.Speak(_pendingText, QueueMode.Flush, _parameters);
+                _lastText = _pendingText;
+                _pendingText = null;
+            }
         }
 
         #endregion
