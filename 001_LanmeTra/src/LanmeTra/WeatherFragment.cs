@@ -58,7 +58,10 @@ namespace LanmeTra
 			// View.Post.
 			Action<Weather> ac = w => 
             {
-                View.Post(() =>
+                var view = View;
+                if (view == null)
+                    return;
+                view.Post(() =>
                 {
                     // A null result keeps the previous forecast and only reports the error.
                     if (w != null)
