@@ -32,8 +32,10 @@ namespace LanmeTra
             // The service callback may run off the UI thread, so view updates go through
             // RunOnUiThread.
             var action = new Action<AzureResult>(result => 
-                this.Activity.RunOnUiThread(() =>
+                this.Activity?.RunOnUiThread(() =>
                     {
+                        if (this.View == null)
+                            return;
                         this.View.FindViewById<TextView>(Resource.Id.key).Text = result.Status;
                         // The form is reloaded only after a successful, finished update, to show
                         // the new position.
