@@ -512,10 +512,9 @@ namespace LanraVia.Navi
                                 // its maneuver happens.
                                 var by = _calculatedRoute.Shape[instruction.Shape];
 
-                                // The shape meta entry at the instruction's shape index supplies
-                                // the cumulative distance and time, and FirstOrDefault gives null
-                                // when no entry sits at exactly that index.
-                                var meta = _calculatedRoute.ShapeMeta.FirstOrDefault(s => s.Shape == instruction.Shape);
+                                // The first shape meta entry at or after the instruction's shape
+                                // index supplies the cumulative distance and time.
+                                var meta = _calculatedRoute.ShapeMeta.FirstOrDefault(s => s.Shape >= instruction.Shape);
                                 var attribs = meta.Attributes.ToList();
 
                                 RouteWaypoint directon;
