@@ -28,8 +28,8 @@ namespace LanraVia.Navi
             {
                 using (FileStream stream = new FileStream(qmrfile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    // An empty file returns -1 here, and a read failure leaves 0; both pass the <=
-                    // 6 test below and go to NaviItinero.
+                    // An empty file returns -1 here, and a read failure leaves 0; neither is a
+                    // known header, so both give NaviNone below.
                     typeFileHeader = stream.ReadByte();
                 }
             }
@@ -44,7 +44,7 @@ namespace LanraVia.Navi
                 else
                     newNaviEngine = new NaviOsmSharp(qmrfile);
             }
-            else if (typeFileHeader <= 6)           // intierro 1..6; was 4 before ms1
+            else if (typeFileHeader > 0 && typeFileHeader <= 6)           // intierro 1..6; was 4 before ms1
             {
                 if (route != null && rwps != null)
                     newNaviEngine = new NaviItinero(qmrfile, route, rwps);
