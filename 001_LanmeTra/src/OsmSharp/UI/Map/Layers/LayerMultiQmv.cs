@@ -56,7 +56,7 @@ namespace OsmSharp.UI.Map.Layers
 
         private Dictionary<long, Line> _lineCache = new Dictionary<long, Line>();
 
-        private Dictionary<string, int> _currentStyleCounts;
+        private Dictionary<string, int> _currentStyleCounts = new Dictionary<string, int>();
 
          private int _cacheHits;
          private int _cacheAdds;
