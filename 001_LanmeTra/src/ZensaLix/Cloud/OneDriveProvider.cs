@@ -139,13 +139,14 @@ namespace ZensaLix.Cloud
         }
         public void Disconnect() {
                 Status = ConnectionStatus.Disconnected;
-                _account.RefreshToken = string.Empty;
+                if (_account != null)
+                    _account.RefreshToken = string.Empty;
                 _idQvmdata= string.Empty;
-                _provider.Logout();
+                _provider?.Logout();
         }
         /// <summary>
-        /// Runs in three steps: list the drive root, create the folder if it is absent, then list
-        /// again to read the new folder's id. Errors are rethrown to Connect.
+        /// Lists the drive root, looks the folder up by path if it is not listed, and creates it if
+        /// it is absent, reading the id from the answer. Errors are rethrown to Connect.
         /// </summary>
         async Task CreateRoot() {
             await Task.Run(async () => {
@@ -160,9 +161,14 @@ namespace ZensaLix.Cloud
 
                         //JALSALIX_data existiert schon?
                         string qvmroot = "JALSALIX_Data";
-                        // The name is matched exactly and case-sensitively against the root
-                        // entries.
-                        OneDriveJson.Value qvmdata = answer.value.FirstOrDefault(f => { return f.name == qvmroot; });
+                        // The name is matched case-insensitively against the root entries.
+                        OneDriveJson.Value qvmdata = answer.value.FirstOrDefault(f => { return string.Equals(f.name, qvmroot, StringComparison.OrdinalIgnoreCase); });
+                        if (qvmdata == null) {
+                            // The listing may be paged, so the folder is also looked up by path.
+                            var byPath = await httpClient.GetAsync("https://graph.microsoft.com/v1.0/me/drive/root:/" + qvmroot);
+                            if (byPath.IsSuccessStatusCode)
+                                qvmdata = JsonConvert.DeserializeObject<OneDriveJson.Value>(await byPath.Content.ReadAsStringAsync());
+                        }
                         if (qvmdata == null) {
                             // With "rename", Graph gives the new folder another name if the name
                             // is already taken, rather than failing.
@@ -172,10 +178,8 @@ namespace ZensaLix.Cloud
                             response = await httpClient.PostAsync(uri, content2);
                             if (response.IsSuccessStatusCode)
                             {
-                                // The POST answer is not parsed. Listing again supplies the id
-                                // through the lookup above.
-                                await CreateRoot();
-                                return;
+                                // The POST answer is the created folder and supplies its id.
+                                qvmdata = JsonConvert.DeserializeObject<OneDriveJson.Value>(await response.Content.ReadAsStringAsync());
                             }
                             else
                             {
