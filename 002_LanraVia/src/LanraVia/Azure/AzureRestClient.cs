@@ -126,14 +126,13 @@ namespace LanraVia.Azure
         {
             LastResult = new AzureResult();
             LastResult.Status = "Reading..";
-            // statusaction is invoked without a null check, so despite its default a caller must
-            // pass a delegate.
-            statusaction(LastResult);
+            // statusaction is optional and is invoked only when a delegate is passed.
+            if (statusaction != null) statusaction(LastResult);
 
             if (!HelperAzure.IsProperKey(shared_key))
             {
                 LastResult.Status = AppResources.ShareKeyHint;
-                statusaction(LastResult);
+                if (statusaction != null) statusaction(LastResult);
                 return false;
             }
             
@@ -157,7 +156,7 @@ namespace LanraVia.Azure
                 foreach (var l in LastResult.Locations)
                     if (l.__updatedAt > _lastselect) _lastselect = l.__updatedAt.AddSeconds(1); // plus 1 to avoid double entries
             LastResult.Done = true;
-            statusaction(LastResult);
+            if (statusaction != null) statusaction(LastResult);
 
             return true;
         }
