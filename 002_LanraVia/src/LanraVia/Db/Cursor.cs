@@ -78,7 +78,10 @@ namespace LanraVia.Db
             // A successful delete changes the results, so the enumerator restarts and the position
             // goes back to 0.
             if (count == 1)
+            {
+                mCount = 0;
                 ReCreate();
+            }
             return count;
         }
 
@@ -94,7 +97,10 @@ namespace LanraVia.Db
                     count += Viewmodel.DeleteItem(id, t);
                 }
                 if (count > 0)
+                {
+                    mCount = 0;
                     ReCreate();
+                }
             }
             return count;
         }
