@@ -58,9 +58,12 @@ namespace LanraVia.Db
         /// </summary>
         private void AutoClose()
         {
-            if ((DateTime.Now - _lastUpdate).TotalMilliseconds > _intervallMilliseconds)
-                if (Database.IsOpen())
-                    Close();
+            lock (locker)
+            {
+                if ((DateTime.Now - _lastUpdate).TotalMilliseconds > _intervallMilliseconds)
+                    if (Database.IsOpen())
+                        Close();
+            }
         }
 
         /// <summary>
@@ -129,7 +132,7 @@ namespace LanraVia.Db
             {
                 //Wegen dem Const leider mit Gewalt; sonst kann man auch [Lat] zulassen; oder " erwartet..
                 string command = $@"SELECT lat,lon,fp FROM ""{typeof(T).Name}"" WHERE [idparent]={parentid} ORDER BY pos";
-                return Database.DeferredQuery<T>(command, emptyargs);
+                return Database.DeferredQuery<T>(command, emptyargs).ToList();
             }
         }
 
@@ -155,9 +158,8 @@ namespace LanraVia.Db
                     command += " " + sort;
                 else
                     command += " ORDER BY pos";
-                // The query is deferred, so rows are read when the caller enumerates them, after
-                // this lock has been released.
-                IEnumerable<T> p = Database.DeferredQuery<T>(command, emptyargs);
+                // The rows are read here, while this lock is held.
+                IEnumerable<T> p = Database.DeferredQuery<T>(command, emptyargs).ToList();
                 return p;
             }
         }
