@@ -93,7 +93,6 @@ namespace LanraVia.Db
           LocalFast = NaviOnroadOsmLocal,
           BingConnected = 1 << 29,
           // map flags, as in eFlagsMap
-          Field_1_Crypted = (int)eFlagsMap.Crypted_1,
           Use_Internet_Auto = (int)eFlagsMap.MapNeedsRegularyRefresh,
           Except_Cache = (int)eFlagsMap.MapDontUseCache,
           Except_Server = (int)eFlagsMap.MapDontUseServer,

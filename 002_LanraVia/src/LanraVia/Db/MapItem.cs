@@ -217,14 +217,14 @@ namespace LanraVia.Db
         [Ignore]
         public Boolean Crypted_1
         {
-            get { return this.Flags.IsFlagSet(EnumsConsts.eFlags.Field_1_Crypted); }
+            get { return this.Flags.IsFlagSet((int)EnumsConsts.eFlagsMap.Crypted_1); }
 
             set
             {
                 // A property cannot be passed by ref, so the flags go through a local and are
                 // written back.
                 int flags = this.Flags;
-                HelperX.FlagSet(ref flags, EnumsConsts.eFlags.Field_1_Crypted, value);
+                HelperX.FlagSet(ref flags, (int)EnumsConsts.eFlagsMap.Crypted_1, value);
                 this.Flags = flags;
             }
         }
