@@ -104,6 +104,9 @@ namespace LanraVia.Tests
             Assert.Equal(Enumerable.Range(1, 5), vm.GetTrackPoints(track).Select(p => p.Pos));
             Assert.Equal(47, vm.GetTrackPoints(first).Single().Coordinate.Latitude, 6);
 
+            // A full save of the stored track writes its points again under the new Id.
+            new TrackEx(track, vm).Save(true);
+            Assert.Equal(new[] { 3, 2 }, vm.GetSegments(track, false).Select(s => s.Count));
             Assert.Equal(6, vm.DeleteTrack(track.Id));
             Assert.Empty(vm.GetTrackPoints(track));
         }

@@ -32,6 +32,8 @@ namespace LanraVia.Db
 
       if (full_save && Mark.Id != 0)
       {
+        // The segments are read while the stored rows still exist.
+        _track = Track;
         Viewmodel.DeleteTrack(Mark.Id);
         // Id 0 makes the following SaveMark insert a new row.
         Mark.Id = 0;
