@@ -6,6 +6,7 @@ namespace LanraVia.Db
   public class WaypointEx : IMarkEx
   {
     private Track _sharedTrack;
+    private string _sharedTrackName;
 
     public IMark Mark { get; set; }
     public ViewModel Viewmodel { get; set; }
@@ -42,12 +43,12 @@ namespace LanraVia.Db
       // Only locations flagged SharingTarget record a track.
       if (HelperX.IsFlagSet(Mark.Flags, (int)EnumsConsts.eFlags.SharingTarget))
       {
-        // Fetched once per instance and then reused, so later saves keep the track named on the
-        // first day.
-        if (_sharedTrack == null)
+        // Fetched once per track name and then reused until the day's track name changes.
+        string trackName = Mark.Name + "_" + HelperX.TodayToString();
+        if (_sharedTrack == null || _sharedTrackName != trackName)
         {
-          _sharedTrack = Viewmodel.GetOrCreateTrack(
-              Mark.Name + "_" + HelperX.TodayToString(), true);
+          _sharedTrack = Viewmodel.GetOrCreateTrack(trackName, true);
+          _sharedTrackName = trackName;
         }
 
         // Points are skipped if no track could be obtained.
