@@ -322,8 +322,8 @@ namespace LanraVia.Geo
 		// computes fractional part of X
 		private static double fpart(double x)
 		{
-			// For x >= 0 this is x - floor(x), e.g. 2.75 gives 0.75.
-			return Math.Abs(x) - Math.Abs(Math.Floor(x));
+			// x - floor(x): 2.75 gives 0.75, and -0.25 gives 0.75.
+			return x - Math.Floor(x);
 		}
 
 		// computes integer part of X
