@@ -55,8 +55,8 @@ namespace LanraVia.Geo
             double lat, lon;
             foreach (var tp in seg)
             {
-                lat = tp.Lat;
-                lon = tp.Lon;
+                lat = Math.Round(tp.Lat * MULTIPLIER) / MULTIPLIER;
+                lon = Math.Round(tp.Lon * MULTIPLIER) / MULTIPLIER;
                 // Order matters: DecodePolyline reads lat before lon for every point.
                 sb.Append(EncodeCoordinate(lat - lastLat) + EncodeCoordinate(lon - lastLon));
                 lastLat = lat;
@@ -79,7 +79,7 @@ namespace LanraVia.Geo
             // lowest bit; -1 becomes 2 then ~2 = -3, which becomes 1 in the low five bits.
             chunk = chunk << 1; // shift left
 
-            if (coordinate < 0.0)
+            if (chunk < 0)
             {
                 chunk = ~chunk;
             }
