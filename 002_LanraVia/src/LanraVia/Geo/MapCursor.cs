@@ -25,13 +25,15 @@ namespace LanraVia.Geo
 			}
 		}
 
+        private int _addressSearchId;
         private async void SearchAddress()
-        { if (RequestCursorAddress && _location.IsOk)
+        { int searchId = ++_addressSearchId;
+            if (RequestCursorAddress && _location.IsOk)
             { Address = null;
                 SearchJob job = new SearchJob(RequestCursorAddressSearchEngine);
                 job.Center = _location; job.Phrase = null;
                 SearchResults results = await MultiSearch.AsyncSearchJob(job);
-                if (results.HasResult)
+                if (searchId == _addressSearchId && results.HasResult)
                 {
                     Address = results.Address;
                 }
