@@ -271,6 +271,7 @@ namespace LanraVia.Geo
 			}
 			this.Clear();
 			this.AddRange(result);
+			SetDirty();
 		}
         List<int> _trprwpidx;
         public int GetNextRwpIdx(int trp_idx)
