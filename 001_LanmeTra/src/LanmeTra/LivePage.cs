@@ -213,7 +213,7 @@ namespace LanmeTra
             foreach (var wp in AllMyData.SharedLocations.SharedWaypoints ()) {
                 Action<AzureResult> hndl = (result) => {
                     this.Activity?.RunOnUiThread (() => { 
-                        txtSharedResult.Text = _sharedClient.LastResult.Status;
+                        txtSharedResult.Text = result.Status;
                         // Only a successful and finished update is stored and redrawn; otherwise
                         // only the status is shown.
                         if (result.Ok && result.Done) {
@@ -242,7 +242,7 @@ namespace LanmeTra
             }
             Action<AzureResult> hndl = (result) => {
                  this.Activity?.RunOnUiThread (() => { 
-                    txtSharedResult.Text = _sharedClient.LastResult.Status;
+                    txtSharedResult.Text = result.Status;
                      if(result.Ok && result.Done) {
                     // Reloaded from storage so matches are checked against the saved waypoints.
                     this.sharedwps = new List<Waypoint> (AllMyData.SharedLocations.SharedWaypoints ());

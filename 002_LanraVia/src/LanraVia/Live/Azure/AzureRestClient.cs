@@ -188,15 +188,15 @@ namespace LanraVia.Live.Azure
 
             // The query point only moves after a successful new-records query. A full query leaves
             // it unchanged.
-            if (LastResult.Ok && new_records_only)
+            if (ar.Ok && new_records_only)
             { 
                 //nächsten Abruf auf max(updated) setzen
-                foreach(var i in LastResult.Locations)
+                foreach(var i in ar.Locations)
                     if (i.__updatedAt > _lastselect)
                         _lastselect = i.__updatedAt.AddSeconds(Convert.ToDouble(1)); 
             }
-            LastResult.Done = true;
-            statusaction(LastResult);
+            ar.Done = true;
+            statusaction(ar);
             return true;
         }
 
@@ -236,28 +236,28 @@ namespace LanraVia.Live.Azure
 
             ar.Ok = await QueryRecords(filter, select);
 
-            LastResult.Done = true;
+            ar.Done = true;
 
-            if (LastResult.Ok)
+            if (ar.Ok)
             {
                 // Only exactly one match counts as an update, since the id is unique. Zero matches
                 // means no newer data.
-                if (LastResult.Locations.Count == 1)
+                if (ar.Locations.Count == 1)
                 {
-                    HelperAzure.UpdateWpFromRecord(wp, LastResult.Locations[0]);
-                    LastResult.Status = wp.Name + " was updated " + wp.DatetimeLocal;
+                    HelperAzure.UpdateWpFromRecord(wp, ar.Locations[0]);
+                    ar.Status = wp.Name + " was updated " + wp.DatetimeLocal;
                 }
                 else
                 {
-                    LastResult.Status = "No new data for " + wp.Name;
+                    ar.Status = "No new data for " + wp.Name;
                     // Ok is cleared so callers can skip refreshing the UI when nothing changed,
                     // even though the query itself succeeded.
-                    LastResult.Ok = false;
+                    ar.Ok = false;
                 }
             }
 
             if (statusaction != null)
-                statusaction(LastResult);
+                statusaction(ar);
 
             // Always true once a query was attempted. The result is in LastResult.
             return true;
@@ -274,6 +274,7 @@ namespace LanraVia.Live.Azure
         {
 
             //Aufruf über REST-Api  
+            var result = LastResult;
             string filterEncoded = System.Uri.EscapeUriString(filter);
             // Only the filter is escaped. The select part is appended as given, so it must contain
             // only URL-safe characters.
@@ -305,14 +306,14 @@ namespace LanraVia.Live.Azure
                                         // response from choosing which .NET types are created.
                                         var locs = JsonConvert.DeserializeObject<List<LocationRecordFull>>(responseStr, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.None }); //Deserialisieren
                                         //Stat
-                                        LastResult.Status = locs.Count + " shared location" +  (locs.Count==1 ? "" : "s") ;
-                                        LastResult.Locations = locs;
+                                        result.Status = locs.Count + " shared location" +  (locs.Count==1 ? "" : "s") ;
+                                        result.Locations = locs;
                                         return true;
                                     }
                                     else
                                     {
                                         //Bei Fehler keine Ergebnisliste, Fehlerstatus
-                                        LastResult.Status = responseStr;
+                                        result.Status = responseStr;
                                     }
                                 }
                 }
@@ -321,7 +322,7 @@ namespace LanraVia.Live.Azure
             {
                 // Network and parse failures end up as status text and a false result. They are
                 // not rethrown.
-                LastResult.Status = e.Message;
+                result.Status = e.Message;
             }
             return false;
         }
