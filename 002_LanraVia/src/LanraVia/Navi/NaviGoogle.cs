@@ -150,6 +150,8 @@ namespace LanraVia.Navi
                 // The callback runs once the download completes, so CalcRoute returns while IsBusy
                 // is still true; all status changes below arrive through StatusAction.
                 HelperWeb.DownloadAsync(request_string, HelperWeb.eWhat.text, delegate (HelperWeb.DownloadResult response) {
+                    try
+                    {
                     if (response.IsOk)
                     {
                         XmlSerializer ser = new XmlSerializer(typeof(DirectionsResponse));
@@ -172,6 +174,11 @@ namespace LanraVia.Navi
                     else
                     {
                         _status.ResultSummary = response.ErrorMessage;
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        _status.Error = ex;
                     }
                     // IsBusy is cleared on every path through the callback, so the caller can tell
                     // the request has finished.
@@ -233,7 +240,7 @@ namespace LanraVia.Navi
                                 // Each step gets one speed in km/h. A step of 0 seconds keeps the
                                 // previous step's speed, which avoids dividing by zero.
                                 if (step.duration.seconds > 0)
-                                    Speed = step.distance.meter / step.duration.seconds * 3.6;
+                                    Speed = (double)step.distance.meter / step.duration.seconds * 3.6;
 
                                 allpolyline.Append(step.polyline.points + "\n");
                                 List<IMarkPoint> onestep = GooglePoly.DecodePolyline(step.polyline.points);
