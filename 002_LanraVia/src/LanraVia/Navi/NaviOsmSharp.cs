@@ -166,7 +166,7 @@ namespace LanraVia.Navi {
                         if (response.IsOk) {
                             var i1 = response.ResultAsString.IndexOf("\"Vehicle");
                             var i2= response.ResultAsString.IndexOf("\"Entries");
-                            var routingResponseString = response.ResultAsString.Substring(0, i1) + response.ResultAsString.Substring(i2);
+                            var routingResponseString = (i1 >= 0 && i2 > i1) ? response.ResultAsString.Substring(0, i1) + response.ResultAsString.Substring(i2) : response.ResultAsString;
                             OsmSharp.Service.Routing.Core.Primitives.RoutingResponse routingResponse = JsonConvert.DeserializeObject<OsmSharp.Service.Routing.Core.Primitives.RoutingResponse>(routingResponseString, new JsonSerializerSettings {
                                 TypeNameHandling = TypeNameHandling.None,
                             });
