@@ -91,8 +91,8 @@ namespace LanraVia.Navi
 
                 request_string += HelperX.IsFlagSet((int)navioptions, (int)eFlags.navioption_opt_foot) ? "&v=foot" : "&v=motorcar";
 
-                // With the fast option set, fast=0 is sent; without it, fast=1.
-                request_string += HelperX.IsFlagSet((int)navioptions, (int)eFlags.navioption_opt_fast) ? "&fast=0" : "&fast=1";
+                // With the fast option set, fast=1 is sent; without it, fast=0.
+                request_string += HelperX.IsFlagSet((int)navioptions, (int)eFlags.navioption_opt_fast) ? "&fast=1" : "&fast=0";
                 request_string += "&lang=" + AppResources.ResourceLanguage;
 
                 // The parse runs in the download callback, and IsBusy is cleared there after
