@@ -341,7 +341,7 @@ namespace LanraVia.Tiles
         {
             WebTile tlv = FromPixelToTileXY(FromLatLngToPixel(topleft, zoom));
             WebTile drv = FromPixelToTileXY(FromLatLngToPixel(bottomright, zoom));
-            int count = (drv.X + padding - (tlv.X - padding)) * (drv.Y + padding - (tlv.Y - padding));
+            int count = (drv.X + padding - (tlv.X - padding) + 1) * (drv.Y + padding - (tlv.Y - padding) + 1);
             return count;
         }
 
