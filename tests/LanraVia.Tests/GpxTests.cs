@@ -109,5 +109,22 @@ namespace LanraVia.Tests
             Assert.Equal(40, trk.Track[0][0].Alt, 6);
             Assert.Equal(52.502, trk.Track[0][2].Lat, 6);
         }
+
+        // A track without segments or with an empty one is imported empty, and the marks after it
+        // still come in.
+        [Fact]
+        public void Import_Gpx11TracksWithoutPointsDoNotStopTheImport()
+        {
+            var gpx = new Gpx(@"<?xml version=""1.0"" encoding=""UTF-8""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1"">
+  <trk><name>None</name></trk>
+  <trk><name>Empty</name><trkseg></trkseg></trk>
+  <trk><name>Walk</name><trkseg><trkpt lat=""52.5"" lon=""13.3""/></trkseg></trk>
+</gpx>");
+            Assert.Null(gpx.Error);
+            var tracks = gpx.Marks.OfType<TrackEx>().ToList();
+            Assert.Equal(new[] { "None", "Empty", "Walk" }, tracks.Select(t => t.Mark.Name));
+            Assert.Equal(52.5, tracks[2].Track.SelectMany(s => s).Single().Lat, 6);
+        }
     }
 }

@@ -494,12 +494,12 @@ namespace LanraVia.Xml
                         if (trk.desc != null) _tr.Info += (_tr.Info == "" ? "" : "\n") + trk.desc;
                         if (trk.src != null) _tr.Info += (_tr.Info == "" ? "" : "\n") + trk.src;
                         if (trk.number != null) _tr.Info += (_tr.Info == "" ? "" : "\n") + trk.number;
-                        foreach (var trkseg in trk.trkseg)
+                        foreach (var trkseg in trk.trkseg ?? new trksegType[0])
                             {
                             // Fp marks the first point of each trkseg, so segment breaks from the
                             // file are kept when the points go into a single track.
                             bool firstpoint = true;
-                            foreach (var trkpt in trkseg.trkpt)
+                            foreach (var trkpt in trkseg.trkpt ?? new wptType[0])
                                 {
                                 Trackpoint _trp = new Trackpoint
                                     {
