@@ -132,10 +132,10 @@ namespace LanmeTra
         {
             // The keys are read from the field, not from settings, so text that failed validation
             // is still sent.
-            var result = await App.GpsHelper.MyLocation.ShareClient.ShareMyLocation (App.Settings.ShareMyUID, App.GpsHelper.MyLocation.Location, App.Settings.ShareMyID, this.View.FindViewById<EditText> (Resource.Id.sharetxtshared).Text, gn, null);
+            var result = await App.GpsHelper.MyLocation.ShareClient.ShareMyLocation (App.Settings.ShareMyUID, App.GpsHelper.MyLocation.Location, App.Settings.ShareMyID, this.View.FindViewById<EditText> (Resource.Id.sharetxtshared).Text, OnShareResult, null);
         }
 
-        void gn (AzureResult result)
+        void OnShareResult (AzureResult result)
         {
             // The first share creates a record; its id is kept so later shares use the same
             // record.

@@ -123,11 +123,11 @@ namespace LanmeTra
                 }
                 // The spoken text is replaced with the shown message, so voice and screen say the
                 // same thing when the route is lost.
-                status.Blabla = status.NextDistanceText;
+                status.SpeechText = status.NextDistanceText;
             }
 
             if (App.Settings.NaviVoice)
-                App.Speaker.Speak(status.Blabla, ref status.SayitNow);
+                App.Speaker.Speak(status.SpeechText, ref status.SayitNow);
             else
                 status.DontTalk = true;
 

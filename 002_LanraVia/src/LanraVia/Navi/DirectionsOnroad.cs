@@ -174,38 +174,38 @@ namespace LanraVia.Navi{
 		/// unless SayitNow is set, and Clear resets the flags when the maneuver changes.
 		/// </summary>
 		void SetAnweisungSpeech(float speed_kmh) {
-			string blabla2 = "";
-			bool bladoit = false;
+			string speech = "";
+			bool speakNow = false;
 
 			double d_speed_meter_per_sec = 1;
 			// The factor is 1, so this equals NextSeconds.
 			double d_next_seconds = _status.NextSeconds * d_speed_meter_per_sec;
 
 			if (_currentManeuver != null) {
-				if (_currentManeuver.Maneuver == (byte)eManeuver.UTurn) { blabla2 = _currentManeuver.Info; bladoit = true; } // "wende dich bitte"
-				else if (_status.Arrived) { blabla2 = _currentManeuver.Info; bladoit = true; } //anweisung
+				if (_currentManeuver.Maneuver == (byte)eManeuver.UTurn) { speech = _currentManeuver.Info; speakNow = true; } // "wende dich bitte"
+				else if (_status.Arrived) { speech = _currentManeuver.Info; speakNow = true; } //anweisung
 				else if (_status.LostRoute) { // route lost, just do bla
-					// The text stays empty here, so Blabla is not changed. Setting
+					// The text stays empty here, so SpeechText is not changed. Setting
 					// bs_wrongdirection also keeps the wrong-direction message quiet afterwards.
-					bladoit = (!_status.bs_offroute || _status.SayitNow);
+					speakNow = (!_status.bs_offroute || _status.SayitNow);
 					_status.bs_offroute = true;
 					_status.bs_wrongdirection = true;
 				}
 				else if (_status.navi_wrongdirection) {
-					blabla2 = AppResources.NaviMessWrongDirection;
-					bladoit = (!_status.bs_wrongdirection || _status.SayitNow);
+					speech = AppResources.NaviMessWrongDirection;
+					speakNow = (!_status.bs_wrongdirection || _status.SayitNow);
 					_status.bs_wrongdirection = true;
 				}
-				else if (d_next_seconds < 4 || _status.NextDistMeter < 50) { blabla2 = AppResources.VoiceNow + " " + _currentManeuver.Info; bladoit = (!_status.bs_jetzt || _status.SayitNow); _status.bs_jetzt = true; if (!_status.bs_closetodest && _status.NextManeuverIndex == _maneuvers.Count - 1) _status.bs_closetodest = true; }
-				else if (d_next_seconds < 15) { blabla2 = "In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; bladoit = (!_status.bs_100 || _status.SayitNow); _status.bs_100 = true; if (!_status.bs_closetodest && _status.NextManeuverIndex == _maneuvers.Count - 1) _status.bs_closetodest = true; }
-				else if (d_next_seconds < 60 && speed_kmh > 100) { blabla2 = "In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; bladoit = (!_status.bs_2000 || _status.SayitNow); _status.bs_2000 = true; }
-				else if (_status.SayitNow) { blabla2 = "sayitnow  In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; bladoit = true; }
+				else if (d_next_seconds < 4 || _status.NextDistMeter < 50) { speech = AppResources.VoiceNow + " " + _currentManeuver.Info; speakNow = (!_status.bs_jetzt || _status.SayitNow); _status.bs_jetzt = true; if (!_status.bs_closetodest && _status.NextManeuverIndex == _maneuvers.Count - 1) _status.bs_closetodest = true; }
+				else if (d_next_seconds < 15) { speech = "In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; speakNow = (!_status.bs_100 || _status.SayitNow); _status.bs_100 = true; if (!_status.bs_closetodest && _status.NextManeuverIndex == _maneuvers.Count - 1) _status.bs_closetodest = true; }
+				else if (d_next_seconds < 60 && speed_kmh > 100) { speech = "In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; speakNow = (!_status.bs_2000 || _status.SayitNow); _status.bs_2000 = true; }
+				else if (_status.SayitNow) { speech = "sayitnow  In " + Units.ToStringDistSpeech(_status.NextDistMeter, false) + " " + _currentManeuver.Info; speakNow = true; }
 			}
-			if (bladoit && !string.IsNullOrEmpty(blabla2)) {
+			if (speakNow && !string.IsNullOrEmpty(speech)) {
 				string z = null;
-				z = @"\"; if (blabla2.Contains(z)) blabla2 = blabla2.Replace(z, " ");
-				z = @"/"; if (blabla2.Contains(z)) blabla2 = blabla2.Replace(z, " ");
-				_status.Blabla = Translate(blabla2);
+				z = @"\"; if (speech.Contains(z)) speech = speech.Replace(z, " ");
+				z = @"/"; if (speech.Contains(z)) speech = speech.Replace(z, " ");
+				_status.SpeechText = Translate(speech);
 			}
 		}
 
@@ -214,19 +214,19 @@ namespace LanraVia.Navi{
 		/// The trailing space lets an abbreviation at the end match " rd " and the others.
 		/// TextRoads must split into at least four entries, and it is split once and cached.
 		/// </summary>
-		string Translate(string bla) {
+		string Translate(string text) {
 			if (_translate == null) _translate = AppResources.TextRoads.Split(new Char[] { '|' });
-			bla += " ";
-			bla = Regex.Replace(bla, " rd ", " " + _translate[0] + " ", RegexOptions.IgnoreCase);
-			bla = Regex.Replace(bla, " st ", " " + _translate[1] + " ", RegexOptions.IgnoreCase);
-			bla = Regex.Replace(bla, " ave ", " " + _translate[2] + " ", RegexOptions.IgnoreCase);
-			bla = Regex.Replace(bla, " drv ", " " + _translate[3] + " ", RegexOptions.IgnoreCase);
-			if (Regex.IsMatch(bla, @".*?Kreisverkehr.*?Ausfahrt \d\.")) {
+			text += " ";
+			text = Regex.Replace(text, " rd ", " " + _translate[0] + " ", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, " st ", " " + _translate[1] + " ", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, " ave ", " " + _translate[2] + " ", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, " drv ", " " + _translate[3] + " ", RegexOptions.IgnoreCase);
+			if (Regex.IsMatch(text, @".*?Kreisverkehr.*?Ausfahrt \d\.")) {
 				// Moves "Ausfahrt" behind the exit number. For example, "Kreisverkehr Ausfahrt 2.
 				// " becomes "Kreisverkehr  2.  Ausfahrt".
-				bla = bla.Replace("Ausfahrt ", " ") + " Ausfahrt";
+				text = text.Replace("Ausfahrt ", " ") + " Ausfahrt";
 			}
-			return bla;
+			return text;
 		}
 		#endregion
 
@@ -253,7 +253,7 @@ namespace LanraVia.Navi{
 
 		public int NextManeuverIndex;
 		public int LastRwpPosPassed;
-		public string Blabla;
+		public string SpeechText;
 		public bool DontTalk = false;
 
 		//there are 2 kind of indexes: 
