@@ -180,17 +180,17 @@ namespace LanmeTra
 											});
 					// Confirming the options chooser stores the route's options as the new default
 					// for later cursor routes.
-					Action cda = () => { 
+					Action okAction = () => { 
 						// set new cursorRouteOption with new save Options
 						App.Settings.NaviOptions = CursorRoute.NaviOptions;
 					};
 					// Cancelling the options chooser leaves route mode again, which also removes
 					// the route from the map.
-					Action cda2 = () => { 
+					Action cancelAction = () => { 
 						Routemode = false;
 					};
 					// show car options
-					new NaviOptionsChooser(CursorRoute, Activity, cda, cda2);
+					new NaviOptionsChooser(CursorRoute, Activity, okAction, cancelAction);
 				} else {	// close cursor route
 					// Leaving route mode only removes the route from the map; CursorRoute keeps
 					// its last object until the next route is started.

@@ -220,13 +220,13 @@ namespace LanmeTra
 				if (requestCode == menu_db_add)
 				{
 					string newname = data.GetStringExtra("newname");
-					var mkm = AllMyData.CreateStandardDb(newname, EnumsConsts.eDatatypes.Route| EnumsConsts.eDatatypes.WP | EnumsConsts.eDatatypes.Track | EnumsConsts.eDatatypes.Maps);
-					if (mkm != null)
+					var newDb = AllMyData.CreateStandardDb(newname, EnumsConsts.eDatatypes.Route| EnumsConsts.eDatatypes.WP | EnumsConsts.eDatatypes.Track | EnumsConsts.eDatatypes.Maps);
+					if (newDb != null)
 					{
 						HelperAndroid.ShowToast("New db created: " + newname, Activity);
 						// The new database is selected before the list is rebuilt. Update is not
 						// called here, so the selection is shown on the next resume.
-						AllMyData.SelectedDb = mkm;
+						AllMyData.SelectedDb = newDb;
 
 						GetDbList();
 					}

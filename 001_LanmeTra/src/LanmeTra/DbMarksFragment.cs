@@ -88,9 +88,9 @@ namespace LanmeTra
 			lstMarks.ItemClick -= lstMarks_ItemClick;
 		}
 
-		public override void IsActivated()
+		public override void OnActivated()
 		{
-			base.IsActivated();
+			base.OnActivated();
 
 			Update();
 		}

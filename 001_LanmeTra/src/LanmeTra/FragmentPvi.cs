@@ -45,7 +45,7 @@ namespace LanmeTra
 		/// <summary>
 		/// Called when the pager shows this page.
 		/// </summary>
-		public virtual void IsActivated()
+		public virtual void OnActivated()
 		{
 		}
 

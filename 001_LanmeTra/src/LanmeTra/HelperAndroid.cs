@@ -63,8 +63,7 @@ namespace LanmeTra
                 var accounts = AccountManager.Get(context).GetAccounts();
                 foreach (var account in accounts)
                 {
-                    bool new_account = emailPattern.Matcher(account.Name).Matches();
-                    if (new_account)
+                    if (emailPattern.Matcher(account.Name).Matches())
                     {
                         result.Add(account.Name.ToLower());
                     }

@@ -72,7 +72,7 @@ namespace LanmeTra
                 var expire = App.UserActivation.TitleExpire;
 
                 var item0 = (FragmentPvi)this.Adapter.GetItem(args.Position);
-                item0.IsActivated();
+                item0.OnActivated();
             };
         }
 

@@ -64,11 +64,11 @@ namespace LanmeTra.Maps
         {
             try
             {
-                String sizex = filename + size.ToString() + color_fore.ToString() + color_back.ToString();
+                String cacheKey = filename + size.ToString() + color_fore.ToString() + color_back.ToString();
                 #region Prüfen, ob das Symbol schon im Cache liegt.
 
-                if (_imageCache.ContainsKey(sizex))
-                    return _imageCache[sizex];
+                if (_imageCache.ContainsKey(cacheKey))
+                    return _imageCache[cacheKey];
 
                 #endregion
 
@@ -124,7 +124,7 @@ namespace LanmeTra.Maps
                         new Rect(x_offset, 0, (int)size + x_offset, (int)size),
                         paint
                     );
-                _imageCache.Add(sizex, newBitmap);
+                _imageCache.Add(cacheKey, newBitmap);
                 return newBitmap;
             } catch (Exception)
             {
