@@ -525,7 +525,7 @@ namespace LanraVia.Geo
 		}
 
 		// computes the sine of the altitude
-		private static double sinalt(int iobj, double mjd0, double hour_Renamed, double glong, double cphi, double sphi)
+		private static double sinalt(int iobj, double mjd0, double hour, double glong, double cphi, double sphi)
 		{
 			double ra = 0;
 			double dec = 0;
@@ -536,8 +536,8 @@ namespace LanraVia.Geo
 			ra = 0;
 			dec = 0;
 
-			// hour_Renamed is hours after mjd0, and t is Julian centuries from J2000.0.
-			tut = mjd0 + hour_Renamed / 24.0;
+			// hour is hours after mjd0, and t is Julian centuries from J2000.0.
+			tut = mjd0 + hour / 24.0;
 
 			t = (tut - 51544.5) / 36525.0;
 
@@ -636,14 +636,14 @@ namespace LanraVia.Geo
 			// 29.530588853 days is the mean synodic month. Age is 0 at JD 2451550.1, and the
 			// result lies in [0, 29.53).
 			NP = (JD - 2451550.1) / 29.530588853;
-			IP = Gosub400(NP);
+			IP = Fraction(NP);
 			IP = IP * 29.53;
 			moon_age_result = IP;
 			return moon_age_result;
 		}
 
 		// computes the fraction of a number
-		private static double Gosub400(double V)
+		private static double Fraction(double V)
 		{
 			// Returns a fraction in [0, 1), e.g. -0.25 becomes 0.75.
 			V = V - Math.Floor(V);

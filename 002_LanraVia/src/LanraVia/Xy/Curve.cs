@@ -102,8 +102,8 @@ public class Curve
         // position and carries the axis caption.
         for (double x = 0; x <= xaxis.Width; x += 100)
             {
-            double uix = x / scaleX;
-            labels.Add(new AxisLabel { UIPos = x, Label = FormatX(uix) });
+            double valueX = x / scaleX;
+            labels.Add(new AxisLabel { UIPos = x, Label = FormatX(valueX) });
             }
         return labels;
         }
@@ -115,8 +115,8 @@ public class Curve
         double scaleY = yaxis.Height / (_maxY - _minY);
         for (double y = 0; y <= yaxis.Height; y += 100)
             {
-            double uiy = y / scaleY;
-            labels.Add(new AxisLabel { UIPos = y, Label = FormatY(uiy + _y0) });
+            double valueY = y / scaleY;
+            labels.Add(new AxisLabel { UIPos = y, Label = FormatY(valueY + _y0) });
             }
         return labels;
         }
