@@ -32,7 +32,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J34_AddressAroundTheCursor_HitsInTheRadiusSortedByDistance()
+        public void AddressAroundTheCursor_HitsInTheRadiusSortedByDistance()
         {
             using (var device = new Device())
             {
@@ -50,7 +50,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J35_OwnDatabases_ByTextOrFilter_FavouritesByRating()
+        public void OwnDatabases_ByTextOrFilter_FavouritesByRating()
         {
             using (var device = new Device())
             {
@@ -74,7 +74,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J36_PoisAndToursAroundTheGpsFix_ByCategory()
+        public void PoisAndToursAroundTheGpsFix_ByCategory()
         {
             using (var device = new Device())
             {
@@ -85,7 +85,7 @@ namespace LanmeTra.Tests
                 string screen = ScreenWith(device, "2 hits within 50km");
                 Assert.Equal(new[] { "Ratskeller", "Hofbräuhaus" }, Hits(screen));
                 Assert.Contains("0.09km ENE,  Ratskeller | restaurant", screen);
-                // J37: navigating to a hit starts from the fix.
+                // Navigating to a hit starts from the fix.
                 Assert.Contains("dialog: Hofbräuhaus", device.Run("tap listfindresults 0.1", "menu Destination", "wait 200"));
                 device.Run("dialog Cancel");
 
@@ -97,7 +97,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J37_ATourDownloadsOnceIntoTheEditor_ShowAllAndOptions()
+        public void ATourDownloadsOnceIntoTheEditor_ShowAllAndOptions()
         {
             using (var device = new Device())
             {

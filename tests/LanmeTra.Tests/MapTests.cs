@@ -29,7 +29,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J10_MapShowsWebTilesPositionTracklog_AndZoomsToAShownMark()
+        public void MapShowsWebTilesPositionTracklog_AndZoomsToAShownMark()
         {
             using (var device = new Device())
             {
@@ -49,7 +49,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J11_MapContentChoosesTheMainMap_HidesAndRemovesMarks()
+        public void MapContentChoosesTheMainMap_HidesAndRemovesMarks()
         {
             using (var device = new Device())
             {
@@ -71,7 +71,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J12_CacheFillerLoadsTheTilesAroundMarksIntoTheCache_AndRefusesTooMany()
+        public void CacheFillerLoadsTheTilesAroundMarksIntoTheCache_AndRefusesTooMany()
         {
             using (var device = new Device())
             {
@@ -92,7 +92,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J13_MapTapSetsTheCursor_WithAddressDistanceCourse_AndItsWaypointEditor()
+        public void MapTapSetsTheCursor_WithAddressDistanceCourse_AndItsWaypointEditor()
         {
             using (var device = new Device())
             {
@@ -109,7 +109,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J14_SaveMyPositionNeedsAFix_AndNumbersByTheSettings()
+        public void SaveMyPositionNeedsAFix_AndNumbersByTheSettings()
         {
             using (var device = new Device())
             {
@@ -129,7 +129,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J15_MyPositionCentresAndFollowsTheFixes()
+        public void MyPositionCentresAndFollowsTheFixes()
         {
             using (var device = new Device())
             {
@@ -146,7 +146,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J16_WaypointMarkerMenu_MovesAndHides()
+        public void WaypointMarkerMenu_MovesAndHides()
         {
             using (var device = new Device())
             {
@@ -163,7 +163,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J16_RouteLineAndPointMenus_InsertUndoMoveDelete()
+        public void RouteLineAndPointMenus_InsertUndoMoveDelete()
         {
             using (var device = new Device())
             {
@@ -186,7 +186,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J17_CursorRouteFromMapTaps_UndoAndSave()
+        public void CursorRouteFromMapTaps_UndoAndSave()
         {
             using (var device = new Device())
             {
@@ -204,7 +204,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J18_QuickSearchFindsTheMarkAndPlacesNearby_AndMovesTheCursorToIt()
+        public void QuickSearchFindsTheMarkAndPlacesNearby_AndMovesTheCursorToIt()
         {
             using (var device = new Device())
             {

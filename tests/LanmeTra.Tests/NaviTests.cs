@@ -39,7 +39,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J19_NavigateToAWaypoint_CalculatesWithTheChosenSource_AndShowsTheActiveRouteOnTheMap()
+        public void NavigateToAWaypoint_CalculatesWithTheChosenSource_AndShowsTheActiveRouteOnTheMap()
         {
             using (var device = new Device())
             {
@@ -65,7 +65,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J20_Guidance_FollowsEachFix_SpeaksTheNextManeuver_AndNoticesALostRoute()
+        public void Guidance_FollowsEachFix_SpeaksTheNextManeuver_AndNoticesALostRoute()
         {
             using (var device = new Device())
             {
@@ -88,7 +88,7 @@ namespace LanmeTra.Tests
         }
 
         [Fact]
-        public void J21_PanelMenu_RecalculatesListsStationsGoesBackAndStops_AndRecalculatesAutomaticallyWhenSet()
+        public void PanelMenu_RecalculatesListsStationsGoesBackAndStops_AndRecalculatesAutomaticallyWhenSet()
         {
             using (var device = new Device())
             {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace LanraVia.Tests
 {
-    /// <summary>The rules J42/J43 rest on: key checks, shared record to waypoint and back, update of a waypoint.</summary>
+    /// <summary>The rules that sharing and getting shared locations rest on: key checks, shared record to waypoint and back, update of a waypoint.</summary>
     public class LiveRulesTests
     {
         static LiveRulesTests()
