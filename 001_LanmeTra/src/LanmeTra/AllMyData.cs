@@ -217,8 +217,7 @@ namespace LanmeTra
 			// The map name is reduced to a plain character set so it can be used as a file name;
 			// two names that reduce to the same text share one cache file.
 			var d = HelperX.StringAZ_09(map_name, false);
-			var filename = Path.Combine(HelperStorage.MAPS_ROOT, d + "_cache.qvmdb");
-			return filename;
+			return Path.Combine(HelperStorage.MAPS_ROOT, d + "_cache.qvmdb");
 		}
 		
 		// delete standard database by db

@@ -14,13 +14,12 @@ namespace LanmeTra
         public static Coordinate AndroidLocation2XCoordinate(Location location)
         {
             DateTime locationTime = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(location.Time);
-            Coordinate coo = new Coordinate(location.Latitude, 
+            return new Coordinate(location.Latitude, 
                 location.Longitude, 
                 location.HasAltitude ? location.Altitude : 0d, 
                 location.HasBearing ? location.Bearing : 0f, 
                 location.HasSpeed ? location.Speed * 3.6 : 0d,         //= m/s
                 locationTime, location.HasAccuracy ? location.Accuracy : 0f);
-            return coo;
         }
 
         public static GeoCoordinate FromCoordinate(Coordinate coo)

@@ -74,7 +74,7 @@ namespace LanmeTra
 			
 			btnRoutemode = v.FindViewById<ImageButton>(Resource.Id.btnRoutemode);
 			btnRoutemode.Click += Routemode_Click;
-			((ImageView)btnRoutemode).SetImageResource(_routemode ? Resource.Drawable.layer2 : Resource.Drawable.layer1);
+			btnRoutemode.SetImageResource(_routemode ? Resource.Drawable.layer2 : Resource.Drawable.layer1);
 			btnRouteUndo.Visibility = _routemode ? ViewStates.Visible : ViewStates.Gone;
 			return v;
 		}
@@ -159,7 +159,7 @@ namespace LanmeTra
 				// replaced by the new-route message, when switched off UpdateLocation refills it
 				// on the next cursor or GPS event.
 				txtDist.Text = "";
-				((ImageView)btnRoutemode).SetImageResource(_routemode ? Resource.Drawable.layer2 : Resource.Drawable.layer1);
+				btnRoutemode.SetImageResource(_routemode ? Resource.Drawable.layer2 : Resource.Drawable.layer1);
 				btnRouteUndo.Visibility = _routemode ? ViewStates.Visible : ViewStates.Gone;
 		
 				if (Routemode) {

@@ -158,7 +158,7 @@ namespace LanmeTra
 
 		public void lstMarks_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
-			IMark mark = (IMark)adpMarks[e.Position];
+			IMark mark = adpMarks[e.Position];
 
 			if (mark != null)
 			{
@@ -425,7 +425,7 @@ namespace LanmeTra
 					{
 						if (selectedrecords.Get(i))
 						{
-							var mark = (IMark)adpMarks[i];
+							var mark = adpMarks[i];
 
 							if (!mark.Visible)
 							{
@@ -467,7 +467,7 @@ namespace LanmeTra
 					{
 						if (selectedrecords.Get(i))
 						{
-							var mark = (IMark)adpMarks[i];
+							var mark = adpMarks[i];
 							if (mark.Visible)
 							{
 								mark.Visible = false;
@@ -487,7 +487,7 @@ namespace LanmeTra
 					var marks = new List<IMark>();
 					for (int i = 0; i < adpMarks.Count; i++)
 						if (selectedrecords.Get(i))
-							marks.Add((IMark)adpMarks[i]);
+							marks.Add(adpMarks[i]);
 
 					string filename;
 

@@ -34,8 +34,7 @@ namespace LanmeTra
         {
             // The tab title is the fragment's Name, wrapped as a Java string for the Android
             // pager.
-            Java.Lang.String icsq = new Java.Lang.String(((FragmentPvi)GetItem(index)).Name);
-            return icsq;
+            return new Java.Lang.String(((FragmentPvi)GetItem(index)).Name);
         }
 
         public int GetIconResId(int index)

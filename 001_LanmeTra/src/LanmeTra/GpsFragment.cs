@@ -38,11 +38,11 @@ namespace LanmeTra
 			txtGpsTime = View.FindViewById<TextView>(Resource.Id.GpsTimeText);
 
 			// Activate
-			((TextView)View.FindViewById<Switch>(Resource.Id.GpsActivateToggle)).Text = LanraVia.Localization.AppResources.AppBarGpsActivate;
-			((TextView)View.FindViewById<Button>(Resource.Id.GpsShareButton)).Text = "Upload now";
-			((TextView)View.FindViewById<Button>(Resource.Id.GpsShareButton)).Click += GpsReport_Click;
-			((CompoundButton)View.FindViewById<Switch>(Resource.Id.GpsActivateToggle)).Checked = App.Settings.GpsActive;
-			((CompoundButton)View.FindViewById<Switch>(Resource.Id.GpsActivateToggle)).CheckedChange += Gps_CheckedChange;
+			View.FindViewById<Switch>(Resource.Id.GpsActivateToggle).Text = LanraVia.Localization.AppResources.AppBarGpsActivate;
+			View.FindViewById<Button>(Resource.Id.GpsShareButton).Text = "Upload now";
+			View.FindViewById<Button>(Resource.Id.GpsShareButton).Click += GpsReport_Click;
+			View.FindViewById<Switch>(Resource.Id.GpsActivateToggle).Checked = App.Settings.GpsActive;
+			View.FindViewById<Switch>(Resource.Id.GpsActivateToggle).CheckedChange += Gps_CheckedChange;
 
 			txtGpsStatus = View.FindViewById<TextView>(Resource.Id.GpsStatusText);
 			txtGpsReport = View.FindViewById<TextView>(Resource.Id.GpsReportText);
@@ -96,7 +96,7 @@ namespace LanmeTra
 		{
 			// The switch is read again and compared with the setting, so setting Checked to the
 			// value it already has does nothing.
-			bool n = ((CompoundButton)View.FindViewById<Switch>(Resource.Id.GpsActivateToggle)).Checked;
+			bool n = View.FindViewById<Switch>(Resource.Id.GpsActivateToggle).Checked;
 			if (App.Settings.GpsActive != n)
 			{
 				App.Settings.GpsActive = n;

@@ -502,9 +502,7 @@ namespace LanmeTra
 
         public HttpClient CreateHttpClient(bool autodecompress)
         {
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
-
-            return client;
+            return new System.Net.Http.HttpClient();
         }
     }
 }

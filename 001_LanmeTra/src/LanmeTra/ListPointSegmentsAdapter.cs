@@ -37,14 +37,13 @@ namespace LanmeTra
 
 		public override int GetChildrenCount (int groupPosition)
 		{
-			// Each segment must be a List<IMarkPoint>, or the cast throws; an empty segment gives
-			// a group with no children.
-			return ((List<IMarkPoint>)segments [groupPosition]).Count;
+			// An empty segment gives a group with no children.
+			return segments [groupPosition].Count;
 		}
 
 		public IMarkPoint GetPoint (int groupPosition, int childPosition)
 		{
-			return ((List<IMarkPoint>)segments [groupPosition]) [childPosition];
+			return segments [groupPosition] [childPosition];
 		}
 
 		public override View GetGroupView (int groupPosition, bool isExpanded, View convertView, ViewGroup parent)

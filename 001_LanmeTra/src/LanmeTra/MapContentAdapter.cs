@@ -78,13 +78,13 @@ public class MapContentAdapter : BaseExpandableListAdapter
 	private IMarkEx GetMark(int tag) {
 		// Integer division recovers the group, the remainder the child: 20015 gives group 2, child
 		// 15.
-		int gp = (int)(tag / ff); 
-		int cp = (int)(tag - gp * ff);
+		int gp = tag / ff; 
+		int cp = tag - gp * ff;
 		return GetMark(gp, cp);
 	}
 	private void RemoveMark(int tag) {
-		int gp = (int)(tag / ff); 
-		int cp = (int)(tag - gp * ff);
+		int gp = tag / ff; 
+		int cp = tag - gp * ff;
 		_content[gp].RemoveAt(cp);
 	}
 
@@ -212,7 +212,7 @@ public class MapContentAdapter : BaseExpandableListAdapter
 		if (name.Tag == null) {
 			name.Click += name_Click;
 		}
-		name.Tag = (int)(groupPosition * ff + childPosition);	// markier name
+		name.Tag = groupPosition * ff + childPosition;	// markier name
 		
 		// showbutton
 		var showbutton = convertView.FindViewById<ImageButton>(Resource.Id.MapChildShow);
@@ -220,7 +220,7 @@ public class MapContentAdapter : BaseExpandableListAdapter
 		if (showbutton.Tag == null) {
 			showbutton.Click += showchild_Click;
 		}
-		showbutton.Tag = (int)(groupPosition * ff + childPosition);
+		showbutton.Tag = groupPosition * ff + childPosition;
 		
 		// visiblebutton
 		var visbutton = convertView.FindViewById<ImageButton>(Resource.Id.MapChildVisible);
@@ -228,13 +228,13 @@ public class MapContentAdapter : BaseExpandableListAdapter
 		if (visbutton.Tag == null) {
 			visbutton.Click += visiblechild_Click;
 		}
-		visbutton.Tag = (int)(groupPosition * ff + childPosition);
+		visbutton.Tag = groupPosition * ff + childPosition;
 		var removebutton = convertView.FindViewById<ImageButton>(Resource.Id.MapChildRemove);
 		removebutton.SetImageResource(removebuttonid);
 		if (removebutton.Tag == null) {
 			removebutton.Click += removechild_Click;
 		}
-		removebutton.Tag = (int)(groupPosition * ff + childPosition);
+		removebutton.Tag = groupPosition * ff + childPosition;
 		
 		return convertView;
 	}

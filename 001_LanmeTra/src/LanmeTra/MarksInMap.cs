@@ -270,14 +270,12 @@ namespace LanmeTra {
 
 				PointF2D LeftTop = _mapView.CurrentView.LeftTop;
 				PointF2D RightBottom = _mapView.CurrentView.RightBottom;
-				var res = new LocationArea() {
+				return new LocationArea() {
 					West = _mapView.Map.Projection.XToLongitude(LeftTop[0]),
 					South = _mapView.Map.Projection.YToLatitude(LeftTop[1]),
 					East = _mapView.Map.Projection.XToLongitude(RightBottom[0]),
 					North = _mapView.Map.Projection.YToLatitude(RightBottom[1]),
 				};
-
-				return res;
 			}
 		}
 		internal List<List<IMarkEx>> CurrentContent() {
@@ -607,8 +605,8 @@ namespace LanmeTra {
 							int j = 0;
 							if (markex.Datatype == EnumsConsts.eDatatypes.Route) {
 								// check real route (not straight)
-								Segment rs = ((RouteEx)(IMarkEx)markex).Navi.ResultTrack;
-								rs.RecalcTrpIdx2RwpIdx(((RouteEx)(IMarkEx)markex).RWPs);
+								Segment rs = ((RouteEx)markex).Navi.ResultTrack;
+								rs.RecalcTrpIdx2RwpIdx(((RouteEx)markex).RWPs);
 								j = hit;
 								// For a route, the hit index on the calculated track becomes the
 								// index of the route waypoint before the hit: the one before the

@@ -124,7 +124,7 @@ namespace LanmeTra
 
 			if (convertView == null)
 				convertView = LayoutInflater.From(context).Inflate(ListitemLayout, parent, false);
-			convertView.FindViewById<ImageView>(Resource.Id.catsymbol).SetImageResource(((Context)context).Theme.StyleId(Resource.Attribute.IcoMapfile));
+			convertView.FindViewById<ImageView>(Resource.Id.catsymbol).SetImageResource(context.Theme.StyleId(Resource.Attribute.IcoMapfile));
 			convertView.FindViewById<TextView>(Resource.Id.ListItemName).Text = fileobject.Name;
 			convertView.FindViewById<TextView>(Resource.Id.ListItemSummary).Text = fileobject.Info;
 			return convertView;
@@ -151,8 +151,8 @@ namespace LanmeTra
 			this.showinfo = showinfo;
 			ListitemLayout = listitemlayout;
 			hasshowinmap = ListitemLayout == Resource.Layout.ListRoutes;
-			visbuttontrueid = ((Context)context).Theme.StyleId(Resource.Attribute.IcoMarkvisibility1);
-			visbuttonfalseid = ((Context)context).Theme.StyleId(Resource.Attribute.IcoMarkvisibility0);
+			visbuttontrueid = context.Theme.StyleId(Resource.Attribute.IcoMarkvisibility1);
+			visbuttonfalseid = context.Theme.StyleId(Resource.Attribute.IcoMarkvisibility0);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace LanmeTra
 				btnvis.Tag = position;
 			}
 			else
-				convertView.FindViewById<ImageView>(Resource.Id.ListItemSymbol).SetImageResource(((Context)context).Theme.StyleId(Resource.Attribute.IcoListrecord));
+				convertView.FindViewById<ImageView>(Resource.Id.ListItemSymbol).SetImageResource(context.Theme.StyleId(Resource.Attribute.IcoListrecord));
 			return convertView;
 		}
 

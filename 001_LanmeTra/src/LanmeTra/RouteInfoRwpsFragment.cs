@@ -141,13 +141,13 @@ namespace LanmeTra
 			switch (item.ItemId)
 			{
 				case menu_rwp_info:
-					Type tstart = MarkInfo.EditMark(pop_markex as IMarkEx);
+					Type tstart = MarkInfo.EditMark(pop_markex);
 					Activity.StartActivity(new Intent(Activity, tstart));
 					return true;  //handled
 				case menu_rwp_show:
 					// The whole route is handed to the map, not the single waypoint; the waypoint
 					// only supplies the coordinate to center on.
-					MapPage.ShowThisMark = new List<IMarkEx> { RouteInfoPage.ThismarkEx as IMarkEx};
+					MapPage.ShowThisMark = new List<IMarkEx> { RouteInfoPage.ThismarkEx};
 					MapPage.Show(Activity, (pop_markex.Mark as RouteWaypoint).Coordinate);
 					// This screen is closed after the map is started, so going back does not
 					// return to the waypoint list.
