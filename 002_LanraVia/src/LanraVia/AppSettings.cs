@@ -1084,9 +1084,7 @@ namespace LanraVia
 		{
 			get
 			{
-				// Returns the stored string unchanged. The local adds no processing.
-				string s = GetValueOrDefault(FindEasyroutesAbosKeyName, FindEasyroutesAbosDefault);
-				return s;
+				return GetValueOrDefault(FindEasyroutesAbosKeyName, FindEasyroutesAbosDefault);
 			}
 			set
 			{

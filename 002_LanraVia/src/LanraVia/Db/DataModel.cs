@@ -159,8 +159,7 @@ namespace LanraVia.Db
                 else
                     command += " ORDER BY pos";
                 // The rows are read here, while this lock is held.
-                IEnumerable<T> p = Database.DeferredQuery<T>(command, emptyargs).ToList();
-                return p;
+                return Database.DeferredQuery<T>(command, emptyargs).ToList();
             }
         }
 
@@ -259,8 +258,7 @@ namespace LanraVia.Db
                 if (helpersortempty)
                     if (whereempty && catid > 0)
                     {
-                        IEnumerable<T> p = Database.Table<T>().Where(i => i.IdCat == catid);
-                        return p;
+                        return Database.Table<T>().Where(i => i.IdCat == catid);
                     }
 
                 Type type = typeof(T);
@@ -271,8 +269,7 @@ namespace LanraVia.Db
                     command += " AND " + where;
                 if (!helpersortempty)
                     command += " " + sort;
-                IEnumerable<T> p2 = Database.DeferredQuery<T>(command, emptyargs);
-                return p2;
+                return Database.DeferredQuery<T>(command, emptyargs);
             }
         }
 
@@ -384,8 +381,7 @@ namespace LanraVia.Db
                     return item.Id;
                 }
 
-                int result = Database.Insert(item);
-                return result;
+                return Database.Insert(item);
             }
         }
 
@@ -409,8 +405,7 @@ namespace LanraVia.Db
                     var command = @"INSERT INTO ""Trackpoint""(""Pos"",""IdParent"",""Lat"",""Lon"",""Alt"",""Depth"",""Course"",""Speed"",""Datetime"",""Info"",""Flags"",""Fp"",""HeartBeatsPerMinute"",""StepsPerMinute"",""Temperature"",""Pressure"") VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
                     return Database.Execute(command, new object[] { p.Pos, p.IdParent, p.Lat, p.Lon, p.Alt, p.Depth, p.Course, p.Speed, p.Datetime, p.Info,p.Flags, p.Fp, p.HeartBeatsPerMinute, p.StepsPerMinute, p.Temperature, p.Pressure });
                 }
-                int result = Database.Insert(item);
-                return result;
+                return Database.Insert(item);
             }
         }
 
@@ -419,8 +414,7 @@ namespace LanraVia.Db
             AutoCloseReset();
             lock (locker)
             {
-                int result = Database.InsertAll(items);
-                return result;
+                return Database.InsertAll(items);
             }
         }
 
@@ -429,8 +423,7 @@ namespace LanraVia.Db
             AutoCloseReset();
             lock (locker)
             {
-                int result = Database.InsertAll(items);
-                return result;
+                return Database.InsertAll(items);
             }
         }
 
@@ -445,8 +438,7 @@ namespace LanraVia.Db
             {
                 T edit = new T();
                 edit.Id = id;
-                int result = Database.Delete(edit);
-                return result;
+                return Database.Delete(edit);
             }
         }
 

@@ -70,8 +70,7 @@ namespace LanraVia.Db
       get
       {
         // The copy has no viewmodel, so Save is skipped until one is assigned.
-        MapEx newempty = new MapEx((MapItem)this.Mark.Clone, null);
-        return newempty;
+        return new MapEx((MapItem)this.Mark.Clone, null);
       }
     }
 #endregion

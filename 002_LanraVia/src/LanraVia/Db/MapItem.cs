@@ -154,8 +154,7 @@ namespace LanraVia.Db
 
             // No clamping is applied, so a large percent can push the box past the poles or the
             // antimeridian.
-            LocationArea area = new LocationArea(this.AreaNorth + expand_lat, this.AreaWest - expand_lon, this.AreaSouth - expand_lat, this.AreaEast + expand_lon);
-            return area;
+            return new LocationArea(this.AreaNorth + expand_lat, this.AreaWest - expand_lon, this.AreaSouth - expand_lat, this.AreaEast + expand_lon);
         }
 
         public Boolean IsMicrosoft

@@ -120,8 +120,7 @@ namespace LanraVia.Db
             {
                 // The two zero arguments are not filled from this record, and Depth is passed
                 // last.
-                Coordinate result = new Coordinate(this.Lat, this.Lon, this.Alt, this.Course, this.Speed, this.Datetime, 0, 0, this.Depth);
-                return result;
+                return new Coordinate(this.Lat, this.Lon, this.Alt, this.Course, this.Speed, this.Datetime, 0, 0, this.Depth);
             }
 
             // Only these seven fields are copied. Anything else Coordinate carries is dropped, so

@@ -47,8 +47,7 @@ namespace LanraVia.Db
     {
       get
       {
-        RouteWaypointEx newempty = new RouteWaypointEx((RouteWaypoint)Mark.Clone, null);
-        return newempty;
+        return new RouteWaypointEx((RouteWaypoint)Mark.Clone, null);
       }
     }
   }

@@ -53,8 +53,7 @@ namespace LanraVia.Db
 
             get
             {
-                Coordinate result = new Coordinate(this.Lat, this.Lon, this.Alt, this.Course, this.Speed, this.Datetime, 0, 0, this.Depth);
-                return result;
+                return new Coordinate(this.Lat, this.Lon, this.Alt, this.Course, this.Speed, this.Datetime, 0, 0, this.Depth);
             }
 
             set

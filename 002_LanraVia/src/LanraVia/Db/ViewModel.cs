@@ -449,11 +449,11 @@ namespace LanraVia.Db
             }
             else if (tp == typeof(Track))
             {
-                return (IMark)GetTrack(id);
+                return GetTrack(id);
             }
             else if (tp == typeof(MapItem))
             {
-                return (IMark)GetMap(id);
+                return GetMap(id);
             }
             else if (tp == typeof(Categorie))
             {
@@ -629,8 +629,7 @@ namespace LanraVia.Db
 
         public int DeleteMap(int id)
         {
-            int countDeleted = Datamodel.DeleteItem<MapItem>(id);
-            return countDeleted;
+            return Datamodel.DeleteItem<MapItem>(id);
         }
 
         /// <summary>

@@ -76,8 +76,7 @@ namespace LanraVia.Db
       get
       {
         // The copy has no viewmodel and no cached shared track.
-        WaypointEx newempty = new WaypointEx((Waypoint)this.Mark.Clone, null);
-        return newempty;
+        return new WaypointEx((Waypoint)this.Mark.Clone, null);
       }
     }
   }

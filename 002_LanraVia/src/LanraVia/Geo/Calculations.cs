@@ -41,8 +41,7 @@ namespace LanraVia.Geo
         public static DateTime ConvertUnixtime(int unixtime)
         {
             DateTime dateTime = new DateTime(1970, 1, 1);
-            DateTime stamp = dateTime.AddSeconds(unixtime);
-            return stamp;
+            return dateTime.AddSeconds(unixtime);
 
         }
         /// <summary>
@@ -152,8 +151,7 @@ namespace LanraVia.Geo
             // Longitude is passed as x and latitude as y, and the foot comes back through ply/plx
             // in that swapped order.
             dist_point_to_line_Double(llon1, llat1, llon2, llat2, lon, lat, ref ply, ref plx, ref outside);
-            double d = Geo.Calculations.CalcDistanceMeter(new Geo.Coordinate(lat, lon), new Geo.Coordinate(plx, ply));
-            return d;
+            return Geo.Calculations.CalcDistanceMeter(new Geo.Coordinate(lat, lon), new Geo.Coordinate(plx, ply));
         }
         public static double CalcDistancePointLine(Coordinate l1, Coordinate l2,
                                                    Coordinate p,
@@ -416,8 +414,7 @@ namespace LanraVia.Geo
             double d2 = (latMeters / 110540.0);
 
             // Find new location via offsets
-            Coordinate ret = new Coordinate(center.Latitude + d2, center.Longitude + d);
-            return ret;
+            return new Coordinate(center.Latitude + d2, center.Longitude + d);
 
         }
 
@@ -442,8 +439,7 @@ namespace LanraVia.Geo
                                     Math.Cos(lat1) * Math.Sin(dist) * Math.Cos(brng));
 
             double lon2 = lon1 + Math.Atan2(Math.Sin(brng) * Math.Sin(dist) * Math.Cos(lat1), Math.Cos(dist) - Math.Sin(lat1) * Math.Sin(lat2));
-            Coordinate ret = new Coordinate(lat2 * RAD2DEG, lon2 * RAD2DEG);
-            return ret;
+            return new Coordinate(lat2 * RAD2DEG, lon2 * RAD2DEG);
         }
 
     }

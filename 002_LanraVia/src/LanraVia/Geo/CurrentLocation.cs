@@ -165,8 +165,7 @@ namespace LanraVia.Geo
 		{
 			get
 			{ // converts Start position to a waypoint
-				Waypoint wp = new Waypoint() {Name = "Start", Coordinate = Location, Datetime = DateTime.UtcNow, Visible = true};
-				return wp;
+				return new Waypoint() {Name = "Start", Coordinate = Location, Datetime = DateTime.UtcNow, Visible = true};
 			}
 		}
 

@@ -175,8 +175,7 @@ namespace LanraVia.Geo
             get
             {
                 double lat = this.Center.Latitude;
-                double dist = Calculations.CalcDistanceMeter(new Coordinate(lat, West), new Coordinate(lat, East));
-                return dist;
+                return Calculations.CalcDistanceMeter(new Coordinate(lat, West), new Coordinate(lat, East));
             }
         }
         public double HeightInMeter
@@ -184,8 +183,7 @@ namespace LanraVia.Geo
             get
             {
                 double lon = this.Center.Longitude;
-                double dist = Calculations.CalcDistanceMeter(new Coordinate(North, lon), new Coordinate(South, lon));
-                return dist;
+                return Calculations.CalcDistanceMeter(new Coordinate(North, lon), new Coordinate(South, lon));
             }
         }
 

@@ -52,7 +52,7 @@ namespace LanraVia.Geo
         {
             get
             {
-                Waypoint wp = new Waypoint
+                return new Waypoint
                 {
                     Name = Address != null ? Address.Short : "Cursor",
                     Info = Address != null ? Address.Long : null,
@@ -60,7 +60,6 @@ namespace LanraVia.Geo
                     Datetime = DateTime.UtcNow,
                     Visible = true
                 };
-                return wp;
             }
         }
         public string LocationText

@@ -359,7 +359,7 @@ namespace LanraVia.Geo
             get
             { Segment clone = new Segment();
                 foreach (Trackpoint trp in this)
-                { clone.Add((Trackpoint)trp.Clone); }
+                { clone.Add(trp.Clone); }
                 return clone;
             }
         }

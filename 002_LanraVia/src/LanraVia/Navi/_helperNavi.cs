@@ -76,9 +76,7 @@ namespace LanraVia.Navi
     /// </summary>
     internal static bool ChooseNaviOptions(string text)
     {
-      bool isok = false;
-
-      return isok;
+      return false;
     }
 
 

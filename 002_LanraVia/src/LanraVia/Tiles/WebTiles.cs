@@ -77,16 +77,14 @@ namespace LanraVia.Tiles
 			double x = Math.Cos ((latitude * Math.PI) / 180.0);
 			double y = 2 * Math.PI * WGS84_Axis;
 			double c = GetTileMatrixSizePixel (zoom).Width;
-			double ret =  x * y / c;
-			return ret;
+			return x * y / c;
 		}
 
 		// aproximate width in meters of a tile.
 		public static double GetTileWidthMeter(int zoom, double latitude)
 		{
 			double v = GetGroundResolution (zoom, latitude);
-			double ret = v * TileSize.Width;
-			return ret;
+			return v * TileSize.Width;
 		}
 
 		#endregion
@@ -235,8 +233,7 @@ namespace LanraVia.Tiles
             WebTile drv = FromPixelToTileXY(FromLatLngToPixel(area.South, area.East, zoom));
             // Width times height of the padded span without the +1, so a single-tile area with no
             // padding counts as 0.
-            int z = (drv.X + padding - (tlv.X - padding)) * (drv.Y + padding - (tlv.Y - padding));
-            return z;
+            return (drv.X + padding - (tlv.X - padding)) * (drv.Y + padding - (tlv.Y - padding));
         }
 
 
@@ -327,8 +324,7 @@ namespace LanraVia.Tiles
         internal static int GetTileMatrixItemCount(int zoom)
         {
             Size sz = GetTileMatrixSizeXY(zoom);
-            int count = sz.Width * sz.Height;
-            return count;
+            return sz.Width * sz.Height;
         }
 
         internal static Size GetTileMatrixSizePixel(int zoom)
@@ -341,8 +337,7 @@ namespace LanraVia.Tiles
         {
             WebTile tlv = FromPixelToTileXY(FromLatLngToPixel(topleft, zoom));
             WebTile drv = FromPixelToTileXY(FromLatLngToPixel(bottomright, zoom));
-            int count = (drv.X + padding - (tlv.X - padding) + 1) * (drv.Y + padding - (tlv.Y - padding) + 1);
-            return count;
+            return (drv.X + padding - (tlv.X - padding) + 1) * (drv.Y + padding - (tlv.Y - padding) + 1);
         }
 
     }
