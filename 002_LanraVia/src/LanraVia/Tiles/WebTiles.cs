@@ -231,9 +231,8 @@ namespace LanraVia.Tiles
             List<WebTile> ret = new List<WebTile>();
             WebTile tlv = FromPixelToTileXY(FromLatLngToPixel(area.North, area.West, zoom));
             WebTile drv = FromPixelToTileXY(FromLatLngToPixel(area.South, area.East, zoom));
-            // Width times height of the padded span without the +1, so a single-tile area with no
-            // padding counts as 0.
-            return (drv.X + padding - (tlv.X - padding)) * (drv.Y + padding - (tlv.Y - padding));
+            // Width times height of the padded span, both ends included.
+            return (drv.X + padding - (tlv.X - padding) + 1) * (drv.Y + padding - (tlv.Y - padding) + 1);
         }
 
 
