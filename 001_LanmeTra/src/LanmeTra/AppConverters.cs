@@ -18,7 +18,7 @@ namespace LanmeTra
                 location.Longitude, 
                 location.HasAltitude ? location.Altitude : 0d, 
                 location.HasBearing ? location.Bearing : 0f, 
-                location.HasSpeed ? location.Speed * 3.6 : 0d,         //= m/s
+                location.HasSpeed ? location.Speed * Units.MS2KMH : 0d,         //= m/s
                 locationTime, location.HasAccuracy ? location.Accuracy : 0f);
         }
 

@@ -123,7 +123,7 @@ namespace LanmeTra
             
             if (App.Settings.FindDbFilter == 1)
             {
-                where = String.Format(" ([flags]&{0})={0} ", 2048);
+                where = String.Format(" ([flags]&{0})={0} ", (int)LanraVia.Db.EnumsConsts.eFlags.Destination);
                 // Destinations are sorted by time, favourites by rating.
                 sort = eSortResult.Time;
             }

@@ -23,27 +23,27 @@ namespace LanmeTra
 			chk1.Text = LanraVia.Localization.AppResources.TextDbWps;
 			// Each checkbox maps to one bit of SearchDbFlags, and the same mask must be used again
 			// in the Ok handler below.
-			chk1.Checked = LanraVia.HelperX.IsFlagSet(f, 2);
+			chk1.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Waypoint);
 
 			var chk2 = _view.FindViewById<Android.Widget.CheckBox>(Resource.Id.chkFind2);
 			chk2.Text = LanraVia.Localization.AppResources.TextDbRoutes;
-			chk2.Checked = LanraVia.HelperX.IsFlagSet(f, 4);
+			chk2.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Route);
 
 			var chk3 = _view.FindViewById<Android.Widget.CheckBox>(Resource.Id.chkFind3);
 			chk3.Text = LanraVia.Localization.AppResources.TextDbTracks;
-			chk3.Checked = LanraVia.HelperX.IsFlagSet(f, 16);
+			chk3.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Track);
 
 			var chk4 = _view.FindViewById<Android.Widget.CheckBox>(Resource.Id.chkFind4);
 			chk4.Text = LanraVia.Localization.AppResources.TextDbMaps;
-			chk4.Checked = LanraVia.HelperX.IsFlagSet(f, 64);
+			chk4.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Map);
 
 			var chk5 = _view.FindViewById<Android.Widget.CheckBox>(Resource.Id.chkFind5);
 			chk5.Text = "Name";
-			chk5.Checked = LanraVia.HelperX.IsFlagSet(f, 0x00200000);
+			chk5.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Name);
 
 			var chk6 = _view.FindViewById<Android.Widget.CheckBox>(Resource.Id.chkFind6);
 			chk6.Text = "Info";
-			chk6.Checked = LanraVia.HelperX.IsFlagSet(f, 0x00400000);
+			chk6.Checked = LanraVia.HelperX.IsFlagSet(f, (int)LanraVia.Db.eSearchWhat.Text);
 
 			_view.FindViewById<Android.Widget.TextView>(Resource.Id.textfind0).Text = LanraVia.Localization.AppResources.FindInDb;
 			// This sets numberFindRadius, and the next line overwrites the same view with the
@@ -62,12 +62,12 @@ namespace LanmeTra
 				// The flags are rebuilt from the checkboxes only, so bits outside these six masks
 				// are dropped when the value is saved.
 				f = 0;
-				LanraVia.HelperX.FlagSet(ref f, 2, chk1.Checked);
-				LanraVia.HelperX.FlagSet(ref f, 4, chk2.Checked);
-				LanraVia.HelperX.FlagSet(ref f, 16, chk3.Checked);
-				LanraVia.HelperX.FlagSet(ref f, 64, chk4.Checked);
-				LanraVia.HelperX.FlagSet(ref f, 0x00200000, chk5.Checked);
-				LanraVia.HelperX.FlagSet(ref f, 0x00400000, chk6.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Waypoint, chk1.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Route, chk2.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Track, chk3.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Map, chk4.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Name, chk5.Checked);
+				LanraVia.HelperX.FlagSet(ref f, (int)LanraVia.Db.eSearchWhat.Text, chk6.Checked);
 				// With no box checked f stays 0 and the old flags are kept, so at least one
 				// database or field stays selected.
 				if (f > 0)  // min 1 muss immer gechkt sein !

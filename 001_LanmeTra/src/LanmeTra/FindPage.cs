@@ -44,26 +44,26 @@ namespace LanmeTra
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
-            mi2 = menu.Add(0, 1030, 0, "Info and Save");
+            mi2 = menu.Add(0, ProcessResults.menu_result_info, 0, "Info and Save");
             mi2.SetShowAsAction(ShowAsAction.Always);
             mi2.SetIcon(HelperAndroid.StyleId(Theme, Resource.Attribute.info));
-            mi3 = menu.Add(0, 1031, 0, AppResources.AppBarShowInMap);
+            mi3 = menu.Add(0, ProcessResults.menu_result_show, 0, AppResources.AppBarShowInMap);
             mi3.SetShowAsAction(ShowAsAction.Always);
             mi3.SetIcon(HelperAndroid.StyleId(Theme, Resource.Attribute.showmap));
-            mi4 = menu.Add(0, 1032, 0, AppResources.NaviTextDest);
+            mi4 = menu.Add(0, ProcessResults.menu_result_navi, 0, AppResources.NaviTextDest);
             mi4.SetShowAsAction(ShowAsAction.Always);
             mi4.SetIcon(HelperAndroid.StyleId(Theme, Resource.Attribute.tonavi));
 
-            IMenuItem mi7 = menu.Add(0, 1034, 0, String.Format(AppResources.MenuShowAllMap, ""));
+            IMenuItem mi7 = menu.Add(0, ProcessResults.menu_result_showall, 0, String.Format(AppResources.MenuShowAllMap, ""));
             mi7.SetShowAsAction(ShowAsAction.Never);
-            IMenuItem mi6 = menu.Add(0, 1033, 0, AppResources.FindOptions);
+            IMenuItem mi6 = menu.Add(0, ProcessResults.menu_find_options, 0, AppResources.FindOptions);
             mi6.SetShowAsAction(ShowAsAction.Never);
             return base.OnCreateOptionsMenu(menu);
         }
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            // Item ids 1030 to 1034 are passed to the results of the current tab; the base still
-            // handles them afterwards.
+            // Item ids menu_result_info to menu_result_showall are passed to the results of the
+            // current tab; the base still handles them afterwards.
             if (item.ItemId < 10000) Results[lasttab].OnOptionsItemSelected(item.ItemId);
             return base.OnOptionsItemSelected(item);
         }

@@ -74,10 +74,10 @@ namespace LanmeTra
                     }
                 }
             };
-            // Stored 0 selects the map cursor and any other value selects the own position.
+            // Stored FocusCenter selects the map cursor and any other value selects the own position.
             // Setting Checked here fires the handlers above, so they must be attached first; that
             // is what fills both text fields.
-            if (App.Settings.AstroCenter == 0)
+            if (App.Settings.AstroCenter == (int)eAstroCenter.FocusCenter)
                 rbFocus.Checked = true;
             else
                 rbClient.Checked = true;

@@ -194,9 +194,9 @@ namespace LanmeTra
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // Request code 123 is the camera request; other results and cancelled captures are
+            // REQUEST_CODE_PICTURE is the camera request; other results and cancelled captures are
             // ignored.
-            if ((requestCode == 123) && resultCode == Result.Ok)
+            if ((requestCode == HelperCamera.REQUEST_CODE_PICTURE) && resultCode == Result.Ok)
             {
                 ClearBitmap();
                 //decode to a fixed size

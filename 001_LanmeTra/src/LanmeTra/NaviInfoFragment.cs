@@ -185,7 +185,7 @@ namespace LanmeTra
                         if (App.NaviHelper.ActiveRoute.Navi.Status.IsBusy) break;
                         // This flag marks a route that is already a way back; a second way back is
                         // refused.
-                        if (LanraVia.HelperX.IsFlagSet(App.NaviHelper.ActiveRoute.Mark.Flags, 33554432))
+                        if (LanraVia.HelperX.IsFlagSet(App.NaviHelper.ActiveRoute.Mark.Flags, EnumsConsts.eFlags.TrackbackRoute))
                         {
                             HelperAndroid.ShowToast(LanraVia.Localization.AppResources.NaviBackAlready, Activity);
                             break;
@@ -213,7 +213,7 @@ namespace LanmeTra
                         {
                             // The flag is set just before starting, so this way back cannot be
                             // reversed again.
-                            routeback.Mark.Flags |= 33554432;
+                            routeback.Mark.Flags |= (int)EnumsConsts.eFlags.TrackbackRoute;
                             NaviStarter.Goto(Activity, routeback, true);
                         });
                     }

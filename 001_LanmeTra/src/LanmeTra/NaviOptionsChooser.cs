@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 
 using LanraVia;
+using LanraVia.Db;
 
 namespace LanmeTra
 {
@@ -55,25 +56,25 @@ namespace LanmeTra
       this.rbNavWalk = view.FindViewById<RadioButton>(Resource.Id.rb_Walk);
       this.chkNavTour = view.FindViewById<CheckBox>(Resource.Id.chk_route_tour);
       this.chkNavTour.Text = "debug " + String.Format(AppResources.ThisIsA, "Tour");
-      // The tour checkbox is loaded from bit 8388608 even though it is hidden, so GetFlags writes
+      // The tour checkbox is loaded from bit NaviIsTour even though it is hidden, so GetFlags writes
       // that bit back unchanged.
-      this.chkNavTour.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 8388608);
+      this.chkNavTour.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviIsTour);
       this.chkNavTour.Visibility = ViewStates.Gone;
 
-      // A route that follows a track (131072) keeps Onroad disabled (EnableRbs), so it is offroad.
-      this.rbNavOffroad.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 16) || HelperX.IsFlagSet(naviroute.NaviOptions, 131072);
+      // A route that follows a track (NaviFollowTrack) keeps Onroad disabled (EnableRbs), so it is offroad.
+      this.rbNavOffroad.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOffroad) || HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviFollowTrack);
       // Onroad counts as chosen if any one of the on-road source bits is set; the spinner shows
-      // Bing in place of Here (67108864), which has no provider here.
+      // Bing in place of Here (NaviOnroadHere), which has no provider here.
       this.rbNavOnroad.Checked = 
-        HelperX.IsFlagSet(naviroute.NaviOptions, 67108864) ||
-        HelperX.IsFlagSet(naviroute.NaviOptions, 32) ||
-        HelperX.IsFlagSet(naviroute.NaviOptions, 4194304)  ||
-        HelperX.IsFlagSet(naviroute.NaviOptions, 1048576) ||
-        HelperX.IsFlagSet(naviroute.NaviOptions, 2097152);
-      this.rbNavShortest.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 512);
-      this.rbNavFast.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 256);
-      this.rbNavDrive.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 128);
-      this.rbNavWalk.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, 64);
+        HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadHere) ||
+        HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadGoogle) ||
+        HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadBing)  ||
+        HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadOsm) ||
+        HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadOsmLocal);
+      this.rbNavShortest.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviShortest);
+      this.rbNavFast.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviFastest);
+      this.rbNavDrive.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviDriving);
+      this.rbNavWalk.Checked = HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviWalking);
 
       // The labels come from one resource split on '|', which must hold at least four parts in the
       // order shortest, fast, drive, walk.
@@ -97,10 +98,10 @@ namespace LanmeTra
       ArrayAdapter<string> dataAdapter = new ArrayAdapter<string>(context, Android.Resource.Layout.SimpleSpinnerItem, items);
       dataAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
       spinner.Adapter = dataAdapter;
-      // Bit 32 selects item 1 and bit 1048576 selects item 2 when the spinner lists it; otherwise
-      // item 0 is selected.
-      if (HelperX.IsFlagSet(naviroute.NaviOptions, 32)) spinner.SetSelection(1);
-      else if (HelperX.IsFlagSet(naviroute.NaviOptions, 1048576) && spinner.Count > 2) spinner.SetSelection(2);
+      // NaviOnroadGoogle selects item 1 and NaviOnroadOsm selects item 2 when the spinner lists it;
+      // otherwise item 0 is selected.
+      if (HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadGoogle)) spinner.SetSelection(1);
+      else if (HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviOnroadOsm) && spinner.Count > 2) spinner.SetSelection(2);
       else spinner.SetSelection(0);
       // Any spinner change rewrites the flags and recalculates the route.
       spinner.ItemSelected += (sender, e) => { this.GetFlags(); this.CalcRoute(); };
@@ -150,7 +151,7 @@ namespace LanmeTra
       int flags = naviroute.NaviOptions;
       // All on-road source bits are cleared first so that at most one source is set from the
       // spinner below.
-      HelperX.FlagClear(ref flags, 32 | 4194304 | 1048576 | 2097152 | 67108864);
+      HelperX.FlagClear(ref flags, EnumsConsts.eFlags.NaviOnroadGoogle | EnumsConsts.eFlags.NaviOnroadBing | EnumsConsts.eFlags.NaviOnroadOsm | EnumsConsts.eFlags.NaviOnroadOsmLocal | EnumsConsts.eFlags.NaviOnroadHere);
       // The local graph is dropped on every change; it is opened again only when spinner position
       // 3 is chosen.
       naviroute.ClearLocalRoutingGraph();
@@ -159,24 +160,24 @@ namespace LanmeTra
       {
         if (spinner.SelectedItemPosition == 0)
         {
-          HelperX.FlagSet(ref flags, 4194304);
+          HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviOnroadBing);
         }
         else if (spinner.SelectedItemPosition == 1)
         {
-          HelperX.FlagSet(ref flags, 32);
+          HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviOnroadGoogle);
         }
         else if (spinner.SelectedItemPosition == 2)
         {
-          HelperX.FlagSet(ref flags, 1048576);
+          HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviOnroadOsm);
         }
         else if (spinner.SelectedItemPosition == 3)
         {
           try
           {
             // The file is opened here and handed to the route; if opening fails, the exception is
-            // reported and bit 2097152 stays clear.
+            // reported and bit NaviOnroadOsmLocal stays clear.
             naviroute.LocalRoutingGraph = new System.IO.FileStream("/sdcard/qvm_data/vector/namibia_osm.rte.qmz", System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            HelperX.FlagSet(ref flags, 2097152);
+            HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviOnroadOsmLocal);
           }
           catch (Exception exc)
           {
@@ -187,12 +188,12 @@ namespace LanmeTra
       
       // These options are set or cleared to match the current UI state, not OR-ed onto the old
       // value.
-      HelperX.FlagSet(ref flags, 16, this.rbNavOffroad.Checked);
-      HelperX.FlagSet(ref flags, 512, this.rbNavShortest.Checked);
-      HelperX.FlagSet(ref flags, 256, this.rbNavFast.Checked);
-      HelperX.FlagSet(ref flags, 128, this.rbNavDrive.Checked);
-      HelperX.FlagSet(ref flags, 64, this.rbNavWalk.Checked);
-      HelperX.FlagSet(ref flags, 8388608, this.chkNavTour.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviOffroad, this.rbNavOffroad.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviShortest, this.rbNavShortest.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviFastest, this.rbNavFast.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviDriving, this.rbNavDrive.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviWalking, this.rbNavWalk.Checked);
+      HelperX.FlagSet(ref flags, EnumsConsts.eFlags.NaviIsTour, this.chkNavTour.Checked);
 
       naviroute.NaviOptions = flags;
     }
@@ -212,8 +213,8 @@ namespace LanmeTra
       this.rbNavWalk.Enabled = enable2;
       this.spinner.Enabled = enable2;
 
-      // When bit 131072 is set, Onroad stays disabled whatever the argument was.
-      if (HelperX.IsFlagSet(naviroute.NaviOptions, 131072))
+      // When bit NaviFollowTrack is set, Onroad stays disabled whatever the argument was.
+      if (HelperX.IsFlagSet(naviroute.NaviOptions, EnumsConsts.eFlags.NaviFollowTrack))
       {
         this.rbNavOnroad.Enabled = false;
       }

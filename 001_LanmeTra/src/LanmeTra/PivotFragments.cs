@@ -94,7 +94,7 @@ namespace LanmeTra
 		/// When this bit is set in the mark's flags, the name is hidden; the checkbox shows the
 		/// inverse.
 		/// </summary>
-		const int FlagHideName = 4096;
+		const int FlagHideName = (int)EnumsConsts.Flags.NoNameOnMap;
 
 		IMark thismark;
 		IMarkStyle style;

@@ -14,7 +14,7 @@ namespace LanmeTra
     [Activity(MainLauncher = false)]
     public class WpInfoPage : PivotControl
     {
-        const int FlagShared = 2;
+        const int FlagShared = (int)EnumsConsts.eFlags.SharedLocation;
 
         /// <summary>
         /// Static hand-over between Edit and OnCreate: Edit must run before the activity starts,
