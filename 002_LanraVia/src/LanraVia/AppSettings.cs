@@ -979,8 +979,8 @@ namespace LanraVia
 				// but this getter never returns them.
 				Int32 e = GetValueOrDefault(NaviOptionsKeyName, NaviOptionsDefault);
 				// Nicht übernommene Flags
-				HelperX.FlagClear(ref e, 131072);	// Kein Recalc
-				HelperX.FlagClear(ref e, 33554432);	// Kein Rechtsabbiegen Änderungen
+				HelperX.FlagClear(ref e, Db.EnumsConsts.eFlags.NaviFollowTrack);	// Kein Recalc
+				HelperX.FlagClear(ref e, Db.EnumsConsts.eFlags.TrackbackRoute);	// Kein Rechtsabbiegen Änderungen
 
 				return e;
 			}

@@ -346,8 +346,8 @@ namespace LanraVia.Db
 
         public IEnumerable<Waypoint> SharedWaypoints()
         {
-            // 2 is handed on to GetItemsFlag as the flag to filter on.
-            return HasWps ? Datamodel.GetItemsFlag<Waypoint>(2) : Enumerable.Empty<Waypoint>();
+            // SharedLocation is handed on to GetItemsFlag as the flag to filter on.
+            return HasWps ? Datamodel.GetItemsFlag<Waypoint>((int)EnumsConsts.eFlags.SharedLocation) : Enumerable.Empty<Waypoint>();
         }
 
         public IEnumerable<Waypoint> VisibleWaypoints()

@@ -125,7 +125,7 @@ namespace LanraVia.Geo
                     char c = encoded[index];
                     b = c - 63;
                     index++;
-                    result |= (b & 0x1f) << shift;
+                    result |= (b & FIVE_BIT_MASK) << shift;
                     shift += 5;
                 } while (b >= 0x20 && index < len);
 
@@ -145,7 +145,7 @@ namespace LanraVia.Geo
                     char c = encoded[index];
                     b = c - 63;
                     index++;
-                    result |= (b & 0x1f) << shift;
+                    result |= (b & FIVE_BIT_MASK) << shift;
                     shift += 5;
                 } while (b >= 0x20 && index < len);
 

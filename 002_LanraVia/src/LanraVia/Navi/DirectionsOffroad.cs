@@ -77,7 +77,7 @@ namespace LanraVia.Navi {
 			// For example, a 5000 m total, a target at 3000 m and 200 m to the target gives 2200
 			// m.
 			_status.DestDistMeter = _status.TotalDistMeter - _maneuvers[_status.NextManeuverIndex].TotalMeters + _status.NextDistMeter;
-		    if (mposcoo.Speed > 1) _status.NextSeconds = (int)(_status.NextDistMeter / (mposcoo.Speed / 3.6));
+		    if (mposcoo.Speed > 1) _status.NextSeconds = (int)(_status.NextDistMeter / (mposcoo.Speed / Units.MS2KMH));
 		    else _status.NextSeconds = 60;
 			// Only when the target moved forward is the waypoint before the new target recorded.
 			if (idx_old < _status.NextManeuverIndex) _status.LastRwpPosPassed = _maneuvers[_status.NextManeuverIndex - 1].Pos;

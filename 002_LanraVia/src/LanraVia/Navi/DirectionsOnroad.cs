@@ -93,9 +93,9 @@ namespace LanraVia.Navi{
 			// m away gives 340 m.
 			_status.NextDistMeter = _currentManeuver.TotalMeters - _track[_status.NextTrpIndex].TotalMeters + track_traveled_dist;
 			_status.DestDistMeter = _status.TotalDistMeter - _track[_status.NextTrpIndex].TotalMeters + track_traveled_dist;
-		    // Speed is in km/h, and /3.6 gives m/s. For example, 340 m at 36 km/h is 34 s. Near
+		    // Speed is in km/h, and /Units.MS2KMH gives m/s. For example, 340 m at 36 km/h is 34 s. Near
 		    // standstill or before the first trackpoint, a fixed 60 s is used.
-		    if (mposcoo.Speed > 1 && _track[_status.NextTrpIndex].TotalMeters > 0) _status.NextSeconds = (int)(_status.NextDistMeter / (mposcoo.Speed / 3.6));
+		    if (mposcoo.Speed > 1 && _track[_status.NextTrpIndex].TotalMeters > 0) _status.NextSeconds = (int)(_status.NextDistMeter / (mposcoo.Speed / Units.MS2KMH));
 		    else _status.NextSeconds = 60;
 			if (_currentManeuver.Maneuver == (byte)eManeuver.Destination && _status.DestDistMeter < 100) _status.Arrived = true;			
 		}

@@ -264,7 +264,7 @@ namespace LanraVia.Navi
                             {
                                 if (item.travelDuration <= 0 || item.details == null)
                                     continue;
-                                double speed = item.travelDistance * MeterPerUnit / item.travelDuration * 3.6;
+                                double speed = item.travelDistance * MeterPerUnit / item.travelDuration * Units.MS2KMH;
                                 foreach (var detail in item.details)
                                 {
                                     if (detail.startPathIndices == null || detail.endPathIndices == null)

@@ -240,7 +240,7 @@ namespace LanraVia.Navi
                                 // Each step gets one speed in km/h. A step of 0 seconds keeps the
                                 // previous step's speed, which avoids dividing by zero.
                                 if (step.duration.seconds > 0)
-                                    Speed = (double)step.distance.meter / step.duration.seconds * 3.6;
+                                    Speed = (double)step.distance.meter / step.duration.seconds * Units.MS2KMH;
 
                                 allpolyline.Append(step.polyline.points + "\n");
                                 List<IMarkPoint> onestep = GooglePoly.DecodePolyline(step.polyline.points);

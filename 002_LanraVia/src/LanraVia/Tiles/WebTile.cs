@@ -86,8 +86,8 @@ namespace LanraVia.Tiles
 
         private double MercatorX(double lon)
 	    {
-            double r_major = 6378137.000;	
-            double x = r_major * 0.017453292519943295 * lon;
+            double r_major = Geo.Calculations.WGS84_RADIUS_METER;	
+            double x = r_major * Geo.Calculations.DEG2RAD * lon;
 		    return x;
 	    }
 	
@@ -95,7 +95,7 @@ namespace LanraVia.Tiles
 	    {
             // Spherical Mercator northing; grows without bound near the poles, but tile corners
             // stay within about 85.05 degrees.
-            double y = 6378137 * Math.Log(Math.Tan(0.017453292519943295 * (45.0 + lat / 2.0)));		
+            double y = Geo.Calculations.WGS84_RADIUS_METER * Math.Log(Math.Tan(Geo.Calculations.DEG2RAD * (45.0 + lat / 2.0)));		
             return y;
 	    }
 

@@ -340,7 +340,7 @@ namespace LanraVia.Xml
                         Route _rt = new Route
                             {
                             Info = "",
-                            Flags = 16,
+                            Flags = (int)EnumsConsts.eFlags.NaviOffroad,
                             };
                         RouteEx _rtx = new RouteEx(_rt, viewmodel);
                         if (rte.name != null) _rt.Name = rte.name;
@@ -452,7 +452,7 @@ namespace LanraVia.Xml
                         Route _rt = new Route
                             {
                             Info = "",
-                            Flags = 16,
+                            Flags = (int)EnumsConsts.eFlags.NaviOffroad,
                             };
                         RouteEx _rtx = new RouteEx(_rt, viewmodel);
                         if (rte.name != null) _rt.Name = rte.name;
