@@ -177,12 +177,12 @@ namespace LanraVia.Geo
             double dy = ly2 - ly1;
 
             // A zero-length segment or a point on the first end returns 0 with the foot set to
-            // (0,0) and outside unchanged.
+            // the first end and outside unchanged.
             if (dx == 0 && dy == 0)
             {
 
-                plx = 0;
-                ply = 0;
+                plx = lx1;
+                ply = ly1;
                 return dist;
             }
 
@@ -193,8 +193,8 @@ namespace LanraVia.Geo
             if (x == 0 && y == 0)
             {
 
-                plx = 0;
-                ply = 0;
+                plx = lx1;
+                ply = ly1;
                 return dist;
             }
 
