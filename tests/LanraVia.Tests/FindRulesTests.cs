@@ -43,6 +43,24 @@ namespace LanraVia.Tests
         }
 
         [Fact]
+        public void Nominatim_ReverseReadsThePlacesCoordinatesWhateverTheCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                SearchResults results = MultiSearch.AsyncSearchJob(new SearchJob(eSearchWhere.NominatimReverse) { Center = Marienplatz }).Result;
+                Assert.True(results.NoError, results.ErrorMessage);
+                Assert.InRange(results.Address.Lat, 47, 49);
+                Assert.InRange(results.Address.Lon, 11, 12);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void Nominatim_RadiusSearchStaysInsideTheBoxAndPagesWithoutRepeatingAHit()
         {
             // 8 places of München lie in the 50 km box; pages of 3 are fetched until more than 3 arrived.
@@ -78,6 +96,7 @@ namespace LanraVia.Tests
         }
 
         [Theory]
+        [InlineData("101", "Campingplatz an der Isar")] // Campsite: the tag value is camp_site
         [InlineData("301", "Baumarkt Schwabing")] // Do it yourself
         [InlineData("402", "Parkhaus Oberanger")] // Parking, a way
         [InlineData("107", "Tourist Info Marienplatz")]

@@ -207,8 +207,8 @@ namespace LanraVia.Portal
                             results.Address.Default = resultplace.Attribute("ref").Value;
                         // Coordinates left unparsed stay at their default; a missing lat or lon
                         // attribute throws and is swallowed, leaving Default as already set.
-                        Double.TryParse(resultplace.Attribute("lat").Value, out results.Address.Lat);
-                        Double.TryParse(resultplace.Attribute("lon").Value, out results.Address.Lon);
+                        Double.TryParse(resultplace.Attribute("lat").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out results.Address.Lat);
+                        Double.TryParse(resultplace.Attribute("lon").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out results.Address.Lon);
                     }
                     catch (Exception)
                     {

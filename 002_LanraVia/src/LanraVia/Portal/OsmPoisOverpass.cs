@@ -226,11 +226,11 @@ namespace LanraVia.Portal
       switch (key)
       {
         case "100": // accomodation
-          query = "[tourism~'camp site|caravan site|chalet|guest house|hostel|hotel|motel|information']";
+          query = "[tourism~'camp_site|caravan_site|chalet|guest_house|hostel|hotel|motel|information']";
           break;        
-        case "101": query = "[tourism='camp site']"; break;
-        case "102": query = "[tourism='caravan site']"; break;
-        case "103": query = "[tourism='guest house']"; break;
+        case "101": query = "[tourism='camp_site']"; break;
+        case "102": query = "[tourism='caravan_site']"; break;
+        case "103": query = "[tourism='guest_house']"; break;
         case "104": query = "[tourism=hostel]"; break;
         case "105": query = "[tourism=hotel]"; break;
         case "106": query = "[tourism=motel]"; break;
