@@ -8,7 +8,7 @@ namespace LanraVia.Portal
 {
     public class EasyRoutes : IOnlinePortal
     {
-        private const string UrlApi="http://www.tourenfahrer.de/motorrad-reisen/tour-datenbank/api/?key=YOUR_API_KEY&action=header";
+        private const string UrlApi="https://www.tourenfahrer.de/motorrad-reisen/tour-datenbank/api/?key=YOUR_API_KEY&action=header";
         public List<Category> Categories
         {
             get
@@ -63,17 +63,19 @@ namespace LanraVia.Portal
                 }
                 else url += "&cat=" + thissearch.Key;
             }
+            string login = null;
             if (!string.IsNullOrEmpty(thissearch.UserId))
             {
                string[] s = thissearch.UserId.Split('\t');
                if (s.Length == 2)
                {
-                   url += "&username=" + s[0] +"&password="+ s[1];
+                   login = "&username=" + s[0] +"&password="+ s[1];
                }
             }
+            // The stored url leaves the login out.
             thissearch.Url = Uri.EscapeUriString(url);
 
-            HelperWeb.DownloadResult r = await HelperWeb.DownloadAsyncResult(thissearch.Url, HelperWeb.eWhat.text);
+            HelperWeb.DownloadResult r = await HelperWeb.DownloadAsyncResult(Uri.EscapeUriString(url + login), HelperWeb.eWhat.text);
             if (r.IsOk)
             {
                 result = ParseResult(r.ResultAsString, thissearch);
