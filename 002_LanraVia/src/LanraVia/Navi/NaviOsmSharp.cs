@@ -101,12 +101,19 @@ namespace LanraVia.Navi {
                     // create the router
                     router = Router.CreateCHFrom(_graph, new OsmSharp.Routing.CH.CHRouter(), new OsmRoutingInterpreter());
 
-                    // search fro shortest route
+                    // search fro shortest route, station to station
                     var pt1 = router.Resolve(OsmSharp.Routing.Vehicle.Car, new GeoCoordinate(rwps[0].Lat, rwps[0].Lon));
-                    var pt2 = router.Resolve(OsmSharp.Routing.Vehicle.Car, new GeoCoordinate(rwps[1].Lat, rwps[1].Lon));
+                    var pt2 = pt1;
+                    for (int i = 1; i < rwps.Count && pt1 != null && pt2 != null; i++) {
+                        pt2 = router.Resolve(OsmSharp.Routing.Vehicle.Car, new GeoCoordinate(rwps[i].Lat, rwps[i].Lon));
+                        if (pt2 != null) {
+                            var leg = router.Calculate(OsmSharp.Routing.Vehicle.Car, pt1, pt2);
+                            _osmsharpResult = i == 1 ? leg : Route.Concatenate(_osmsharpResult, leg);
+                            pt1 = pt2;
+                        }
+                    }
 
                     if (pt1 != null && pt2 != null) {
-                        _osmsharpResult = router.Calculate(OsmSharp.Routing.Vehicle.Car, pt1, pt2);
 
                         // and show it
                         _status.ResultOk = true;
